@@ -1,0 +1,9 @@
+namespace RenraLin.Backend.Firebase.Firestore.Filters
+{
+    /// <summary>
+    /// Matches array fields containing Value.
+    /// </summary>
+    public class WhereArrayContainsFilter : BaseFilter
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace RenraLin.Backend.Firebase.Firestore.Filters
+{
+    /// <summary>
+    /// Matches fields greater than Value.
+    /// </summary>
+    public class WhereGreaterThanFilter : BaseFilter
+    {
+    }
+}

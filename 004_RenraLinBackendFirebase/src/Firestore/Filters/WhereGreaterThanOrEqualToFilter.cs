@@ -1,0 +1,9 @@
+namespace RenraLin.Backend.Firebase.Firestore.Filters
+{
+    /// <summary>
+    /// Matches fields greater than or equal to Value.
+    /// </summary>
+    public class WhereGreaterThanOrEqualToFilter : BaseFilter
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace RenraLin.Backend.Firebase.Firestore.Filters
+{
+    /// <summary>
+    /// Matches fields equal to one of Values.
+    /// </summary>
+    public class WhereInFilter : BaseFilter
+    {
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using Google.Cloud.Firestore;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace RenraLin.Backend.Firebase.Firestore
+{
+    /// <summary>
+    /// Converts between Firestore documents and models by round-tripping through JSON.
+    /// </summary>
+    public static class FirestoreExtensions
+	{
+        public static T ToModel<T>(this DocumentSnapshot snapshot)
+        {
+
+            // Timestamps are written as DateTime so that model DateTime properties can read them
+            // back.
+            return JsonConvert.DeserializeObject<T>(
+                    JsonConvert.SerializeObject(
+                        snapshot.ToDictionary(),
+                        new FirestoreTimestampConverter())
+                   );
+        }
+
+        /// <summary>
+        /// Turns a model into nested dictionaries, lists and plain values that Firestore can store.
+        /// </summary>
+        public static object ToFirestore<T>(this T value)
+        {
+            return ToObject(JsonConvert.DeserializeObject(JsonConvert.SerializeObject(value)));
+        }
+        static object ToObject(object requestObject)
+        {
+            switch (requestObject)
+            {
+                case JObject o:
+                    var d = o
+                        .ToDictionary(j => j.Key, j => ToObject(j.Value));
+                    return d;
+                case JArray a:
+                    var l = a.Select(ToObject).ToList();
+                    return l;
+                case JValue v:
+                    var t = v.Value;
+                    return t;
+                default:
+                    // Any other token type throws, so no model shape can silently reach Firestore
+                    // unconverted.
+                    throw new Exception($"Unsupported type: {requestObject.GetType()}");
+
+            }
+        }
+    }
+}
