@@ -1,0 +1,4 @@
+using Xunit;
+
+// Xamarin.Forms keeps global state, so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
