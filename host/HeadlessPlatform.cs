@@ -69,6 +69,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     readonly Queue<Dialog> _dialogs = new();
     readonly SynchronizationContext? _previous = SynchronizationContext.Current;
     readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _realized = new();
+    readonly ConditionalWeakTable<ScrollView, ScrollView> _scrollers = new();
     Page? _shown;
 
     public MainLoop Loop { get; } = new();
@@ -107,6 +108,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     {
         var app = create();     // Application() sets Application.Current
         App = app;
+        app.DescendantAdded += (_, a) => HookScroll(a.Element);
         app.SendStart();        // what the Android activity / iOS AppDelegate does after LoadApplication
         Sync();
         return app;
@@ -125,6 +127,11 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         ((IPageController)page).SendAppearing();
         _shown = page;
         (App.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.MainPage).Layout(new Rectangle(0, 0, 360, 640));
+    }
+
+    void HookScroll(Element e) // a ScrollView renderer scrolls at once and reports it
+    {
+        if (e is ScrollView sv && _scrollers.TryAdd(sv, sv)) sv.ScrollToRequested += (_, _) => sv.SendScrollFinished();
     }
 
     public Page CurrentPage
@@ -161,6 +168,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     {
         if (e is VisualElement { IsVisible: false }) yield break;
         if (e is VisualElement ve) ve.IsPlatformEnabled = true;   // a renderer would exist for anything on screen
+        HookScroll(e);
         yield return (e, depth);
         IEnumerable<Element> kids = e switch
         {
@@ -279,7 +287,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     public Color GetNamedColor(string name) => Color.Default;
     public OSAppTheme RequestedTheme => OSAppTheme.Light;
     public Task<Stream> GetStreamAsync(Uri uri, CancellationToken token) => new HttpClient().GetStreamAsync(uri, token);
-    public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException("no isolated storage");
+    public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStorage(); // UriImageSource's cache
     public void OpenUriAction(Uri uri) => UriOpened?.Invoke(uri);
     public void StartTimer(TimeSpan interval, Func<bool> callback)
     {
@@ -292,6 +300,17 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
 
     sealed class Info : DeviceInfo // a 360x640 dp phone at 3x
     { public override Size PixelScreenSize => new(1080, 1920); public override Size ScaledScreenSize => new(360, 640); public override double ScalingFactor => 3; }
+    sealed class FolderStorage : IIsolatedStorageFile // a folder under the temp folder
+    {
+        static readonly string Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ObraLor.Host.storage")).FullName;
+        static string At(string path) => Path.Combine(Root, path);
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(At(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(At(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(At(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(At(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(File.Open(At(path), mode, access));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(File.Open(At(path), mode, access, share));
+    }
     sealed class SystemResources : ISystemResourcesProvider { public IResourceDictionary GetSystemResources() => new ResourceDictionary(); }
     sealed class MemoryProperties : IDeserializer // Application.Properties, kept for the life of the process
     {

@@ -14,6 +14,7 @@ using Xamarin.Forms.Xaml;
 
 namespace RenraLin.Controls
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RichDialog : ContentView
     {
         /// <summary>

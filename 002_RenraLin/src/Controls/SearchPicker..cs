@@ -10,6 +10,7 @@ using Xamarin.Forms.Xaml;
 
 namespace RenraLin.Controls
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchPicker : ContentView
     {
         public enum Position

@@ -36,7 +36,7 @@ namespace RenraLin.Backend.Firebase.Firestore
             {
                 case JObject o:
                     var d = o
-                        .ToDictionary(j => j.Key, j => ToObject(j.Value));
+                        .Properties().ToDictionary(j => j.Name, j => ToObject(j.Value));
                     return d;
                 case JArray a:
                     var l = a.Select(ToObject).ToList();
