@@ -182,7 +182,7 @@ namespace ObraLor
 
         private async Task ExecuteOpenIAM(NotificationIAMContext context)
         {
-            if (IsAppInFocus && context.Type == IAMType.Map)
+            if (IsAppInFocus && context.Type == NotificationIAMContextType.OpenMap)
             {
                 // The "as" cast yields null when the IAM content is not an OpenMapDto, and that
                 // null is what reaches OpenMap.
@@ -313,6 +313,53 @@ namespace ObraLor
 
                 _loggingService?.LogNotificationOpenedEvent(notificationContext.Id);
             }
+        }
+
+        /// <summary>
+        /// Opens the map with the given values. A null dto, or any null value in it, falls back
+        /// to the map's defaults: the initial map position, the waste type with id "10" (or the
+        /// first) and the default custom data.
+        /// </summary>
+        private async Task OpenMap(OpenMapDto openMapDto)
+        {
+            var synoRioConfigRepository = DIService.Instance.Get<ISynoRioConfigRepository>();
+            List<WasteType> wasteTypes = await synoRioConfigRepository.GetWasteTypesAsync();
+            if (wasteTypes == null || !wasteTypes.Any())
+            {
+                await Helpers.Utils.DisplayAlert(((MainPage as NavigationPage).CurrentPage), "WasteTypesNotLoaded");
+                return;
+            }
+
+            WasteType wasteType = string.IsNullOrEmpty(openMapDto?.InitialWasteTypeId)
+                ? wasteTypes.FirstOrDefault(w => w.Id == "10") ?? wasteTypes.First()
+                : wasteTypes.FirstOrDefault(w => w.Id == openMapDto.InitialWasteTypeId);
+
+            if (wasteType == null)
+            {
+                await Helpers.Utils.DisplayAlert(((MainPage as NavigationPage).CurrentPage), "WasteTypeNotExists");
+                return;
+            }
+
+            CustomDataConfig customDataConfig = null;
+            if (!string.IsNullOrEmpty(openMapDto?.CustomDataId))
+            {
+                (await synoRioConfigRepository.GetCustomDataConfigsAsync())?.TryGetValue(openMapDto.CustomDataId, out customDataConfig);
+            }
+
+            SynoRioNavigationContext navigationContext = new SynoRioNavigationContext()
+            {
+                Location = new DTOs.Location()
+                {
+                    Latitude = openMapDto?.InitialLatitude ?? LocalSettings.MAP_INITIAL_POSITION.Latitude,
+                    Longitude = openMapDto?.InitialLongitude ?? LocalSettings.MAP_INITIAL_POSITION.Longitude
+                },
+                DistanceFromCenter = openMapDto?.DistanceFromCenter,
+                WasteType = wasteType,
+                InitialFilter = openMapDto?.InitialFilter,
+                CustomDataConfig = customDataConfig
+            };
+
+            await DIService.Instance.Get<INavigationService>().NavigateToAsync<MapViewModel>(navigationContext);
         }
 
         /// <summary>

@@ -202,14 +202,9 @@ namespace ObraLor {
 			banner.SetValue (RenraLin.Banner.Control.Banner.RSSTitleMaxLinesProperty, 1);
 			resources.Add ("SynoRioBanner", banner);
 
-			// The loader keeps a reference to the application as its root.
-			var synoRioTemplateLoader = new SynoRioTemplateLoader { root = this };
-			// ControlTemplate takes the loader method as a factory and calls it each time the
+			// ControlTemplate takes the builder method as a factory and calls it each time the
 			// template is applied, not at construction.
-			var synoRioTemplate = new ControlTemplate (synoRioTemplateLoader.LoadDataTemplate);
-			// parentValues holds the template itself, so it can only be set after the template
-			// exists. It must still be set before any page applies the template.
-			synoRioTemplateLoader.parentValues = new object[] { synoRioTemplate, resources, this };
+			var synoRioTemplate = new ControlTemplate (CreateBannerPageTemplate);
 			resources.Add ("SynoRioTemplate", synoRioTemplate);
 
 			Resources = resources;

@@ -1,5 +1,9 @@
+using ObraLor.Models;
 using RenraLin.DTOs;
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms.GoogleMaps;
 
 namespace ObraLor.Helpers
@@ -35,6 +39,30 @@ namespace ObraLor.Helpers
             map.MoveToRegion(mapSpan, animate);
 
             return mapSpan;
+        }
+
+        /// <summary>
+        /// Opens a web map in the browser. The waste type id ("wasteTypeId") and the given values
+        /// are added to the URL as query parameters. A failure goes to onException instead of
+        /// being thrown.
+        /// </summary>
+        public static async Task OpenMap(string mapUrl, WasteType wasteType, Dictionary<string, string> parameters, Action<Exception> onException)
+        {
+            try
+            {
+                var values = new Dictionary<string, string>(parameters ?? new Dictionary<string, string>());
+                if (wasteType != null)
+                    values["wasteTypeId"] = wasteType.Id;
+
+                var query = string.Join("&", values.Select(v => Uri.EscapeDataString(v.Key) + "=" + Uri.EscapeDataString(v.Value ?? "")));
+                var url = query.Length == 0 ? mapUrl : mapUrl + (mapUrl.Contains("?") ? "&" : "?") + query;
+
+                await Xamarin.Essentials.Launcher.OpenAsync(new Uri(url));
+            }
+            catch (Exception exception)
+            {
+                onException?.Invoke(exception);
+            }
         }
 
         public static Pin SelectPin(this Map map, Position position)

@@ -176,5 +176,11 @@ namespace ObraLor.Models
 
         [JsonProperty(PropertyName = "geolocationpoints")]
         public List<GeoLocatedPoint> GeoLocationPoints { get; set; }
+
+        /// <summary>
+        /// Ids of the virtual card's custom data passed on to a provider's map.
+        /// </summary>
+        [JsonProperty(PropertyName = "custompropertieskeys")]
+        public List<string> CustomPropertiesKeys { get; set; }
     }
 }

@@ -72,7 +72,7 @@ namespace ObraLor.Models
             {
                 // The two flags are filled by reference during localization, which makes the
                 // getters below valid only after Description has been set.
-                this._description = RenraLin.Helpers.LocalizationHelper.GetLocalizedText(value, ref this._descriptionIsLocalizedText, ref this._descriptionHasLocalizedText);
+                this._description = RenraLin.Helpers.LocalizationHelper.GetLocalizedText(value, out this._descriptionIsLocalizedText, out this._descriptionHasLocalizedText);
             }
         }
 

@@ -26,6 +26,18 @@ namespace ObraLor.Models
 
         [JsonProperty(PropertyName = "isdisable")]
         public bool? IsDisable { get; set; }
+
+        [JsonProperty(PropertyName = "customdata")]
+        public List<VirtualCardCustomData> CustomData { get; set; }
+    }
+
+    public class VirtualCardCustomData
+    {
+        [JsonProperty(PropertyName = "id")]
+        public string Id { get; set; }
+
+        [JsonProperty(PropertyName = "value")]
+        public string Value { get; set; }
     }
 
     public class Points
@@ -35,6 +47,15 @@ namespace ObraLor.Models
 
         [JsonProperty(PropertyName = "count")]
         public int Count { get; set; }
+
+        [JsonProperty(PropertyName = "type")]
+        public string Type { get; set; }
+
+        [JsonProperty(PropertyName = "expiration")]
+        public string Expiration { get; set; }
+
+        [JsonProperty(PropertyName = "expirationcount")]
+        public int ExpirationCount { get; set; }
     }
 
     public class User

@@ -117,6 +117,15 @@ namespace ObraLor.Models
         [JsonProperty(PropertyName = "mapdistancefromcenter")]
         public double? MapDistanceFromCenter { get; set; }
 
+        [JsonProperty(PropertyName = "mapurl")]
+        public string MapUrl { get; set; }
+
+        /// <summary>
+        /// When true, the card's points and data are passed to the map page.
+        /// </summary>
+        [JsonProperty(PropertyName = "mapvirtualcarddataenabled")]
+        public bool? MapVirtualCardDataEnabled { get; set; }
+
         [JsonProperty(PropertyName = "pointsassignmentgroups")]
         public List<PointsAssignmentGroup> PointsAssignmentGroups { get; set; }
 

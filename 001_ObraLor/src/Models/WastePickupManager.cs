@@ -97,7 +97,7 @@ namespace ObraLor.Models
             {
                 // The flags are filled by reference during localization. They are valid only once
                 // Description has been set.
-                this._description = RenraLin.Helpers.LocalizationHelper.GetLocalizedText(value, ref this._descriptionIsLocalizedText, ref this._descriptionHasLocalizedText);
+                this._description = RenraLin.Helpers.LocalizationHelper.GetLocalizedText(value, out this._descriptionIsLocalizedText, out this._descriptionHasLocalizedText);
             }
         }
 

@@ -116,7 +116,7 @@ namespace ObraLor.Services
         /// Command that gets triggered when a banner item is displayed in the Carousel
         /// </summary>
         public ICommand BannerItemDisplayedCommand =>
-            _bannerItemDisplayedCommand ?? (_bannerItemDisplayedCommand = new Command<BannerItem>(ExecuteBannerItemDisplayedCommand));
+            _bannerItemDisplayedCommand ?? (_bannerItemDisplayedCommand = new MvvmHelpers.Commands.Command<BannerItem>(ExecuteBannerItemDisplayedCommand));
 
         void ExecuteBannerItemDisplayedCommand(BannerItem item)
         {            

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using ObraLor.Abstractions.Services;
-using ObraLor.DataContext;
 using ObraLor.DTOs;
 using ObraLor.Models;
 using RenraLin.Logging;
@@ -47,6 +46,7 @@ namespace ObraLor.Services
         const string REDEEMPOINTSSUCCEEDED_EVENT = "RedeemPointsSucceeded";
         const string POINTSRANKINGVISITURL_EVENT = "PointsRankingVisitUrl";
         const string POINTSHISTORYVISITURL_EVENT = "PointsHistoryVisitUrl";
+        const string SEEMAP_EVENT = "SeeMap";
         const string POINTSPROVIDERADDED_EVENT = "PointsProviderAdded";
         const string POINTSPROVIDERREMOVED_EVENT = "PointsProviderRemoved";
         const string VIRTUALCARDCREATED_EVENT = "VirtualCardCreated";
@@ -318,6 +318,11 @@ namespace ObraLor.Services
         public void LogPointsHistoryVisitUrlEvent(string cardId, string providerId)
         {
             LogEvent(POINTSHISTORYVISITURL_EVENT, new Dictionary<string, string> { { CARDID_EVENTPARAM, cardId }, { PROVIDERID_EVENTPARAM, providerId } });
+        }
+
+        public void LogSeeMapEvent(string cardId, string providerId)
+        {
+            LogEvent(SEEMAP_EVENT, new Dictionary<string, string> { { CARDID_EVENTPARAM, cardId }, { PROVIDERID_EVENTPARAM, providerId } });
         }
 
         public void LogPointsProviderAddedEvent(VirtualCardAddRemovePointsProviderItem item)

@@ -174,7 +174,7 @@ namespace ObraLor.ViewModels
 					return false;
 				}
 
-				var assignerSession = await SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(secureStorageKeys: "VirtualCardPointsAssignerSession");
+				var assignerSession = await SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(keys: "VirtualCardPointsAssignerSession");
 				if (!verificationSystemLogin)
 				{
 					if (assignerSession?.VirtualCardPointsAssigner == null)
@@ -328,17 +328,17 @@ namespace ObraLor.ViewModels
 
 			var result = await ServiceInvokationHelper.ServiceInvoke<VirtualCardPointsAssignmentItem, VirtualCardPointsAssignmentResult>
 			(
-				url: url,
-				getOperation: "pointsassignment",
-				item: virtualCardPointsAssignmentItem,
-				languageParam: Utils.GetLanguageParam(),
-				userName: userName,
+				endpoint: url,
+				endpointResource: "pointsassignment",
+				body: virtualCardPointsAssignmentItem,
+				parameters: Utils.GetLanguageParam(),
+				username: userName,
 				password: pointsAssignerSession.Password,
-				onServiceNotAvailable: () =>
+				serviceNotAvailableAction: () =>
 				{
 					Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.ServiceNotAvailable));
 				},
-				onServiceFailure: (error) =>
+				serviceFailedCustomErrorAction: (error) =>
 				{
 					var message = new DisplayAlertMessage
 					{
@@ -349,7 +349,7 @@ namespace ObraLor.ViewModels
 
 					SendDisplayAlertMessage(message);
 				},
-				onServiceFailed: () =>
+				serviceFailed: () =>
 				{
 					Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.ServiceFailed));
 				}
@@ -382,19 +382,19 @@ namespace ObraLor.ViewModels
 
 			var result = await ServiceInvokationHelper.ServiceInvoke<VerificationSystemItem, VirtualCardPointsAssignmentResult>
 			(
-				url: verificationSystemConfig.Endpoint,
-				getOperation: null,
-				item: verificationSystemItem,
-				languageParam: Utils.GetLanguageParam(),
-				userName: userName,
+				endpoint: verificationSystemConfig.Endpoint,
+				endpointResource: null,
+				body: verificationSystemItem,
+				parameters: Utils.GetLanguageParam(),
+				username: userName,
 				password: password,
-				idToken: idToken,
-				headerIdType: "GoogleIdToken",
-				onServiceNotAvailable: () =>
+				accessToken: idToken,
+				tokenType: "GoogleIdToken",
+				serviceNotAvailableAction: () =>
 				{
 					Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.ServiceNotAvailable));
 				},
-				onServiceFailure: (error) =>
+				serviceFailedCustomErrorAction: (error) =>
 				{
 					var message = new DisplayAlertMessage
 					{
@@ -405,7 +405,7 @@ namespace ObraLor.ViewModels
 
 					SendDisplayAlertMessage(message);
 				},
-				onServiceFailed: () =>
+				serviceFailed: () =>
 				{
 					Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.ServiceFailed));
 				}
@@ -440,7 +440,7 @@ namespace ObraLor.ViewModels
 				}
 				else
 				{
-					var assignerSession = await SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(secureStorageKeys: "VirtualCardPointsAssignerSession");
+					var assignerSession = await SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(keys: "VirtualCardPointsAssignerSession");
 
 					if (assignerSession?.VirtualCardPointsAssigner == null)
 					{
@@ -507,7 +507,7 @@ namespace ObraLor.ViewModels
 		{
 			VirtualCardPointsProvider virtualCardPointsProvider = null;
 
-			virtualCardPointsProvider = await _synoRioConfigRepository.GetVirtualCardPointsProviderConfigAsync(providerId, servicesDisabled: true);
+			virtualCardPointsProvider = await _synoRioConfigRepository.GetVirtualCardPointsProviderConfigAsync(providerId, forceRefresh: true);
 			if (virtualCardPointsProvider == null)
 			{
 				Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.AssignPointsConfigurationNotLoaded));
@@ -555,7 +555,7 @@ namespace ObraLor.ViewModels
 					_cacheService.Clear(cacheKey, wasteTypesCacheKey, wastePickupManagersCacheKey, co2CalculatedCacheKey, wasteTypeRecognitionCacheKey);
 				}
 
-				SecureStorageHelper.Remove(secureStorageKeys: "VirtualCardPointsAssignerSession");
+				SecureStorageHelper.Remove(keys: "VirtualCardPointsAssignerSession");
 
 				SetViewsVisible(assignPointsLoginViewVisible: true);
 
@@ -669,19 +669,19 @@ namespace ObraLor.ViewModels
 				var url = virtualCardConfig?.PointsAssignmentEndpoint;
 				var result = await ServiceInvokationHelper.ServiceInvoke<VirtualCardPointsAssignerLoginItem, VirtualCardPointsAssignerLoginResult>
 				(
-					url: url,
-					getOperation: "pointsassignerlogin",
-					item: virtualCardPointsAssignerLoginItem,
-					languageParam: Utils.GetLanguageParam(),
-					userName: null,
+					endpoint: url,
+					endpointResource: "pointsassignerlogin",
+					body: virtualCardPointsAssignerLoginItem,
+					parameters: Utils.GetLanguageParam(),
+					username: null,
 					password: null,
-					idToken: null,
-					headerIdType: null,
-					onServiceNotAvailable: () =>
+					accessToken: null,
+					tokenType: null,
+					serviceNotAvailableAction: () =>
 					{
 						Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.ServiceNotAvailable));
 					},
-					onServiceFailure: (error) =>
+					serviceFailedCustomErrorAction: (error) =>
 					{
 						var message = new DisplayAlertMessage
 						{
@@ -692,7 +692,7 @@ namespace ObraLor.ViewModels
 
 						SendDisplayAlertMessage(message);
 					},
-					onServiceFailed: () =>
+					serviceFailed: () =>
 					{
 						Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.ServiceFailed));
 					}
@@ -705,7 +705,7 @@ namespace ObraLor.ViewModels
 						VirtualCardPointsAssigner = result.VirtualCardPointsAssigner,
 						Password = Password
 					},
-					secureStorageKeys: "VirtualCardPointsAssignerSession");
+					keys: "VirtualCardPointsAssignerSession");
 
 					await LoadPointsAssigner(checkServicesDisabled: false);
 				}
@@ -762,7 +762,7 @@ namespace ObraLor.ViewModels
 					}
 				}
 
-				var assignerSession = await SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(secureStorageKeys: "VirtualCardPointsAssignerSession");
+				var assignerSession = await SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(keys: "VirtualCardPointsAssignerSession");
 				if (assignerSession?.VirtualCardPointsAssigner != null)
 				{
 					SetViewsVisible(assignPointsViewVisible: true);

@@ -515,9 +515,9 @@ namespace ObraLor.ViewModels
                 }
 
                 var position = await GeoLocatorHelper.GetPositionAsync(
-                    GPSConnectionRequired: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionRequired)); },
-                    GPSConnectionFailed: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionFailed)); },
-                    LocationPermissionRequested: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.LocationPermissionRequested)); }
+                    gpsRequiredAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionRequired)); },
+                    gpsFailedAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionFailed)); },
+                    gpsPermissionsRequiredAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.LocationPermissionRequested)); }
                 );
 
                 if (position != null)
@@ -622,9 +622,9 @@ namespace ObraLor.ViewModels
                 }
 
                 var position = await GeoLocatorHelper.GetPositionAsync(
-                                      GPSConnectionRequired: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionRequired)); },
-                                      GPSConnectionFailed: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionFailed)); },
-                                      LocationPermissionRequested: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.LocationPermissionRequested)); }
+                                      gpsRequiredAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionRequired)); },
+                                      gpsFailedAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionFailed)); },
+                                      gpsPermissionsRequiredAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.LocationPermissionRequested)); }
                                         );
                 SynoRioLocation synoRioLocation = null;
 
@@ -686,20 +686,20 @@ namespace ObraLor.ViewModels
                 else
                 {
                     var position = await GeoLocatorHelper.GetPositionAsync(
-                                    GPSConnectionRequired: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionRequired)); },
-                                    GPSConnectionFailed: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionFailed)); },
-                                    LocationPermissionRequested: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.LocationPermissionRequested)); }
+                                    gpsRequiredAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionRequired)); },
+                                    gpsFailedAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.GPSConnectionFailed)); },
+                                    gpsPermissionsRequiredAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.LocationPermissionRequested)); }
                         );
 
                     if (position != null)
                     {
                         var wasteTypeRecognitionResult = await _wasteTypeRecognitionService.RecognizeWasteType(
-                                WasteTypeRecognitionServiceNotAvailable: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.WasteTypeRecognitionServiceNotAvailable)); },
-                                WasteTypeRecognitionServiceFailed: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.WasteTypeRecognitionServiceFailed)); },
-                                CameraRequired: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.CameraRequired)); },
-                                CameraFailed: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.CameraFailed)); },
-                                CameraPermissionRequested: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.CameraPermissionRequested)); },
-                                WasteTypeNotExists: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.WasteTypeNotExists)); }
+                                recognitionServiceNotAvailableAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.WasteTypeRecognitionServiceNotAvailable)); },
+                                recognitionServiceFailed: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.WasteTypeRecognitionServiceFailed)); },
+                                cameraRequiredAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.CameraRequired)); },
+                                cameraFailedAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.CameraFailed)); },
+                                cameraPermissionsRequiredAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.CameraPermissionRequested)); },
+                                wasteTypeNotExistsAction: () => { Utils.SendDisplayAlertMessageToView(this, nameof(LocalSettings.WasteTypeNotExists)); }
                         );
                         // Each recognition failure is reported through its own callback.
                         // Navigation happens only when a waste type came back.

@@ -216,7 +216,7 @@ namespace ObraLor.ViewModels
 
         public ICommand NewItemCommand => _newItemCommand ?? (_newItemCommand = new AsyncCommand(ExecuteNewItemCommand, onException: (ex) => _loggingService?.LogException(ex)));
 
-        public ICommand RefreshCommand => _refreshCommand ?? (_refreshCommand = new Command(ExecuteRefreshCommand));
+        public ICommand RefreshCommand => _refreshCommand ?? (_refreshCommand = new MvvmHelpers.Commands.Command(ExecuteRefreshCommand));
 
         #endregion
 

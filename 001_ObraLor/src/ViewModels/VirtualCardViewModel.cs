@@ -1232,8 +1232,8 @@ namespace ObraLor.ViewModels
                                 virtualCardPointsProvider.PointsRedeemRequestUrl,
                                 virtualCardSession.VirtualCard.User.Email,
                                 virtualCardSession.Password, virtualCardRedeemPointsItem,
-                                onErrorAuth: () => { Utils.SendDisplayAlertMessageToView(this, "ServiceNotAvailable"); },
-                                onError: error =>
+                                serviceNotAvailableAction: () => { Utils.SendDisplayAlertMessageToView(this, "ServiceNotAvailable"); },
+                                serviceFailedCustomErrorAction: error =>
                                 {
                                     var displayAlert = new DisplayAlertMessage
                                     {
@@ -1243,7 +1243,7 @@ namespace ObraLor.ViewModels
                                     };
                                     SendDisplayAlertMessage(displayAlert);
                                 },
-                                onException: () => { Utils.SendDisplayAlertMessageToView(this, "ServiceFailed"); });
+                                serviceFailed: () => { Utils.SendDisplayAlertMessageToView(this, "ServiceFailed"); });
                             if (virtualCardServiceResult?.Success == true)
                             {
                                 // The backend decides whether the balance changed, and the card is
@@ -1396,7 +1396,7 @@ namespace ObraLor.ViewModels
                         return;
                     }
 
-                    if (virtualCardPointsProvider.IsSeeMapEnable != true ||
+                    if (virtualCardPointsProvider.IsMapEnable != true ||
                         string.IsNullOrWhiteSpace(virtualCardPointsProvider.MapUrl))
                     {
 #pragma warning disable 4014
@@ -1406,12 +1406,12 @@ namespace ObraLor.ViewModels
                         return;
                     }
 
-                    var wasteTypes = await _synoRioConfigRepository.GetWasteTypesConfigAsync();
+                    var wasteTypes = await _synoRioConfigRepository.GetWasteTypesAsync();
                     // wasteType is null when no configured waste type matches
                     // MapInitialWasteTypeId, and it is passed on as null.
                     var wasteType = wasteTypes.FirstOrDefault(w =>
                         w.Id == virtualCardPointsProvider.MapInitialWasteTypeId);
-                    var customData = await _synoRioConfigRepository.GetCustomDataConfigAsync();
+                    var customData = await _synoRioConfigRepository.GetCustomDataConfig();
                     // Indexing throws when the stored card has no entry for this provider.
                     // ExecuteOnVirtualCard catches that and shows "ServiceFailed".
                     var points = virtualCardSession.VirtualCard.PointsByProvider[virtualCardPointsProviderViewModel.Model.Id];

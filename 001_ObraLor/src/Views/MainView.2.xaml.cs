@@ -1,5 +1,4 @@
 using ObraLor.Controls;
-using ObraLor.Extensions;
 using ObraLor.Resources.Localization;
 using ObraLor.ViewModels;
 using ObraLor.Views.Base;
@@ -15,9 +14,18 @@ using Xamarin.Forms.Xaml;
 
 namespace ObraLor.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class MainView : SynoRioBaseView<MainViewModel>
 	{
+		private CustomAutocomplete autocomplete;
+		private ScrollView favsScroll;
+		private StackLayout favs;
+		private Button nextButton;
+		private ImageButton calculatorButton;
+		private ImageButton virtualCardButton;
+		private RichDialog infoDialog;
+		private RichDialog favDialog;
+		private RichDialog loadingDialog;
+
 		private void InitializeComponent()
 		{
 			var negate = (IValueConverter)FindResource("Negate");
@@ -240,6 +248,8 @@ namespace ObraLor.Views
 
 			Content = rootLayout;
 		}
+
+		private object CreateFavItemView() => new bg { root = this }.LoadDataTemplate();
 
 		private object FindResource(string key)
 		{

@@ -23,7 +23,6 @@ using ObraLor.Resources;
 
 namespace ObraLor.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MainView: SynoRioBaseView<MainViewModel>
     {
         async Task OnQRCode()

@@ -7,6 +7,8 @@ namespace ObraLor.Views {
 
         private sealed partial class bg {
 
+            internal MainView root;
+
             internal object LoadDataTemplate()
             {
                 Grid grid = new Grid

@@ -7,7 +7,6 @@ using ObraLor.Abstractions.Services;
 using ObraLor.Controls;
 using ObraLor.Helpers;
 using ObraLor.Models;
-using ObraLor.Properties;
 using ObraLor.Resources;
 using ObraLor.Services;
 using ObraLor.ViewModels;
@@ -24,7 +23,7 @@ namespace ObraLor.Views
 	{
 		readonly IDebugService _debugService;
 
-		public MainView(ILoggingService loggingService = default, IDebugService debugService = default) : base(
+		public MainView(ObraLor.Abstractions.Services.ILoggingService loggingService = default, IDebugService debugService = default) : base(
 			loggingService)
 		{
 			InitializeComponent();
@@ -57,11 +56,6 @@ namespace ObraLor.Views
 			return location.CitySplitted.Any(w =>
 				CultureInfo.InvariantCulture.CompareInfo.IndexOf(w, search,
 					CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) == 0);
-		}
-
-		public override async Task<bool> ProcessMessageFromViewModel(ViewModelToViewMessage message)
-		{
-			return false;
 		}
 
 		void SfAutoComplete_Completed(object sender, EventArgs e)

@@ -1,6 +1,5 @@
 using ObraLor.DTOs;
 using ObraLor.Helpers;
-using ObraLor.Resx;
 using ObraLor.ViewModels;
 using RenraLin.Helpers;
 using RenraLin.Translations;
@@ -42,6 +41,28 @@ namespace ObraLor.Views
         private void FilterOptions_ChipClicked(object sender, EventArgs e)
         {
             TaskHelper.SafeFireAndForget(FilterOptions_ChipClickedHandler(sender));
+        }
+
+        /// <summary>
+        /// A click that changed the selection was already handled by the selection handler. A
+        /// click on the chip of the applied filter unselects it and reloads without a filter.
+        /// </summary>
+        private async Task FilterOptions_ChipClickedHandler(object sender)
+        {
+            if (_disableChipClicked)
+            {
+                _disableChipClicked = false;
+                return;
+            }
+
+            if (ViewModel.FilterApplied != null)
+            {
+                ViewModel.FilterApplied = null;
+                if (synoRioMap.VisibleRegion != null)
+                {
+                    await ViewModel.ApplyFilter(MapHelper.CalculateBoundingCoordinates(synoRioMap.VisibleRegion, 0d, 0d));
+                }
+            }
         }
 
         private void synoRioMap_MapClicked(object sender, MapClickedEventArgs e)

@@ -32,30 +32,30 @@ namespace ObraLor.Views
 
             var parameter = new RichDialogParameter
             {
-                Title = Resources.Localization.AppResources.ShowSynoRioDetailsTitle,
+                Title = ObraLor.Resources.Localization.AppResources.ShowSynoRioDetailsTitle,
                 BodyTitle = synoRio.Label,
                 Body = details,
                 ImageSourceUrl = synoRio.Image,
                 ImageLink = !string.IsNullOrEmpty(synoRio.ImageLink) ? new Uri(synoRio.ImageLink) : null,
                 ImageViewerEnabled = synoRio.ImageViewerEnabled,
-                LinkText = Resources.Localization.AppResources.ShowSynoRioDetailsLinkText,
+                LinkText = ObraLor.Resources.Localization.AppResources.ShowSynoRioDetailsLinkText,
                 LinkActionAsync = () => IncidentAlertHandler(synoRio.ToIncidentAlertItem(), "synoriowrongdata"),
                 ImageActionButtons = new List<ImageActionButton>
                 {
-                    new ImageActionButton{ Image = Resources.SynoRioResources.CallIcon, IsDisable = string.IsNullOrWhiteSpace(synoRio.PhoneNumber), Action = () => {
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.CallIcon, IsDisable = string.IsNullOrWhiteSpace(synoRio.PhoneNumber), Action = () => {
                             // The event is logged after the dialer call returns. If
                             // PhoneDialer.Open throws, for example on a device without telephony,
                             // no call event is recorded.
                             PhoneDialer.Open(synoRio.PhoneNumber);
                             _loggingService.LogCallEvent(synoRio.SynoRioItem);
                         }} ,
-                    new ImageActionButton{ Image = Resources.SynoRioResources.EmailIcon, IsDisable = string.IsNullOrWhiteSpace(synoRio.Email), ActionAsync = async () => {
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.EmailIcon, IsDisable = string.IsNullOrWhiteSpace(synoRio.Email), ActionAsync = async () => {
                             // Only the recipient is filled in; subject and body are left null for
                             // the user to write.
                             await Email.ComposeAsync(null, null, synoRio.Email);
                             _loggingService.LogEmailEvent(synoRio.SynoRioItem);
                         } },
-                    new ImageActionButton{ Image = Resources.SynoRioResources.BrowserIcon, IsDisable = string.IsNullOrWhiteSpace(synoRio.Url), ActionAsync = async () => {
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.BrowserIcon, IsDisable = string.IsNullOrWhiteSpace(synoRio.Url), ActionAsync = async () => {
                             // The button is disabled for null or whitespace URLs, so this check
                             // only guards against a null Url. A non-empty value that is not an
                             // absolute URI still makes new Uri throw inside the action.
@@ -66,7 +66,7 @@ namespace ObraLor.Views
                             }
 
                         } },
-                    new ImageActionButton{ Image = Resources.SynoRioResources.NavigateIcon, IsDisable = synoRio.NavigateDisabled, ActionAsync = async () => {
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.NavigateIcon, IsDisable = synoRio.NavigateDisabled, ActionAsync = async () => {
                             var options = new MapLaunchOptions { NavigationMode = NavigationMode.Default, Name = synoRio.Label };
 
                             // The navigation event is logged only after the maps launch completes
@@ -74,10 +74,10 @@ namespace ObraLor.Views
                             await Xamarin.Essentials.Map.OpenAsync(synoRio.Latitude, synoRio.Longitude, options);
                             _loggingService.LogNavigationEvent(synoRio.SynoRioItem);
                         } },
-                    new ImageActionButton{ Image = Resources.SynoRioResources.CalculatorIcon, IsDisable = synoRio.CO2Disabled || !hasCO2Calculator, ActionAsync = async () => await ViewModel.ShowCO2CalculatorPage(synoRio.Label, synoRio.SocialMediaAccount) },
-                    new ImageActionButton{ Image = Resources.SynoRioResources.AlertIcon, IsDisable =string.IsNullOrEmpty(synoRio.SynoRioItem.IncidentAlertId), ActionAsync = () => IncidentAlertHandler(synoRio.ToIncidentAlertItem(), synoRio.SynoRioItem.IncidentAlertId)},
-                    new ImageActionButton{ Image = Resources.SynoRioResources.QRCodeIcon, IsDisable =string.IsNullOrEmpty(synoRio.SynoRioItem.VerificationSystemId), ActionAsync = () => VerificationSystemHandler(new DTOs.VerificationSystemItem() { VerificationSystemId = synoRio.SynoRioItem.VerificationSystemId, SynoRioId = synoRio.Id, SynoRioLabel = synoRio.Label, SynoRioAddress = synoRio.Address, SynoRioLat = synoRio.Latitude, SynoRioLong = synoRio.Longitude, IsSynoRio = true })},
-                    new ImageActionButton{ Image = Resources.SynoRioResources.ShareIcon, IsDisable = generalPreferences.ShareRecyclingSpotMessage?.Any() != true, ActionAsync = async() => await ShareSynoRio(synoRio, generalPreferences) } }
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.CalculatorIcon, IsDisable = synoRio.CO2Disabled || !hasCO2Calculator, ActionAsync = async () => await ViewModel.ShowCO2CalculatorPage(synoRio.Label, synoRio.SocialMediaAccount) },
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.AlertIcon, IsDisable =string.IsNullOrEmpty(synoRio.SynoRioItem.IncidentAlertId), ActionAsync = () => IncidentAlertHandler(synoRio.ToIncidentAlertItem(), synoRio.SynoRioItem.IncidentAlertId)},
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.QRCodeIcon, IsDisable =string.IsNullOrEmpty(synoRio.SynoRioItem.VerificationSystemId), ActionAsync = () => VerificationSystemHandler(new DTOs.VerificationSystemItem() { VerificationSystemId = synoRio.SynoRioItem.VerificationSystemId, SynoRioId = synoRio.Id, SynoRioLabel = synoRio.Label, SynoRioAddress = synoRio.Address, SynoRioLat = synoRio.Latitude, SynoRioLong = synoRio.Longitude, IsSynoRio = true })},
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.ShareIcon, IsDisable = generalPreferences.ShareRecyclingSpotMessage?.Any() != true, ActionAsync = async() => await ShareSynoRio(synoRio, generalPreferences) } }
             };
 
             return parameter;
@@ -111,24 +111,24 @@ namespace ObraLor.Views
         {
             var parameter = new RichDialogParameter
             {
-                Title = Resources.Localization.AppResources.ShowSynoRioDetailsTitle,
+                Title = ObraLor.Resources.Localization.AppResources.ShowSynoRioDetailsTitle,
                 BodyTitle = wastePickupManager.Description,
                 Body = null,
                 ImageSourceUrl = wastePickupManager.Image,
                 ImageLink = null,
-                LinkText = Resources.Localization.AppResources.ShowSynoRioDetailsLinkText,
+                LinkText = ObraLor.Resources.Localization.AppResources.ShowSynoRioDetailsLinkText,
                 LinkActionAsync = () => IncidentAlertHandler(wastePickupManager.ToIncidentAlertItem(), wastePickupManager.Model?.IncidentAlertId),
                 ImageActionButtons = new List<ImageActionButton>
                 {
-                    new ImageActionButton{ Image = Resources.SynoRioResources.CallIcon, IsDisable = string.IsNullOrWhiteSpace(wastePickupManager.PhoneNumber), Action = () => {
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.CallIcon, IsDisable = string.IsNullOrWhiteSpace(wastePickupManager.PhoneNumber), Action = () => {
                             PhoneDialer.Open(wastePickupManager.PhoneNumber);
                             _loggingService.LogWastePickupManagerCallEvent(wastePickupManager.Model);
                         }} ,
-                    new ImageActionButton{ Image = Resources.SynoRioResources.EmailIcon, IsDisable = string.IsNullOrWhiteSpace(wastePickupManager.Email), ActionAsync = async () => {
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.EmailIcon, IsDisable = string.IsNullOrWhiteSpace(wastePickupManager.Email), ActionAsync = async () => {
                             await Email.ComposeAsync(null, null, wastePickupManager.Email);
                             _loggingService.LogWastePickupManagerEmailEvent(wastePickupManager.Model);
                         } },
-                    new ImageActionButton{ Image = Resources.SynoRioResources.BrowserIcon, IsDisable = string.IsNullOrWhiteSpace(wastePickupManager.Url), ActionAsync = async () => {
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.BrowserIcon, IsDisable = string.IsNullOrWhiteSpace(wastePickupManager.Url), ActionAsync = async () => {
                             // The button is disabled for blank URLs, so only null is rechecked
                             // here. A malformed URL still throws from new Uri.
                             if(wastePickupManager.Url !=null)
@@ -138,10 +138,10 @@ namespace ObraLor.Views
                             }
 
                         } },
-                    new ImageActionButton{ Image = Resources.SynoRioResources.CalculatorIcon, IsDisable = !hasCO2Calculator, ActionAsync = async () => await ViewModel.ShowCO2CalculatorPage(wastePickupManager.Name, wastePickupManager.SocialMediaAccount) },
-                    new ImageActionButton{ Image = Resources.SynoRioResources.AlertIcon, IsDisable =string.IsNullOrEmpty(wastePickupManager.Model.IncidentAlertId), ActionAsync = () => IncidentAlertHandler(wastePickupManager.ToIncidentAlertItem(), wastePickupManager.Model.IncidentAlertId)},
-                    new ImageActionButton{ Image = Resources.SynoRioResources.QRCodeIcon, IsDisable =string.IsNullOrEmpty(wastePickupManager.Model.VerificationSystemId), ActionAsync = () => VerificationSystemHandler(new DTOs.VerificationSystemItem() { VerificationSystemId = wastePickupManager.Model.VerificationSystemId, WastePickupManagerId = wastePickupManager.Model.Id, IsWastePickupManager = true })},
-                    new ImageActionButton{ Image = Resources.SynoRioResources.ShareIcon, IsDisable = generalPreferences.ShareRecyclingSpotMessage?.Any() != true, ActionAsync = async() => await ShareWastePickupManager(wastePickupManager, generalPreferences) } }
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.CalculatorIcon, IsDisable = !hasCO2Calculator, ActionAsync = async () => await ViewModel.ShowCO2CalculatorPage(wastePickupManager.Name, wastePickupManager.SocialMediaAccount) },
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.AlertIcon, IsDisable =string.IsNullOrEmpty(wastePickupManager.Model.IncidentAlertId), ActionAsync = () => IncidentAlertHandler(wastePickupManager.ToIncidentAlertItem(), wastePickupManager.Model.IncidentAlertId)},
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.QRCodeIcon, IsDisable =string.IsNullOrEmpty(wastePickupManager.Model.VerificationSystemId), ActionAsync = () => VerificationSystemHandler(new DTOs.VerificationSystemItem() { VerificationSystemId = wastePickupManager.Model.VerificationSystemId, WastePickupManagerId = wastePickupManager.Model.Id, IsWastePickupManager = true })},
+                    new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.ShareIcon, IsDisable = generalPreferences.ShareRecyclingSpotMessage?.Any() != true, ActionAsync = async() => await ShareWastePickupManager(wastePickupManager, generalPreferences) } }
             };
 
             return parameter;
@@ -160,72 +160,6 @@ namespace ObraLor.Views
 
             await Share.RequestAsync(new ShareTextRequest { Text = message });
             _loggingService.LogShareWastePickupManager(wastePickupManager.Model);
-        }
-
-        /// <summary>
-        /// An async void event handler, so exceptions are caught and logged here, since nothing
-        /// else can observe them. The picker stays disabled while both handlers run to block
-        /// overlapping selection changes. If either handler throws, the re-enable line is skipped
-        /// and the picker remains disabled.
-        /// </summary>
-        private async void OnWasteTypesChanged(object sender, AutoCompleteSelectionChangedEventArgs e)
-        {
-            try
-            {
-                await Device.InvokeOnMainThreadAsync(() => wasteTypes.IsEnabled = false);
-
-                // The waste types are refreshed before the pickup types. Both run sequentially, so
-                // the second starts only after the first completes.
-                await HandleWasteTypes();
-                await HandleWastePickupTypes();
-
-                await Device.InvokeOnMainThreadAsync(() => wasteTypes.IsEnabled = true);
-
-            }
-            catch (Exception exception)
-            {
-                _loggingService.LogError(exception);
-            }
-        }
-
-        /// <summary>
-        /// An async void handler for pin taps. Only SynoRioViewModel and
-        /// WastePickupManagerViewModel binding contexts open a dialog; any other pin is ignored.
-        /// Exceptions here are not caught.
-        /// </summary>
-        private async void OnSynoRioTapped(object sender, PinClickedEventArgs e)
-        {
-            if (sender is Pin pin)
-            {
-                if (pin.BindingContext is SynoRioViewModel synoRio)
-                {
-                    var translationsConfig = await _translationsService.GetTranslationsConfig();
-                    // The CO2 calculator is offered only for glass, IoT and recycling waste types.
-                    // The same test is repeated for the pickup manager branch, so the two must be
-                    // changed together.
-                    var hasCO2Calculator = ViewModel.SelectedWasteType is GlassWasteType ||
-                        ViewModel.SelectedWasteType is IoTWasteType || ViewModel.SelectedWasteType is RecyclingWasteType;
-                    var generalPreferences = await _preferenceService.GetUserGeneralPreferences();
-
-                    var richDialog = await GetSynoRioDialogParameter(synoRio, translationsConfig, hasCO2Calculator, generalPreferences);
-
-                    // Assigning Parameter is what shows the dialog with the built content. Both
-                    // branches reuse the same synoRioDialog control.
-                    synoRioDialog.Parameter = richDialog;
-                }
-                else
-                if (pin.BindingContext is WastePickupManagerViewModel wastePickupManager)
-                {
-                    var translationsConfig = await _translationsService.GetTranslationsConfig();
-                    var hasCO2Calculator = ViewModel.SelectedWasteType is GlassWasteType ||
-                        ViewModel.SelectedWasteType is IoTWasteType || ViewModel.SelectedWasteType is RecyclingWasteType;
-                    var generalPreferences = await _preferenceService.GetUserGeneralPreferences();
-
-                    var richDialog = await GetWastePikcupManagerDialogParameter(wastePickupManager, translationsConfig, hasCO2Calculator, generalPreferences);
-
-                    synoRioDialog.Parameter = richDialog;
-                }
-            }
         }
     }
 }

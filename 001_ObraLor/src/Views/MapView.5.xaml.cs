@@ -10,6 +10,8 @@ namespace ObraLor.Views
     {
         private sealed partial class cv
         {
+            internal object[] parentValues;
+
             internal object LoadDataTemplate()
             {
                 var rootGrid = new Grid

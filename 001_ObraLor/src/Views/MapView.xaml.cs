@@ -38,6 +38,7 @@ namespace ObraLor.Views
 		public MapView(ObraLor.Abstractions.Services.ILoggingService loggingService = null) : base(loggingService)
 		{
 			InitializeComponent();
+			wastePickupManagersList.ItemTemplate = new DataTemplate(new cv { parentValues = new object[] { this } }.LoadDataTemplate);
 			synoRioMap.UiSettings.ZoomControlsEnabled = false;
 			synoRioMap.PropertyChanged += SynoRioMap_PropertyChanged;
 			TaskHelper.SafeFireAndForget(Init(), null);
@@ -132,7 +133,7 @@ namespace ObraLor.Views
 			}
 			else
 			{
-				mapSpan = MapHelper.MoveMapToRegion(synoRioMap, position);
+				mapSpan = MapHelper.MoveMapToRegion(synoRioMap, position, GlobalSettings.DISTANCE_FROM_CENTER);
 			}
 
 			return MapHelper.CalculateBoundingCoordinates(mapSpan);
@@ -227,33 +228,13 @@ namespace ObraLor.Views
 
 		private async Task ShowSynoRioDetails(SynoRioViewModel synoRio)
 		{
-			// hasCO2Calculator and translationsConfig are fetched but not passed to the dialog
-			// below.
 			bool hasCO2Calculator = await base.ViewModel.WasteTypeHasCO2Calculator();
 			TranslationsConfig translationsConfig = await base.ViewModel.GetTranslationsConfig();
 			GeneralPreferences generalPreferences = await ViewModel.GeneralPreferences();
 
 			// The dialog is started fire-and-forget, so this method returns before the user closes
 			// it.
-			TaskHelper.SafeFireAndForget(synoRioDialog.ShowDialog(this, async () =>
-			{
-				return new RichDialogParameter
-				{
-					Content = synoRio.SynoRioItem,
-					Localizator = new ModelLocalizator<SynoRio, string>(synoRio.SynoRioItem),
-					IsDynamic = generalPreferences?.DynamicFieldsPreference.SynoRioDetailsDialog
-				};
-			},
-			true, _loggingService, async () =>
-			{
-				_loggingService.LogSeeSynoRioDetailsForImageButtonEvent(synoRio.SynoRioItem);
-				await AppShellNavigation.GoToImageView(App.Locator.ImageViewModel, synoRio.Images, synoRio.TrashCount);
-			},
-			async () =>
-			{
-				await AppShellNavigation.GoToWasteRegistrationView(App.Locator.WasteTypesViewModel, synoRio.Latitude, synoRio.Longitude, synoRio.Source, synoRio.WasteTypeCode, synoRio.TrashCount, synoRio.SynoRioItem.Id, "SynoRioDetailsDialog", synoRio.SynoRioItem.AddressLabel);
-			},
-			false));
+			TaskHelper.SafeFireAndForget(synoRioDialog.ShowDialog(this, () => GetSynoRioDialogParameter(synoRio, translationsConfig, hasCO2Calculator, generalPreferences), true, _loggingService));
 		}
 
 		private async Task IncidentAlertHandler(IncidentAlertItem item, string incidentAlertId)
@@ -340,20 +321,7 @@ namespace ObraLor.Views
 			TranslationsConfig translationsConfig = await base.ViewModel.GetTranslationsConfig();
 			GeneralPreferences generalPreferences = await ViewModel.GeneralPreferences();
 
-			TaskHelper.SafeFireAndForget(synoRioDialog.ShowDialog(this, async () =>
-			{
-				return new RichDialogParameter
-				{
-					Content = wastePickupManager.Model,
-					Localizator = new ModelLocalizator<WastePickupManager, string>(wastePickupManager.Model),
-					IsDynamic = generalPreferences?.DynamicFieldsPreference.WastePickupManagerDetailsDialog
-				};
-			},
-			true, _loggingService, async () =>
-			{
-				await AppShellNavigation.GoToImageView(App.Locator.ImageViewModel, wastePickupManager.Model.Images);
-				_loggingService.SeeWastePickupManagerDetailsForImageButtonEvent(wastePickupManager.Model);
-			}, null, false));
+			TaskHelper.SafeFireAndForget(synoRioDialog.ShowDialog(this, () => GetWastePikcupManagerDialogParameter(wastePickupManager, translationsConfig, hasCO2Calculator, generalPreferences), true, _loggingService));
 		}
 
 		private async Task CheckLocationPermissionsForMap()

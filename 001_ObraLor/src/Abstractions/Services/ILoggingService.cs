@@ -39,6 +39,7 @@ namespace ObraLor.Abstractions.Services
         void LogShareSynoRioEvent(SynoRioItem item);
         void LogShareWastePickupManager(WastePickupManager item);
         void LogPointsHistoryVisitUrlEvent(string cardId, string providerId);
+        void LogSeeMapEvent(string cardId, string providerId);
         void LogPointsAssignmentEvent(PointsAssignmentEventItem item);
         void LogNotificationOpenedEvent(string id);
         void LogVerificationSystemSentEvent(string id);

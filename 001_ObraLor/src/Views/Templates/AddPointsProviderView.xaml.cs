@@ -1,9 +1,7 @@
-using ObraLor.ViewModels.Templates;
 using MvvmHelpers.Commands;
 using ObraLor.Resources.Localization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ObraLor.Views.CustomControls;
 using ObraLor.ViewModels;
 
 namespace ObraLor.Views.Templates

@@ -10,7 +10,6 @@ using ZXing.Net.Mobile.Forms;
 
 namespace ObraLor.Views.Templates
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class VirtualCardView : ContentView
 	{
 		/// <summary>

@@ -7,18 +7,27 @@ using Xamarin.Forms.Xaml;
 
 namespace ObraLor.Views.Templates
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class VirtualCardView : ContentView
     {
         /// <summary>
-        /// Builds the whole card in code: a SwipeView whose content is a three-column card (logo,
+        /// The item template of the accumulated points list; each item is built by
+        /// CreateAccumulatedPointView.
+        /// </summary>
+        private sealed class dr
+        {
+            internal object[] parentValues;
+            internal VirtualCardView root;
+
+            internal object LoadDataTemplate() => CreateAccumulatedPointView();
+        }
+
+        /// <summary>
+        /// Builds one points row in code: a SwipeView whose content is a three-column card (logo,
         /// provider name, point count), with action items on both sides. Bindings without a source
         /// resolve against the item's own BindingContext.
         /// </summary>
-        public VirtualCardView()
+        static View CreateAccumulatedPointView()
         {
-            InitializeComponent();
-
             var leftItems = new SwipeItems { Mode = SwipeMode.Reveal };
             leftItems.Add(CreateSwipeItem("RedeemPointsCommand", "IsPointsRedeemEnable", "PointsRedeemBackgroundColor",
                 "ObraLor.Resources.Images.PointsRedeem.png", AppResources.VirtualCardPointsRedeemLabel));
@@ -51,8 +60,8 @@ namespace ObraLor.Views.Templates
                 Padding = 0,
                 BorderColor = Color.Transparent,
                 CornerRadius = 10,
-                HeightRequest = Device.OnIdiom<int>(55, 65),
-                WidthRequest = Device.OnIdiom<int>(55, 65),
+                HeightRequest = new OnIdiom<double> { Phone = 55, Tablet = 65 },
+                WidthRequest = new OnIdiom<double> { Phone = 55, Tablet = 65 },
                 HasShadow = false,
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Center,
@@ -69,7 +78,7 @@ namespace ObraLor.Views.Templates
             {
                 Margin = new Thickness(10, 0, 0, 0),
                 HorizontalTextAlignment = TextAlignment.Start,
-                FontSize = Device.OnIdiom<double>(16, 18),
+                FontSize = new OnIdiom<double> { Phone = 16, Tablet = 18 },
                 VerticalTextAlignment = TextAlignment.Center
             };
             Grid.SetColumn(providerLabel, 1);
@@ -78,7 +87,7 @@ namespace ObraLor.Views.Templates
             var countLabel = new Label
             {
                 Margin = new Thickness(10, 0),
-                FontSize = Device.OnIdiom<double>(18, 20),
+                FontSize = new OnIdiom<double> { Phone = 18, Tablet = 20 },
                 HorizontalTextAlignment = TextAlignment.End,
                 VerticalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold
@@ -117,7 +126,7 @@ namespace ObraLor.Views.Templates
                 RightItems = rightItems,
                 Content = cardFrame
             };
-            Content = swipe;
+            return swipe;
         }
 
         static SwipeItemView CreateSwipeItem(string commandPath, string isVisiblePath, string backgroundColorKey, string iconResource, string text)

@@ -7,11 +7,10 @@ namespace ObraLor.Views.Templates
     public partial class VirtualCardView : ContentView
     {
         /// <summary>
-        /// Layout comes from compiled XAML; constructor only loads it.
+        /// Layout is built in code by InitializeComponent; constructor only loads it.
         /// </summary>
         public VirtualCardView()
         {
-            // Must run first; named XAML elements stay null until it runs.
             InitializeComponent();
         }
     }

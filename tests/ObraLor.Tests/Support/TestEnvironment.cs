@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace ObraLor.Tests.Support
+{
+    /// <summary>
+    /// Runs before any test: the device's state, the caches, the backend's working data and the
+    /// replacement stores all go to a fresh folder of this run, the stores seeded with stubs/Data.
+    /// </summary>
+    static class TestEnvironment
+    {
+        public static string Root { get; private set; }
+
+        public static string Checkout { get; private set; }
+
+        [ModuleInitializer]
+        internal static void Init()
+        {
+            Root = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "ObraLor.Tests." + Guid.NewGuid().ToString("N"))).FullName;
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "ObraLor.sln"))) dir = dir.Parent;
+            Checkout = dir.FullName;
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "local"));
+            Environment.SetEnvironmentVariable("OBRALOR_DATA", Path.Combine(Root, "device"));
+            Environment.SetEnvironmentVariable("OBRALOR_STORES", CopyOf(Path.Combine(Checkout, "stubs", "Data"), "stores"));
+            Environment.SetEnvironmentVariable("OBRALOR_BACKEND_DATA", Path.Combine(Root, "backend"));
+        }
+
+        /// <summary>A copy of a folder under this run's root.</summary>
+        public static string CopyOf(string source, string name)
+        {
+            var target = Path.Combine(Root, name);
+            Directory.CreateDirectory(target);
+            if (Directory.Exists(source))
+                foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+                {
+                    var to = Path.Combine(target, Path.GetRelativePath(source, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(to));
+                    File.Copy(file, to);
+                }
+            return target;
+        }
+    }
+}
