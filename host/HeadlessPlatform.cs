@@ -70,6 +70,10 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     readonly SynchronizationContext? _previous = SynchronizationContext.Current;
     readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> _realized = new();
     readonly ConditionalWeakTable<ScrollView, ScrollView> _scrollers = new();
+    readonly ConditionalWeakTable<VisualElement, object> _rendered = new();
+
+    /// <summary>The head's custom renderers: called once for each element shown; gives its renderer or null.</summary>
+    public Func<VisualElement, object?>? CreateRenderer { get; set; }
     Page? _shown;
 
     public MainLoop Loop { get; } = new();
@@ -121,6 +125,8 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         if (App?.MainPage == null || CurrentPage == _shown) return;
         var page = CurrentPage;
         for (Element? e = page.Parent; e is VisualElement v; e = e.Parent) v.IsPlatformEnabled = true;
+        foreach (var f in page.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            if (f.GetValue(page) is Element { StyleId: null } named) named.StyleId = f.Name; // a code-built page's x:Name
         _ = Tree().Count();
         if (_shown == null) ((IPageController)App.MainPage).SendAppearing(); // containers first
         else ((IPageController)_shown).SendDisappearing();
@@ -167,7 +173,11 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     IEnumerable<(Element, int)> Walk(Element e, int depth)
     {
         if (e is VisualElement { IsVisible: false }) yield break;
-        if (e is VisualElement ve) ve.IsPlatformEnabled = true;   // a renderer would exist for anything on screen
+        if (e is VisualElement ve)
+        {
+            ve.IsPlatformEnabled = true;   // a renderer would exist for anything on screen
+            if (CreateRenderer != null && !_rendered.TryGetValue(ve, out _)) _rendered.Add(ve, CreateRenderer(ve) ?? ve);
+        }
         HookScroll(e);
         yield return (e, depth);
         IEnumerable<Element> kids = e switch
@@ -205,6 +215,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     {
         var s = new StringBuilder(e.GetType().Name);
         if ((e.AutomationId ?? e.StyleId) is { } id) s.Append(" #").Append(id);   // XAML x:Name ends up in StyleId
+        if (CommandOf(e) is { } command) s.Append(" [").Append(command).Append(']');
         if (TextOf(e) is { } t) s.Append($" \"{t}\"");
         if (e is InputView { Placeholder: { } ph }) s.Append($" placeholder=\"{ph}\"");
         if (e is Image { Source: { } src }) s.Append($" src={src.GetType().Name}");
@@ -213,10 +224,18 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         return s.ToString();
     }
 
+    /// <summary>The view model property a button's command is bound to, as a name to tap it by.</summary>
+    static string? CommandOf(Element e)
+    {
+        var command = (e as Button)?.Command ?? (e as ImageButton)?.Command;
+        return command == null || e.BindingContext == null ? null : e.BindingContext.GetType().GetProperties()
+            .FirstOrDefault(p => p.GetIndexParameters().Length == 0 && typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType) && p.GetValue(e.BindingContext) == command)?.Name;
+    }
+
     public Element? Find(string key)
     {
         var all = Tree().Select(x => x.Element).ToList();
-        return all.FirstOrDefault(e => e.AutomationId == key || e.StyleId == key)
+        return all.FirstOrDefault(e => e.AutomationId == key || e.StyleId == key || CommandOf(e) == key || (e is InputView { Placeholder: { } ph } && ph == key))
             ?? all.FirstOrDefault(e => e is not Page && string.Equals(TextOf(e), key, StringComparison.OrdinalIgnoreCase));
     }
 
@@ -245,7 +264,10 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
 
     public string Type(string key, string text)
     {
-        var input = Find<InputView>(key);
+        var found = Find(key) ?? throw new InvalidOperationException($"nothing called '{key}'");
+        var below = Tree().SkipWhile(x => x.Element != found).ToList();  // the found element, then what follows
+        var input = found as InputView ?? below.Skip(1).TakeWhile(x => x.Depth > below[0].Depth).Select(x => x.Element).OfType<InputView>().FirstOrDefault()
+            ?? throw new InvalidOperationException($"no entry in '{key}'");
         input.SetValueFromRenderer(InputView.TextProperty, text);   // as the native text-changed handler does
         if (input is Entry en) en.SendCompleted();                  // then the "return" key
         else if (input is Editor ed) ed.SendCompleted();
