@@ -1,6 +1,7 @@
 // The stand-in phone platform: plays the part of Xamarin.Forms' Android platform (Forms.Init, the activity and
 // the renderers) for a console program and the tests, after the worked example in shared/notes/headless-host.md.
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
@@ -90,6 +91,8 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         // On a pool thread (xunit's test threads are), this thread now blocks while pumping: raise the pool minimum
         // so Task.Delay / Task.Run completions don't wait ~0.5 s for thread injection.
         if (Thread.CurrentThread.IsThreadPoolThread) { ThreadPool.GetMinThreads(out var w, out var io); ThreadPool.SetMinThreads(Math.Max(w, 16), io); }
+        if (CultureInfo.CurrentCulture.Name.Length == 0) // a phone always has a locale: en-US when this machine has none
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
         SynchronizationContext.SetSynchronizationContext(Loop);
         Device.PlatformServices = this;
         Device.Info = new Info();
@@ -224,9 +227,12 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         return s.ToString();
     }
 
-    /// <summary>The view model property a button's command is bound to, as a name to tap it by.</summary>
+    /// <summary>The view model property a button's command or an entry's text is bound to, as a name to find it by.</summary>
     static string? CommandOf(Element e)
     {
+        if (e is InputView input) // the path of its Text binding (a renderer doesn't see it; a person sees the label beside it)
+            return (typeof(BindableObject).GetMethod("GetContext", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(input, new object[] { InputView.TextProperty }) is { } context
+                && context.GetType().GetField("Binding")?.GetValue(context) is Binding { Path: { Length: > 0 } path } ? path : null);
         var command = (e as Button)?.Command ?? (e as ImageButton)?.Command;
         return command == null || e.BindingContext == null ? null : e.BindingContext.GetType().GetProperties()
             .FirstOrDefault(p => p.GetIndexParameters().Length == 0 && typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType) && p.GetValue(e.BindingContext) == command)?.Name;

@@ -1,3 +1,4 @@
+using System;
 using ObraLor.DTOs;
 using ObraLor.Resources.Localization;
 using Xamarin.Forms.Maps;
@@ -10,11 +11,14 @@ namespace ObraLor
     /// </summary>
     public class LocalSettings
     {
-        public const string CITYPOSITIONS_DATASOURCE = "https://spots-realtime-db.example/resources/citypositions.json";
-        public const string CITYPOSITIONS_METADATASOURCE = "https://spots-realtime-db.example/resources/citypositions.metadata.json";
+        /// <summary>Where the JSON resources are downloaded from: OBRALOR_RESOURCES, by default the local server.</summary>
+        public static readonly string RESOURCES_BASEADDRESS = Environment.GetEnvironmentVariable("OBRALOR_RESOURCES") ?? "http://127.0.0.1:5080/resources/";
 
-        public const string WASTEPICKUPMANAGERS_DATASOURCE = "https://spots-realtime-db.example/resources/wastepickupmanagers.json";
-        public const string WASTEPICKUPMANAGERS_METADATASOURCE = "https://spots-realtime-db.example/resources/wastepickupmanagers.metadata.json";
+        public static readonly string CITYPOSITIONS_DATASOURCE = RESOURCES_BASEADDRESS + "citypositions.json";
+        public static readonly string CITYPOSITIONS_METADATASOURCE = RESOURCES_BASEADDRESS + "citypositions.metadata.json";
+
+        public static readonly string WASTEPICKUPMANAGERS_DATASOURCE = RESOURCES_BASEADDRESS + "wastepickupmanagers.json";
+        public static readonly string WASTEPICKUPMANAGERS_METADATASOURCE = RESOURCES_BASEADDRESS + "wastepickupmanagers.metadata.json";
 
         public static readonly RichDialogDto INFO_MESSAGE = new RichDialogDto
         {

@@ -5,13 +5,17 @@
 // are copied on first start to the working folder OBRALOR_BACKEND_DATA (default
 // <LocalApplicationData>/ObraLor/backend), where every change goes. The cards live in the virtual
 // card database that the app reads through the Firebase.Database stand-in
-// (firebase/spots-realtime-db.example/virtualcards.json under OBRALOR_STORES, default stubs/Data).
+// (firebase/spots-realtime-db.example/virtualcards.json under the store folder, StoreFolder.cs of
+// stubs/Firebase.Database). GET /resources/... serves the files under resources/ of that folder:
+// the JSON resources the app downloads.
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.StaticFiles;
+using ObraLor.Stubs;
 
 var builder = WebApplication.CreateBuilder(args);
 if (string.IsNullOrEmpty(builder.Configuration["urls"]))
@@ -26,14 +30,7 @@ foreach (var seed in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "
     if (!File.Exists(Path.Combine(data, Path.GetFileName(seed))))
         File.Copy(seed, Path.Combine(data, Path.GetFileName(seed)));
 
-var stores = Environment.GetEnvironmentVariable("OBRALOR_STORES");
-if (string.IsNullOrEmpty(stores))
-{
-    var dir = new DirectoryInfo(AppContext.BaseDirectory);
-    while (!File.Exists(Path.Combine(dir.FullName, "ObraLor.sln")))
-        dir = dir.Parent ?? throw new DirectoryNotFoundException("Set OBRALOR_STORES: no ObraLor.sln above " + AppContext.BaseDirectory);
-    stores = Path.Combine(dir.FullName, "stubs", "Data");
-}
+var stores = StoreFolder.Root;
 var cardsFile = Path.Combine(stores, "firebase", "spots-realtime-db.example", "virtualcards.json");
 var gate = new object();
 var indented = new JsonSerializerOptions { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
@@ -248,6 +245,17 @@ app.MapPut("/imagerecognition", (JsonObject result) =>
 {
     Append("corrections", new JsonObject { ["image"] = result["Image"]?.DeepClone(), ["imagename"] = result["ImageRecognitionItem"]?["ImageName"]?.DeepClone(), ["categories"] = result["Categories"]?.DeepClone(), ["correction"] = result["Correction"]?.DeepClone() });
     return Results.Json(new { Success = true });
+});
+
+// The files the app downloads with a plain HttpClient (LocalSettings' OBRALOR_RESOURCES).
+var contentTypes = new FileExtensionContentTypeProvider();
+app.MapGet("/resources/{**path}", (string path) =>
+{
+    var file = Path.Combine(stores, "resources", path);
+    if (!File.Exists(file))
+        return Results.NotFound();
+    contentTypes.TryGetContentType(file, out var type);
+    return Results.File(file, type ?? "application/octet-stream");
 });
 
 app.Run();

@@ -1,6 +1,8 @@
 // Shared by the stand-ins for the backend stores (Firebase.Database, Firebase.Storage,
-// Google.Cloud.Firestore, Microsoft.WindowsAzure.MobileServices): the folder that replaces the
-// remote servers. OBRALOR_STORES names it; the default is stubs/Data of the checkout.
+// Google.Cloud.Firestore, Microsoft.WindowsAzure.MobileServices) and by stubs/Backend: the folder
+// that replaces the remote servers. OBRALOR_STORES names it; the default is the working copy
+// <LocalApplicationData>/ObraLor/stores, which on first use gets the files of the checkout's
+// stubs/Data that it lacks.
 using System;
 using System.IO;
 
@@ -8,6 +10,9 @@ namespace ObraLor.Stubs
 {
     static class StoreFolder
     {
+        static readonly object locker = new object();
+        static bool seeded;
+
         public static string Root
         {
             get
@@ -15,10 +20,32 @@ namespace ObraLor.Stubs
                 var folder = Environment.GetEnvironmentVariable("OBRALOR_STORES");
                 if (!string.IsNullOrEmpty(folder))
                     return folder;
-                for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-                    if (File.Exists(Path.Combine(dir.FullName, "ObraLor.sln")))
-                        return Path.Combine(dir.FullName, "stubs", "Data");
-                throw new DirectoryNotFoundException("Set OBRALOR_STORES: no ObraLor.sln above " + AppContext.BaseDirectory);
+                folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ObraLor", "stores");
+                lock (locker)
+                {
+                    if (!seeded)
+                        Seed(folder);
+                    seeded = true;
+                }
+                return folder;
+            }
+        }
+
+        static void Seed(string folder)
+        {
+            var dir = new DirectoryInfo(AppContext.BaseDirectory);
+            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "ObraLor.sln")))
+                dir = dir.Parent;
+            var seeds = dir == null ? null : Path.Combine(dir.FullName, "stubs", "Data");
+            if (seeds == null || !Directory.Exists(seeds))
+                return;
+            foreach (var file in Directory.GetFiles(seeds, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(folder, file.Substring(seeds.Length + 1));
+                if (File.Exists(target))
+                    continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
             }
         }
 

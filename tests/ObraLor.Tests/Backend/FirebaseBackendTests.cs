@@ -18,7 +18,7 @@ namespace ObraLor.Tests.Backend
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("OBRALOR_STORES", null);
+            Environment.SetEnvironmentVariable("OBRALOR_STORES", ObraLor.Tests.Support.TestEnvironment.Stores);
             if (Directory.Exists(stores))
                 Directory.Delete(stores, true);
         }

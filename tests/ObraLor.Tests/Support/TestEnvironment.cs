@@ -1,18 +1,26 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 
 namespace ObraLor.Tests.Support
 {
     /// <summary>
     /// Runs before any test: the device's state, the caches, the backend's working data and the
-    /// replacement stores all go to a fresh folder of this run, the stores seeded with stubs/Data.
+    /// replacement stores all go to a fresh folder of this run, the stores seeded with stubs/Data
+    /// whose addresses of the local server (127.0.0.1:5080) name this run's Port instead.
     /// </summary>
     static class TestEnvironment
     {
         public static string Root { get; private set; }
 
         public static string Checkout { get; private set; }
+
+        public static string Stores { get; private set; }
+
+        /// <summary>A free port for this run's BackendServer.</summary>
+        public static int Port { get; private set; }
 
         [ModuleInitializer]
         internal static void Init()
@@ -23,8 +31,16 @@ namespace ObraLor.Tests.Support
             Checkout = dir.FullName;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "local"));
             Environment.SetEnvironmentVariable("OBRALOR_DATA", Path.Combine(Root, "device"));
-            Environment.SetEnvironmentVariable("OBRALOR_STORES", CopyOf(Path.Combine(Checkout, "stubs", "Data"), "stores"));
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Stores = CopyOf(Path.Combine(Checkout, "stubs", "Data"), "stores");
+            foreach (var file in Directory.GetFiles(Stores, "*.json", SearchOption.AllDirectories))
+                File.WriteAllText(file, File.ReadAllText(file).Replace("127.0.0.1:5080", "127.0.0.1:" + Port));
+            Environment.SetEnvironmentVariable("OBRALOR_STORES", Stores);
             Environment.SetEnvironmentVariable("OBRALOR_BACKEND_DATA", Path.Combine(Root, "backend"));
+            Environment.SetEnvironmentVariable("OBRALOR_RESOURCES", $"http://127.0.0.1:{Port}/resources/");
         }
 
         /// <summary>A copy of a folder under this run's root.</summary>
