@@ -1,8 +1,13 @@
-// Stand-in for Xamarin.Forms.Maps' Position, Distance and MapSpan: the same values and region
+// Stand-in for the Position, Distance and MapSpan of Xamarin.Forms.Maps and, linked into that
+// stand-in with GOOGLEMAPS defined, of Xamarin.Forms.GoogleMaps: the same values and region
 // arithmetic (a span from a centre and a radius on a sphere of the Earth's mean radius).
 using System;
 
+#if GOOGLEMAPS
+namespace Xamarin.Forms.GoogleMaps
+#else
 namespace Xamarin.Forms.Maps
+#endif
 {
     public struct Position
     {
