@@ -211,8 +211,20 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     public static string? TextOf(Element e) => e switch
     {
         Label l => l.FormattedText?.ToString() ?? l.Text,
-        Button b => b.Text, InputView i => i.Text, TextCell c => c.Text, MenuItem m => m.Text, Page p => p.Title, _ => null,
+        Button b => b.Text, InputView i => i.Text, TextCell c => c.Text, MenuItem m => m.Text, Page p => p.Title,
+        ImageButton { Source: StreamImageSource s } => ResourceOf(s.Stream), // an icon: its picture, as a person sees it
+        Image { Source: StreamImageSource s } => ResourceOf(s.Stream),
+        _ => null,
     };
+
+    /// <summary>The file name ("Call.png") of the embedded picture behind ImageSource.FromResource, kept in its closures.</summary>
+    static string? ResourceOf(Delegate? d, int depth = 0) => d?.Target is not { } t || depth > 3 ? null
+        : t.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Select(f => f.GetValue(t) switch
+        {
+            string s when s.Split('.') is { Length: > 1 } parts => $"{parts[^2]}.{parts[^1]}",
+            Delegate inner => ResourceOf(inner, depth + 1),
+            _ => null,
+        }).FirstOrDefault(n => n != null);
 
     public static string Describe(Element e)
     {

@@ -1,6 +1,6 @@
 // The start: what Android does for the phone app — creates ObraLor.App, starts it and hands it
 // the person's touches — played by a console loop on standard input:
-// show | tap <text|name> | type <name> <text> | back | sleep | resume | push <kind> <json> | wait <ms> | quit
+// show | tap <text|name> | type <name> <text> | pan <lat>,<lng> | back | sleep | resume | push <kind> <json> | wait <ms> | quit
 // While an alert, action sheet or prompt is pending, the next line answers it (option text or number).
 using System.Reflection;
 using Com.OneSignal;
@@ -28,7 +28,7 @@ host.CreateRenderer = view =>
 };
 host.Start(() => new ObraLor.App());
 host.Loop.RunFor(TimeSpan.FromSeconds(1));
-Console.WriteLine($"started on {host.CurrentPage.GetType().Name}; commands: show, tap X, type X text, back, sleep, resume, push received|opened|iam JSON, wait ms, quit");
+Console.WriteLine($"started on {host.CurrentPage.GetType().Name}; commands: show, tap X, type X text, pan lat,lng, back, sleep, resume, push received|opened|iam JSON, wait ms, quit");
 
 new Thread(() =>   // stdin reader: hands each line to the UI thread and waits until it ran
 {
@@ -56,6 +56,7 @@ void Execute(string line)
             "show" => Show(),
             "tap" => TapPin(arg) ?? host.Tap(arg),
             "type" => sp > 0 ? host.Type(arg[..sp], arg[(sp + 1)..]) : "usage: type <name> <text>",
+            "pan" => Pan(arg),
             "back" => host.Back(),
             "sleep" => Run(host.App.SendSleep, "app sleeping"),
             "resume" => Run(host.App.SendResume, "app resumed"),
@@ -81,11 +82,22 @@ IEnumerable<(string Label, Action Click)> Pins(Element e) => e switch
 
 string? TapPin(string label)
 {
+    if (host.Find(label) is GoogleMap map) { map.SendMapClicked(map.VisibleRegion?.Center ?? default); return "tapped the map"; } // off the pins
     if (host.Find(label) != null) return null;
     var pin = host.Tree().SelectMany(x => Pins(x.Element)).FirstOrDefault(p => string.Equals(p.Label, label, StringComparison.OrdinalIgnoreCase));
     if (pin.Click == null) return null;
     pin.Click();
     return $"tapped pin \"{pin.Label}\"";
+}
+
+// The person drags the map: its visible region moves to the given centre, keeping its size.
+string Pan(string at)
+{
+    var map = host.Tree().Select(x => x.Element).OfType<GoogleMap>().FirstOrDefault();
+    var ll = at.Split(',').Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+    if (map?.VisibleRegion == null || ll.Length != 2) return "usage: pan <lat>,<lng> (on a page with a map)";
+    map.SetVisibleRegion(new Xamarin.Forms.GoogleMaps.MapSpan(new Xamarin.Forms.GoogleMaps.Position(ll[0], ll[1]), map.VisibleRegion.LatitudeDegrees, map.VisibleRegion.LongitudeDegrees));
+    return $"panned the map to {ll[0]},{ll[1]}";
 }
 
 // A push notification as OneSignal hands it to the app: received (the app is open), opened (tapped)
