@@ -5,6 +5,7 @@ using Com.OneSignal;
 using Com.OneSignal.Abstractions;
 using ObraLor.Helpers;
 using ObraLor.Host;
+using ObraLor.Resources;
 using ObraLor.Tests.Support;
 using ObraLor.ViewModels;
 using ObraLor.Views;
@@ -17,20 +18,30 @@ using GoogleMap = Xamarin.Forms.GoogleMaps.Map;
 namespace ObraLor.Tests.Map
 {
     /// <summary>The map screen's jobs, reached as a person does: town, waste type, map.</summary>
-    public class MapTests
+    public class MapTests : IDisposable
     {
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+        HeadlessPlatform platform;
 
-        static HeadlessPlatform Start()
+        // The app goes to the background first, so the shared banner stops on this loop and not
+        // on a dead one, where the next test's app would find it still running.
+        public void Dispose()
+        {
+            platform?.App.SendSleep();
+            platform?.Loop.RunUntil(() => !SynoRioResources.Banner.IsRunning, Wait);
+            platform?.Dispose();
+        }
+
+        HeadlessPlatform Start()
         {
             _ = BackendServer.Url;
-            var p = new HeadlessPlatform();
+            var p = platform = new HeadlessPlatform();
             p.Start(() => new ObraLor.App());
             Assert.True(p.Loop.RunUntil(() => (p.CurrentPage.BindingContext as MainViewModel)?.LocationList?.Any() == true, Wait));
             return p;
         }
 
-        static HeadlessPlatform OpenMap(string town, string wasteType)   // or the waste type recognition
+        HeadlessPlatform OpenMap(string town, string wasteType)   // or the waste type recognition
         {
             var p = Start();
             p.Type("autocomplete", town);
@@ -77,7 +88,7 @@ namespace ObraLor.Tests.Map
         [Fact]
         public void LoadsTheTypesSpotsInTheRegionWithTheirIconsAndTheNearbyPickupServicesAndAgainWhenMoved()
         {
-            using var p = OpenMap("Madrid", "Others");
+            var p = OpenMap("Madrid", "Others");
             var vm = (MapViewModel)p.CurrentPage.BindingContext;
 
             Assert.Equal(new[] { "Punto Limpio - Calle de Toledo 90" }, Pins(p));
@@ -93,7 +104,7 @@ namespace ObraLor.Tests.Map
         [Fact]
         public void TheCustomJsonSourceGivesTheEnabledSpotsOfTheTypeInTheRegionWithTheWholeTag()
         {
-            using var p = Start();
+            var p = Start();
             OneSignal.ClickInAppMessage(new OSInAppMessageAction { clickName = "OpenMap|10|40.4168|-3.7038||Aceite|ecopuntos" });
             var vm = WaitLoaded(p);
 
@@ -118,7 +129,7 @@ namespace ObraLor.Tests.Map
             var before = Sent();
             try
             {
-                using var p = OpenMap("Madrid", "OpenWasteTypeRecognitionCommand");   // the photo's type
+                var p = OpenMap("Madrid", "OpenWasteTypeRecognitionCommand");   // the photo's type
                 var vm = (MapViewModel)p.CurrentPage.BindingContext;
                 Assert.Equal("1", vm.SelectedWasteType.Item.Id);
                 Assert.True(vm.WasteTypeWrongSelectionVisible);
@@ -139,7 +150,7 @@ namespace ObraLor.Tests.Map
         [Fact]
         public void FilterChipsShowOnlyTheItemsWithTheWholeTagAndTheMapTapClosesThePanel()
         {
-            using var p = OpenMap("Madrid", "Others");
+            var p = OpenMap("Madrid", "Others");
             var vm = (MapViewModel)p.CurrentPage.BindingContext;
             var panel = p.CurrentPage.FindByName<StackLayout>("filterOptionsPanel");
 
@@ -168,7 +179,7 @@ namespace ObraLor.Tests.Map
         [Fact]
         public void PickupServicesPanelListsOpensARowsDetailsAndCloses()
         {
-            using var p = OpenMap("Madrid", "Others");
+            var p = OpenMap("Madrid", "Others");
             var panel = p.CurrentPage.FindByName<StackLayout>("wastePickupManagersPanel");
             Assert.True(p.Loop.RunUntil(() => panel.IsVisible && p.Find("Recogida de aceite usado a domicilio") != null, Wait));
 
@@ -190,7 +201,7 @@ namespace ObraLor.Tests.Map
         [Fact]
         public void SpotDetailsShowTheTranslatedBodyAndImageAndEachButtonRuns()
         {
-            using var p = OpenMap("Madrid", "Others");
+            var p = OpenMap("Madrid", "Others");
             TapPin(p, "Punto Limpio - Calle de Toledo 90");
             Assert.True(p.Loop.RunUntil(() => HeadlessPlatform.TextOf(p.Find("bodyLabel"))?.Contains("opening hours: of lunes") == true, Wait));
             Assert.Equal("Details", HeadlessPlatform.TextOf(p.Find("titleLabel")));
@@ -221,7 +232,7 @@ namespace ObraLor.Tests.Map
             Environment.SetEnvironmentVariable("OBRALOR_POSITION", "40.4155,-3.7074");
             try
             {
-                using var p = OpenMap("Madrid", "Glass");
+                var p = OpenMap("Madrid", "Glass");
                 var vm = (MapViewModel)p.CurrentPage.BindingContext;
                 Assert.NotNull(p.Find<GoogleMap>("synoRioMap").Pins.Single().Icon.Bytes);   // custommap "glass" image
                 TapPin(p, "Contenedor de vidrio - Plaza Mayor");
@@ -257,7 +268,7 @@ namespace ObraLor.Tests.Map
             var wrapped = new MapSpan(new Position(0, 179), 2, 4).CalculateBoundingCoordinates(1, 2);
             Assert.Equal((1.5, -1.5, 176d, -178d), (wrapped.Top, wrapped.Bottom, wrapped.Left, wrapped.Right));
 
-            using var p = OpenMap("Madrid", "Glass");
+            var p = OpenMap("Madrid", "Glass");
             var vm = (MapViewModel)p.CurrentPage.BindingContext;
             var loaded = vm.MapItems;
             var size = p.Find<GoogleMap>("synoRioMap").VisibleRegion.CalculateBoundingCoordinates().Size;
@@ -272,7 +283,7 @@ namespace ObraLor.Tests.Map
         [Fact]
         public void PickupServicesShowWithinTheRadiusOfOneOfTheirServicePoints()
         {
-            using var p = OpenMap("Madrid", "Others");
+            var p = OpenMap("Madrid", "Others");
             var vm = (MapViewModel)p.CurrentPage.BindingContext;
             // Madrid's service points: enseres 15 km and aceite 8 km around 40.4168,-3.7038; 1° of longitude is 84.8 km here.
             BoundingCoordinates At(double kilometersEast) => new MapSpan(new Position(40.4168, -3.7038 + kilometersEast / 84.8), 0.03, 0.04).CalculateBoundingCoordinates();
