@@ -187,6 +187,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         {
             ListView lv => ((ITemplatedItemsView<Cell>)lv).TemplatedItems, // creates the cells, as the adapter would
             ItemsView iv => Realize(iv),
+            SwipeView sw => new Element[] { sw.Content }.Concat(sw.LeftItems.Concat(sw.RightItems).OfType<Element>()), // its actions, as a swipe shows them
             _ => ((IElementController)e).LogicalChildren,
         };
         foreach (var k in kids.ToList()) foreach (var x in Walk(k, depth + 1)) yield return x;
@@ -254,6 +255,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         if (e is IButtonController b) { b.SendPressed(); b.SendReleased(); b.SendClicked(); return "clicked " + Describe(e); }
         for (Element? a = e; a != null && a is not Page; a = a.Parent)   // bubble up like a touch would
         {
+            if (a is ISwipeItem swipeItem) { swipeItem.OnInvoked(); return "swiped to " + Describe(a); }
             if (a is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is { Count: > 0 } taps)
             { taps.ForEach(t => t.SendTapped(v)); return "tapped " + Describe(v); }
             if (a is Cell cell && cell.Parent is ListView lv)

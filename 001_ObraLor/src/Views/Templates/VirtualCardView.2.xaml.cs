@@ -19,7 +19,7 @@ namespace ObraLor.Views.Templates
 		private void InitializeComponent()
 		{
 			var refreshView = new RefreshView();
-			refreshView.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.Self));
+			refreshView.SetBinding(BindableObject.BindingContextProperty, new Binding("BindingContext", source: RelativeBindingSource.TemplatedParent));
 			refreshView.SetBinding(RefreshView.CommandProperty, new Binding("RefreshCommand"));
 			refreshView.SetBinding(RefreshView.IsRefreshingProperty, new Binding("IsRefreshing"));
 			refreshView.RefreshColor = (Color)Application.Current.Resources["AccentColor"];
