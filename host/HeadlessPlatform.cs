@@ -222,6 +222,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         if (CommandOf(e) is { } command) s.Append(" [").Append(command).Append(']');
         if (TextOf(e) is { } t) s.Append($" \"{t}\"");
         if (e is InputView { Placeholder: { } ph }) s.Append($" placeholder=\"{ph}\"");
+        if (e is CheckBox { IsChecked: true }) s.Append(" (checked)");
         if (e is Image { Source: { } src }) s.Append($" src={src.GetType().Name}");
         if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) s.Append(" (tappable)");
         if (e is VisualElement { IsEnabled: false }) s.Append(" (disabled)");
@@ -231,10 +232,10 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     /// <summary>The view model property a button's command or an entry's text is bound to, as a name to find it by.</summary>
     static string? CommandOf(Element e)
     {
-        if (e is InputView input) // the path of its Text binding (a renderer doesn't see it; a person sees the label beside it)
-            return (typeof(BindableObject).GetMethod("GetContext", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(input, new object[] { InputView.TextProperty }) is { } context
+        if (e is InputView or CheckBox) // the path of its Text (IsChecked) binding (a renderer doesn't see it; a person sees the label beside it)
+            return (typeof(BindableObject).GetMethod("GetContext", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(e, new object[] { e is CheckBox ? CheckBox.IsCheckedProperty : InputView.TextProperty }) is { } context
                 && context.GetType().GetField("Binding")?.GetValue(context) is Binding { Path: { Length: > 0 } path } ? path : null);
-        var command = (e as Button)?.Command ?? (e as ImageButton)?.Command;
+        var command = (e as Button)?.Command ?? (e as ImageButton)?.Command ?? (e as RefreshView)?.Command ?? (e as RenraLin.Controls.ToogleImageButton)?.Command;
         return command == null || e.BindingContext == null ? null : e.BindingContext.GetType().GetProperties()
             .FirstOrDefault(p => p.GetIndexParameters().Length == 0 && typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType) && p.GetValue(e.BindingContext) == command)?.Name;
     }
@@ -253,6 +254,8 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         var e = Find(key) ?? throw new InvalidOperationException($"nothing called '{key}'");
         if (e is MenuItem m) { ((IMenuItemController)m).Activate(); return "activated " + Describe(m); }
         if (e is IButtonController b) { b.SendPressed(); b.SendReleased(); b.SendClicked(); return "clicked " + Describe(e); }
+        if (e is CheckBox c) { c.IsChecked = !c.IsChecked; return "toggled " + Describe(e); }
+        if (e is RefreshView r) { r.IsRefreshing = true; return "pulled to refresh " + Describe(e); }
         for (Element? a = e; a != null && a is not Page; a = a.Parent)   // bubble up like a touch would
         {
             if (a is ISwipeItem swipeItem) { swipeItem.OnInvoked(); return "swiped to " + Describe(a); }

@@ -1160,14 +1160,13 @@ namespace ObraLor.ViewModels
 
         /// <summary>
         /// IsRefreshing is cleared at the end to stop the pull-to-refresh spinner. LoadVirtualCard
-        /// returns null when the refresh fails, and then reading PointsByProvider throws into the
-        /// command's exception handler.
+        /// returns null when the refresh fails, and then no subscriptions are refreshed.
         /// </summary>
         private async Task ExecuteRefreshCommand()
         {
             var virtualCard = await LoadVirtualCard(forceRefresh: true);
             TaskHelper.SafeFireAndForget(
-                _notificationService.RefreshVirtualCardPointsProviderSubscriptions(virtualCard.PointsByProvider));
+                _notificationService.RefreshVirtualCardPointsProviderSubscriptions(virtualCard?.PointsByProvider));
 
             IsRefreshing = false;
         }
@@ -1632,14 +1631,14 @@ namespace ObraLor.ViewModels
                 ex => { _loggingService.LogException(ex); }));
 
         /// <summary>
-        /// Opens the provider terms only when UserAddPointsProviderRequired is set and a URL
+        /// Opens the provider terms only when UseTermsAcceptanceRequired is set and a URL
         /// exists. A null or disabled selection shows the disabled alert instead.
         /// </summary>
         private async Task ExecuteSeeUseTermsByPointsProviderAcceptanceCommand()
         {
             if (SelectedPointsProvider?.Id != null && SelectedPointsProvider.IsDisable != true)
             {
-                if (SelectedPointsProvider.UserAddPointsProviderRequired == true &&
+                if (SelectedPointsProvider.UseTermsAcceptanceRequired == true &&
                     !string.IsNullOrWhiteSpace(SelectedPointsProvider.UseTermsAcceptanceUrl))
                 {
                     await Launcher.OpenAsync(new Uri(SelectedPointsProvider.UseTermsAcceptanceUrl));
@@ -1929,9 +1928,9 @@ namespace ObraLor.ViewModels
                 {
                     foreach (var pointsProvider in virtualCardSession.VirtualCard.PointsByProvider)
                     {
-                        // Providers missing from the config are still listed, with a null provider
-                        // model. Only providers marked disabled in the config are hidden.
-                        var virtualCardPointsProvider = virtualCardPointsProviders.TryGetValue(pointsProvider.Key, out var value) ? value : null;
+                        // Providers missing from the config are still listed, with a model holding
+                        // only their id. Only providers marked disabled in the config are hidden.
+                        var virtualCardPointsProvider = virtualCardPointsProviders.TryGetValue(pointsProvider.Key, out var value) ? value : new VirtualCardPointsProvider {Id = pointsProvider.Key};
                         if (virtualCardPointsProvider == null || virtualCardPointsProvider.IsDisable != true)
                         {
                             accumulatedPoints.Add(new VirtualCardPointsProviderViewModel(pointsProvider.Value,
