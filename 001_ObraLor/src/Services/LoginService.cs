@@ -50,9 +50,9 @@ namespace ObraLor.Services
 
         public async Task<LoginResult> CachedLogin(string requestUrl, LoginItem item)
         {
-            // The key is built from provider, username and email, so each account gets its own
-            // cache entry. A null item gives a key built from nulls.
-            var key = _cacheService.BuildKey(item?.Provider, item?.Username, item?.Email);
+            // The key is built from provider, username, email and Google token, so each account
+            // gets its own cache entry. A null item gives a key built from nulls.
+            var key = _cacheService.BuildKey(item?.Provider, item?.Username, item?.Email, item?.GoogleIdToken);
             return await _cacheService.GetAsync(
                 key,
                 async () =>
