@@ -116,6 +116,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         var app = create();     // Application() sets Application.Current
         App = app;
         app.DescendantAdded += (_, a) => HookScroll(a.Element);
+        HookScrolls(app);       // and those of a first page the app's constructor already set
         app.SendStart();        // what the Android activity / iOS AppDelegate does after LoadApplication
         Sync();
         return app;
@@ -136,6 +137,12 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         ((IPageController)page).SendAppearing();
         _shown = page;
         (App.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.MainPage).Layout(new Rectangle(0, 0, 360, 640));
+    }
+
+    void HookScrolls(Element e)
+    {
+        HookScroll(e);
+        foreach (var k in ((IElementController)e).LogicalChildren) HookScrolls(k);
     }
 
     void HookScroll(Element e) // a ScrollView renderer scrolls at once and reports it
@@ -221,11 +228,18 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         if (CommandOf(e) is { } command) s.Append(" [").Append(command).Append(']');
         if (TextOf(e) is { } t) s.Append($" \"{t}\"");
         if (e is InputView { Placeholder: { } ph }) s.Append($" placeholder=\"{ph}\"");
-        if (e is Image { Source: { } src }) s.Append($" src={src.GetType().Name}");
+        if (SourceOf(e) is { } src) s.Append($" src={IconOf(e) ?? src.GetType().Name}");
         if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) s.Append(" (tappable)");
         if (e is VisualElement { IsEnabled: false }) s.Append(" (disabled)");
         return s.ToString();
     }
+
+    /// <summary>The file of an embedded image (ImageSource.FromResource), as a person sees the icon: "Help.png".</summary>
+    static string? IconOf(Element e) => ResourceOf((SourceOf(e) as StreamImageSource)?.Stream?.Target) is { } r
+        ? string.Join('.', r.Split('.')[^2..]) : null;
+    static ImageSource? SourceOf(Element e) => (e as Image)?.Source ?? (e as ImageButton)?.Source;
+    static string? ResourceOf(object? closure) => closure?.GetType().GetFields().Select(f => f.GetValue(closure))
+        .Select(v => v as string ?? ResourceOf((v as Delegate)?.Target)).FirstOrDefault(v => v != null);
 
     /// <summary>The view model property a button's command or an entry's text is bound to, as a name to find it by.</summary>
     static string? CommandOf(Element e)
@@ -242,7 +256,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     {
         var all = Tree().Select(x => x.Element).ToList();
         return all.FirstOrDefault(e => e.AutomationId == key || e.StyleId == key || CommandOf(e) == key || (e is InputView { Placeholder: { } ph } && ph == key))
-            ?? all.FirstOrDefault(e => e is not Page && string.Equals(TextOf(e), key, StringComparison.OrdinalIgnoreCase));
+            ?? all.FirstOrDefault(e => e is not Page && string.Equals(TextOf(e) ?? IconOf(e), key, StringComparison.OrdinalIgnoreCase));
     }
 
     public T Find<T>(string key) where T : Element => Find(key) as T ?? throw new InvalidOperationException($"no {typeof(T).Name} '{key}'");

@@ -316,14 +316,21 @@ namespace ObraLor
         }
 
         /// <summary>
-        /// Opens the map with the given values. A null dto, or any null value in it, falls back
-        /// to the map's defaults: the initial map position, the waste type with id "10" (or the
-        /// first) and the default custom data.
+        /// Opens the map with the given values. A null dto, or any null or empty value in it,
+        /// falls back to the map's defaults: the initial map position, the waste type with id "10"
+        /// (or the first), no filter and the default custom data. The waste type is looked up
+        /// among those of the custom data, as the map loads them.
         /// </summary>
         private async Task OpenMap(OpenMapDto openMapDto)
         {
             var synoRioConfigRepository = DIService.Instance.Get<ISynoRioConfigRepository>();
-            List<WasteType> wasteTypes = await synoRioConfigRepository.GetWasteTypesAsync();
+            CustomDataConfig customDataConfig = null;
+            if (!string.IsNullOrEmpty(openMapDto?.CustomDataId))
+            {
+                (await synoRioConfigRepository.GetCustomDataConfigsAsync())?.TryGetValue(openMapDto.CustomDataId, out customDataConfig);
+            }
+
+            List<WasteType> wasteTypes = await synoRioConfigRepository.GetWasteTypesAsync(false, false, customDataConfig);
             if (wasteTypes == null || !wasteTypes.Any())
             {
                 await Helpers.Utils.DisplayAlert(((MainPage as NavigationPage).CurrentPage), "WasteTypesNotLoaded");
@@ -340,12 +347,6 @@ namespace ObraLor
                 return;
             }
 
-            CustomDataConfig customDataConfig = null;
-            if (!string.IsNullOrEmpty(openMapDto?.CustomDataId))
-            {
-                (await synoRioConfigRepository.GetCustomDataConfigsAsync())?.TryGetValue(openMapDto.CustomDataId, out customDataConfig);
-            }
-
             SynoRioNavigationContext navigationContext = new SynoRioNavigationContext()
             {
                 Location = new DTOs.Location()
@@ -355,7 +356,7 @@ namespace ObraLor
                 },
                 DistanceFromCenter = openMapDto?.DistanceFromCenter,
                 WasteType = wasteType,
-                InitialFilter = openMapDto?.InitialFilter,
+                InitialFilter = string.IsNullOrEmpty(openMapDto?.InitialFilter) ? null : openMapDto.InitialFilter,
                 CustomDataConfig = customDataConfig
             };
 

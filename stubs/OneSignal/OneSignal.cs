@@ -1,6 +1,8 @@
 // Stand-in for Com.OneSignal's client: nothing reaches a push service. Tags and triggers are kept
-// in memory, and GetTags answers with the tags. The host hands it the notifications a phone would
-// get (Receive, Open, ClickInAppMessage), which go to the handlers the app gave to StartInit.
+// in memory, GetTags answers with the tags, and each change of the tags is written to the console.
+// The host hands it the notifications a phone would get (Receive, Open, ClickInAppMessage), which
+// go to the handlers the app gave to StartInit.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Com.OneSignal.Abstractions;
@@ -45,13 +47,15 @@ namespace Com.OneSignal
 
         public void PromptLocation() { }
 
-        public void SendTag(string key, string value) { lock (tags) tags[key] = value; }
+        public void SendTag(string key, string value) { lock (tags) { tags[key] = value; Written(); } }
 
-        public void SendTags(Dictionary<string, string> values) { lock (tags) foreach (var t in values) tags[t.Key] = t.Value; }
+        public void SendTags(Dictionary<string, string> values) { lock (tags) { foreach (var t in values) tags[t.Key] = t.Value; Written(); } }
 
-        public void DeleteTag(string key) { lock (tags) tags.Remove(key); }
+        public void DeleteTag(string key) { lock (tags) { tags.Remove(key); Written(); } }
 
-        public void DeleteTags(List<string> keys) { lock (tags) keys.ForEach(k => tags.Remove(k)); }
+        public void DeleteTags(List<string> keys) { lock (tags) { keys.ForEach(k => tags.Remove(k)); Written(); } }
+
+        void Written() => Console.WriteLine($"[OneSignal] tags: {string.Join(", ", tags.OrderBy(t => t.Key).Select(t => $"{t.Key}={t.Value}"))}");
 
         public void AddTrigger(string key, object value) { lock (triggers) triggers[key] = value; }
 
