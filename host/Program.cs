@@ -1,6 +1,6 @@
 // The start: what Android does for the phone app — creates ObraLor.App, starts it and hands it
 // the person's touches — played by a console loop on standard input:
-// show | tap <text|name> | type <name> <text> | back | sleep | resume | push <kind> <json> | wait <ms> | quit
+// show | tap <text|name|icon> | type <name> <text> | back | sleep | resume | push <kind> <json> | wait <ms> | quit
 // While an alert, action sheet or prompt is pending, the next line answers it (option text or number).
 using System.Reflection;
 using Com.OneSignal;

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Com.OneSignal.Abstractions;
+using Newtonsoft.Json.Linq;
+using ObraLor.Host;
+using ObraLor.Resources;
+using ObraLor.Services;
+using ObraLor.Tests.Support;
+using ObraLor.ViewModels;
+using RenraLin.Services.Diagnostics;
+using Xunit;
+
+namespace ObraLor.Tests.AppLevel
+{
+    /// <summary>
+    /// What the app-level tests share: the app started on its main screen. Each test's app is a
+    /// process of its own: what the app keeps in statics for its process (the banner and whether it
+    /// is loaded, the debug mode, the last notification) starts anew, and is left anew for the tests
+    /// that follow, as their banner would otherwise wait for this test's loop, which nobody runs.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        protected HeadlessPlatform p;
+
+        protected void Start(Action before = null)
+        {
+            _ = BackendServer.Url;
+            p = new HeadlessPlatform();
+            NewProcess();
+            before?.Invoke();
+            p.Start(() => new ObraLor.App());
+            Assert.True(p.Loop.RunUntil(() => (p.CurrentPage.BindingContext as MainViewModel)?.LocationList?.Any() == true, TimeSpan.FromSeconds(20)));
+        }
+
+        public void Dispose()
+        {
+            p.Dispose();
+            NewProcess();
+        }
+
+        static void NewProcess()
+        {
+            typeof(SynoRioResources).GetField("_banner", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            typeof(BannerService).GetField("_bannerLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(DebugService).GetField("_count", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+            NotificationService.LastNotificationContext = null;
+        }
+    }
+
+    static class AppLevel
+    {
+        public static T Run<T>(this HeadlessPlatform p, Task<T> task)
+        {
+            Assert.True(p.Loop.RunUntil(() => task.IsCompleted, TimeSpan.FromSeconds(10)));
+            return task.Result;
+        }
+
+        public static void Run(this HeadlessPlatform p, Task task) => Assert.True(p.Loop.RunUntil(() => task.IsCompleted, TimeSpan.FromSeconds(10)));
+
+        /// <summary>The map screen once its waste type is selected.</summary>
+        public static MapViewModel Map(this HeadlessPlatform p)
+        {
+            Assert.True(p.Loop.RunUntil(() => (p.CurrentPage.BindingContext as MapViewModel)?.SelectedWasteType != null, TimeSpan.FromSeconds(10)));
+            return (MapViewModel)p.CurrentPage.BindingContext;
+        }
+
+        /// <summary>Back to the main screen.</summary>
+        public static void Home(this HeadlessPlatform p)
+        {
+            p.Back();
+            Assert.True(p.Loop.RunUntil(() => p.CurrentPage.BindingContext is MainViewModel, TimeSpan.FromSeconds(5)));
+        }
+
+        public static Dialog Alert(this HeadlessPlatform p)
+        {
+            Assert.True(p.Loop.RunUntil(() => p.Pending != null, TimeSpan.FromSeconds(10)));
+            return p.Pending;
+        }
+
+        public static OSNotificationPayload Payload(object additionalData, string title = "Title", string body = "Body") =>
+            new OSNotificationPayload { title = title, body = body, additionalData = JObject.FromObject(additionalData).ToObject<Dictionary<string, object>>() };
+
+        /// <summary>Runs the action with the console captured, and gives what was written.</summary>
+        public static string Printed(Action action)
+        {
+            var console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(output);
+            try { action(); }
+            finally { Console.SetOut(console); }
+            return output.ToString();
+        }
+    }
+}
