@@ -116,6 +116,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         var app = create();     // Application() sets Application.Current
         App = app;
         app.DescendantAdded += (_, a) => HookScroll(a.Element);
+        HookScrolls(app);       // and those of a first page the app's constructor already set
         app.SendStart();        // what the Android activity / iOS AppDelegate does after LoadApplication
         Sync();
         return app;
@@ -136,6 +137,12 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         ((IPageController)page).SendAppearing();
         _shown = page;
         (App.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.MainPage).Layout(new Rectangle(0, 0, 360, 640));
+    }
+
+    void HookScrolls(Element e)
+    {
+        HookScroll(e);
+        foreach (var k in ((IElementController)e).LogicalChildren) HookScrolls(k);
     }
 
     void HookScroll(Element e) // a ScrollView renderer scrolls at once and reports it
