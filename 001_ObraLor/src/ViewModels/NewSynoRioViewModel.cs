@@ -374,8 +374,13 @@ namespace ObraLor.ViewModels
 
         private async Task ExecuteCheckAddressCommand(bool getGeoCodes = true)
         {
-            // May be null when the address is empty or geocoding failed.
+            // Null when the address is empty or geocoding failed; the alert is already shown.
             var synoRioItem = await GetSynoRioItem(getGeoCodes);
+
+            if (synoRioItem == null)
+            {
+                return;
+            }
 
             var synoRioViewModel = new SynoRioViewModel(synoRioItem, null);
 

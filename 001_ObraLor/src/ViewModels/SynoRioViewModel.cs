@@ -58,6 +58,8 @@ namespace ObraLor.ViewModels
 
         public Position Position => _position;
 
+        public Xamarin.Forms.Maps.Position MapsPosition => new Xamarin.Forms.Maps.Position(Latitude, Longitude);
+
         public BitmapDescriptor Icon => _icon;
 
         public string SocialMediaAccount => _synoRio.SocialMediaAccount;
