@@ -49,6 +49,18 @@ namespace ObraLor.Tests.CO2
             return (CO2CalculatorViewModel)p.CurrentPage.BindingContext;
         }
 
+        /// <summary>
+        /// Sends the app to sleep, as the phone does when it closes, once the banner's pending restarts
+        /// are done: the banner is shared by the apps of this process, and its loop must not stay
+        /// running on this loop, which nothing pumps after the test (a later app's banner would never show).
+        /// </summary>
+        static void Close(HeadlessPlatform p)
+        {
+            p.Loop.RunFor(TimeSpan.FromSeconds(1));
+            p.App.SendSleep();
+            p.Loop.RunUntil(() => !SynoRioResources.Banner.IsRunning, TimeSpan.FromSeconds(2));
+        }
+
         [Fact]
         public void FromTheMainViewLoadsEveryGroupAndSumsItemsOfTwoGroupsThenSharesTheResult()
         {
@@ -68,6 +80,7 @@ namespace ObraLor.Tests.CO2
             p.Tap("ShareCommand");
             Assert.True(p.Loop.RunUntil(() => console.ToString().Contains("[share]"), TimeSpan.FromSeconds(5)));
             Assert.Contains($"[share] {string.Format(AppResources.CO2CalculatorShareText1, viewModel.Result)} - @example_account", console.ToString());
+            Close(p);
         }
 
         [Fact]
@@ -82,6 +95,8 @@ namespace ObraLor.Tests.CO2
             Assert.True(p.Loop.RunUntil(() => p.Pending != null, TimeSpan.FromSeconds(5)));
             Assert.Equal(AppResources.Co2CalculatorZeroResultDisplayAlertMessage, p.Pending.Message);
             Assert.DoesNotContain("[share]", console.ToString());
+            p.Answer(AppResources.Ok);
+            Close(p);
         }
 
         [Fact]
@@ -111,6 +126,7 @@ namespace ObraLor.Tests.CO2
             p.Tap("ShareCommand");
             Assert.True(p.Loop.RunUntil(() => console.ToString().Contains("[share]"), TimeSpan.FromSeconds(5)));
             Assert.Contains(string.Format(AppResources.CO2CalculatorShareText2, "glass") + string.Format(AppResources.CO2CalculatorShareText3, spot), console.ToString());
+            Close(p);
         }
 
         [Fact]
@@ -132,6 +148,8 @@ namespace ObraLor.Tests.CO2
                 Assert.True(p.Loop.RunUntil(() => p.Pending != null, TimeSpan.FromSeconds(10)));
                 Assert.Equal(AppResources.Co2CalculatorLoadFailedDisplayAlertMessage, p.Pending.Message);
                 Assert.Null(((CO2CalculatorViewModel)p.CurrentPage.BindingContext).CO2CalculatorGroups);
+                p.Answer(AppResources.Ok);
+                Close(p);
             }
             finally
             {

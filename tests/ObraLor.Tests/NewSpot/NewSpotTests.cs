@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using ObraLor.Host;
+using ObraLor.Resources;
 using ObraLor.Resources.Localization;
 using ObraLor.Tests.Support;
 using ObraLor.ViewModels;
@@ -46,6 +47,18 @@ namespace ObraLor.Tests.NewSpot
             return (NewSynoRioViewModel)p.CurrentPage.BindingContext;
         }
 
+        /// <summary>
+        /// Sends the app to sleep, as the phone does when it closes, once the banner's pending restarts
+        /// are done: the banner is shared by the apps of this process, and its loop must not stay
+        /// running on this loop, which nothing pumps after the test (a later app's banner would never show).
+        /// </summary>
+        static void Close(HeadlessPlatform p)
+        {
+            p.Loop.RunFor(TimeSpan.FromSeconds(1));
+            p.App.SendSleep();
+            p.Loop.RunUntil(() => !SynoRioResources.Banner.IsRunning, TimeSpan.FromSeconds(2));
+        }
+
         static string AnswerAlert(HeadlessPlatform p)
         {
             Assert.True(p.Loop.RunUntil(() => p.Pending != null, TimeSpan.FromSeconds(10)));
@@ -72,6 +85,7 @@ namespace ObraLor.Tests.NewSpot
             Environment.SetEnvironmentVariable("OBRALOR_POSITION", null);
             p.Tap("TakeAddressCommand");
             Assert.Equal(AppResources.GpsFailedDisplayAlertMessage, AnswerAlert(p));
+            Close(p);
         }
 
         [Fact]
@@ -92,6 +106,7 @@ namespace ObraLor.Tests.NewSpot
             Assert.True(p.Loop.RunUntil(() => viewModel.MapItems?.Count == 1, TimeSpan.FromSeconds(10)));
             Assert.Equal("Calle Larios, 29005 Málaga, España", viewModel.Address);
             Assert.Equal(new Position(36.7196, -4.4214), Assert.Single(p.Find<CustomMap>("checkSynoRioMap").Pins).Position);
+            Close(p);
         }
 
         [Fact]
@@ -118,6 +133,7 @@ namespace ObraLor.Tests.NewSpot
                 var map = p.Find<Xamarin.Forms.GoogleMaps.Map>("synoRioMap");
                 Assert.True(p.Loop.RunUntil(() => map.Pins.Any(pin => pin.Label == "Contenedor nuevo"), TimeSpan.FromSeconds(10)));
                 Assert.Equal(new Xamarin.Forms.GoogleMaps.Position(36.7196, -4.4214), map.VisibleRegion.Center);
+                Close(p);
             }
             finally
             {
@@ -133,6 +149,7 @@ namespace ObraLor.Tests.NewSpot
 
             p.Tap(AppResources.CancelToolbarItem);
             Assert.True(p.Loop.RunUntil(() => p.CurrentPage is MapView, TimeSpan.FromSeconds(10)));
+            Close(p);
         }
     }
 }
