@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ObraLor.Host;
 using ObraLor.Models;
 using ObraLor.Resources;
 using ObraLor.Services;
@@ -13,21 +12,16 @@ using Xunit;
 
 namespace ObraLor.Tests.App
 {
-    public class StartTests
+    public class StartTests : AppLevel.AppTest
     {
         [Fact]
         public void AppStartsToMainViewWithTownsAndWasteTypesLoadedAndBannerFollowsSleepAndResume()
         {
-            _ = BackendServer.Url;
-            using var p = new HeadlessPlatform();
-            p.Start(() => new ObraLor.App());
-
-            Assert.True(p.Loop.RunUntil(() => (p.CurrentPage.BindingContext as MainViewModel)?.LocationList?.Any() == true, TimeSpan.FromSeconds(20)));
+            Start();
             Assert.Equal(new[] { "Barcelona", "Madrid", "Sevilla", "Valencia", "Zaragoza" }, ((MainViewModel)p.CurrentPage.BindingContext).LocationList.Select(l => l.City));
             var cache = DIService.Instance.Get<ICacheService>();
             Assert.True(p.Loop.RunUntil(() => cache.GetAsync("WasteTypesConfig", () => Task.FromResult<List<WasteType>>(null)).Result?.Count == 5, TimeSpan.FromSeconds(10)));
-            // The banner the service fills (the app keeps the first one it is given for the process).
-            Assert.True(p.Loop.RunUntil(() => ((Xamarin.Forms.StackLayout)SynoRioResources.Banner.FindByName("banner")).Children.Any(), TimeSpan.FromSeconds(10)));
+            Assert.True(p.Loop.RunUntil(() => p.Find("banner") is Xamarin.Forms.StackLayout banner && banner.Children.Any(), TimeSpan.FromSeconds(10)));
 
             p.App.SendSleep();
             Assert.True(p.Loop.RunUntil(() => !SynoRioResources.Banner.IsRunning, TimeSpan.FromSeconds(5)));
