@@ -116,6 +116,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         var app = create();     // Application() sets Application.Current
         App = app;
         app.DescendantAdded += (_, a) => HookScroll(a.Element);
+        HookAll(app);           // the pages App() built before the hook
         app.SendStart();        // what the Android activity / iOS AppDelegate does after LoadApplication
         Sync();
         return app;
@@ -141,6 +142,12 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     void HookScroll(Element e) // a ScrollView renderer scrolls at once and reports it
     {
         if (e is ScrollView sv && _scrollers.TryAdd(sv, sv)) sv.ScrollToRequested += (_, _) => sv.SendScrollFinished();
+    }
+
+    void HookAll(Element e)
+    {
+        HookScroll(e);
+        foreach (var k in ((IElementController)e).LogicalChildren.ToList()) HookAll(k);
     }
 
     public Page CurrentPage
@@ -222,6 +229,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         if (TextOf(e) is { } t) s.Append($" \"{t}\"");
         if (e is InputView { Placeholder: { } ph }) s.Append($" placeholder=\"{ph}\"");
         if (e is Image { Source: { } src }) s.Append($" src={src.GetType().Name}");
+        if (ImageName(e) is { } img) s.Append($" img={img}");
         if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) s.Append(" (tappable)");
         if (e is VisualElement { IsEnabled: false }) s.Append(" (disabled)");
         return s.ToString();
@@ -238,10 +246,23 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
             .FirstOrDefault(p => p.GetIndexParameters().Length == 0 && typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType) && p.GetValue(e.BindingContext) == command)?.Name;
     }
 
+    /// <summary>The embedded picture an image or image button shows ("QRCode.png"), as a person sees which one it is.</summary>
+    static string? ImageName(Element e)
+    {
+        object? t = ((e as Image)?.Source ?? (e as ImageButton)?.Source) is StreamImageSource s ? s.Stream?.Target : null;
+        for (var i = 0; t != null && i < 3; i++)   // ImageSource.FromResource: closures over the resource name
+        {
+            var values = t.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Select(f => f.GetValue(t)).ToList();
+            if (values.OfType<string>().FirstOrDefault(v => v.Contains('.')) is { } name) return string.Join(".", name.Split('.')[^2..]);
+            t = values.OfType<Delegate>().FirstOrDefault()?.Target;
+        }
+        return null;
+    }
+
     public Element? Find(string key)
     {
         var all = Tree().Select(x => x.Element).ToList();
-        return all.FirstOrDefault(e => e.AutomationId == key || e.StyleId == key || CommandOf(e) == key || (e is InputView { Placeholder: { } ph } && ph == key))
+        return all.FirstOrDefault(e => e.AutomationId == key || e.StyleId == key || CommandOf(e) == key || (e is InputView { Placeholder: { } ph } && ph == key) || ImageName(e) == key)
             ?? all.FirstOrDefault(e => e is not Page && string.Equals(TextOf(e), key, StringComparison.OrdinalIgnoreCase));
     }
 
