@@ -137,10 +137,9 @@ namespace ObraLor.Helpers
 
             var currentVirtualCardPointsAssignerSession = await GetVirtualCardPointsAssignerSession();
 
-            // The provider path is tried only when the session's assigner is flagged IsDisable;
-            // with checkIsDisable true, a missing session or an assigner not marked disabled goes
+            // With checkIsDisable true, a missing session or an assigner marked disabled goes
             // straight to the regional config.
-            if (checkIsDisable && (currentVirtualCardPointsAssignerSession == null || currentVirtualCardPointsAssignerSession?.VirtualCardPointsAssigner?.IsDisable != true))
+            if (checkIsDisable && (currentVirtualCardPointsAssignerSession == null || currentVirtualCardPointsAssignerSession?.VirtualCardPointsAssigner?.IsDisable == true))
             {
                 customDataConfig = null;
             }

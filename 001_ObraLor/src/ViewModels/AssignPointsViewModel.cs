@@ -170,7 +170,7 @@ namespace ObraLor.ViewModels
 				int points = CalculatePoints();
 				if (points == 0)
 				{
-					Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.AssignPointsSessionNotLoaded));
+					Utils.SendDisplayAlertMessageToView(this, "AssignPointsEmptyPoints");
 					return false;
 				}
 
@@ -277,7 +277,7 @@ namespace ObraLor.ViewModels
 					{
 						Title = _verificationSystemNavigationContext != null
 						? AppResources.VerificationSystemDisplayAlertTitle
-						: AppResources.PointsAssignedSuccessfullyMessage,
+						: AppResources.AssignPointsScreenTitle,
 						Message = result.Message != null
 						? result.Message
 						: AppResources.PointsAssignedSuccessfullyMessage,
@@ -635,7 +635,7 @@ namespace ObraLor.ViewModels
 		public bool LoginEnabled => AssignPointsLoginViewVisible && !string.IsNullOrEmpty(Username) && !string.IsNullOrEmpty(Password) && SelectedPointsProvider != null;
 
 		public ICommand LoginCommand =>
-			_loginCommand ?? (_loginCommand = new AsyncCommand(ExecuteLoginCommand, (obj) => !LoginEnabled, (ex) => _loggingService.LogException(ex)));
+			_loginCommand ?? (_loginCommand = new AsyncCommand(ExecuteLoginCommand, (obj) => LoginEnabled, (ex) => _loggingService.LogException(ex)));
 
 		async Task ExecuteLoginCommand()
 		{
