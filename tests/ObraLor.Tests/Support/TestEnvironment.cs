@@ -29,7 +29,7 @@ namespace ObraLor.Tests.Support
             var dir = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "ObraLor.sln"))) dir = dir.Parent;
             Checkout = dir.FullName;
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "local"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(Root, "local")).FullName);   // made, so LocalApplicationData is not ""
             Environment.SetEnvironmentVariable("OBRALOR_DATA", Path.Combine(Root, "device"));
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
