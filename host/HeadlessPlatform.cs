@@ -116,6 +116,7 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         var app = create();     // Application() sets Application.Current
         App = app;
         app.DescendantAdded += (_, a) => HookScroll(a.Element);
+        if (app.MainPage != null) HookAll(app.MainPage); // a page the app set while it was being created
         app.SendStart();        // what the Android activity / iOS AppDelegate does after LoadApplication
         Sync();
         return app;
@@ -137,6 +138,8 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         _shown = page;
         (App.MainPage.Navigation.ModalStack.LastOrDefault() ?? App.MainPage).Layout(new Rectangle(0, 0, 360, 640));
     }
+
+    void HookAll(Element e) { HookScroll(e); foreach (var k in ((IElementController)e).LogicalChildren.ToList()) HookAll(k); }
 
     void HookScroll(Element e) // a ScrollView renderer scrolls at once and reports it
     {
@@ -221,10 +224,28 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         if (CommandOf(e) is { } command) s.Append(" [").Append(command).Append(']');
         if (TextOf(e) is { } t) s.Append($" \"{t}\"");
         if (e is InputView { Placeholder: { } ph }) s.Append($" placeholder=\"{ph}\"");
-        if (e is Image { Source: { } src }) s.Append($" src={src.GetType().Name}");
+        if (((e as Image)?.Source ?? (e as ImageButton)?.Source) is { } src) s.Append($" src={ImageOf(src) ?? src.GetType().Name}");
         if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) s.Append(" (tappable)");
         if (e is VisualElement { IsEnabled: false }) s.Append(" (disabled)");
         return s.ToString();
+    }
+
+    /// <summary>The picture an image shows as a person would name it: the file, or the embedded resource's
+    /// file name ("Email.png"), which ImageSource.FromResource keeps only in its stream's closure.</summary>
+    static string? ImageOf(ImageSource source) => source switch
+    {
+        FileImageSource f => f.File,
+        StreamImageSource { Stream: { } stream } => ResourceOf(stream.Target, 0)?.Split('.') is { Length: >= 2 } n ? n[^2] + "." + n[^1] : null,
+        _ => null,
+    };
+
+    static string? ResourceOf(object? closure, int depth)
+    {
+        if (closure == null || depth > 3) return null;
+        foreach (var f in closure.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            if (f.GetValue(closure) is string name) return name;
+            else if (f.GetValue(closure) is Delegate d && ResourceOf(d.Target, depth + 1) is { } inner) return inner;
+        return null;
     }
 
     /// <summary>The view model property a button's command or an entry's text is bound to, as a name to find it by.</summary>
@@ -242,7 +263,8 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
     {
         var all = Tree().Select(x => x.Element).ToList();
         return all.FirstOrDefault(e => e.AutomationId == key || e.StyleId == key || CommandOf(e) == key || (e is InputView { Placeholder: { } ph } && ph == key))
-            ?? all.FirstOrDefault(e => e is not Page && string.Equals(TextOf(e), key, StringComparison.OrdinalIgnoreCase));
+            ?? all.FirstOrDefault(e => e is not Page && string.Equals(TextOf(e), key, StringComparison.OrdinalIgnoreCase))
+            ?? all.FirstOrDefault(e => ((e as Image)?.Source ?? (e as ImageButton)?.Source) is { } src && string.Equals(ImageOf(src), key, StringComparison.OrdinalIgnoreCase));
     }
 
     public T Find<T>(string key) where T : Element => Find(key) as T ?? throw new InvalidOperationException($"no {typeof(T).Name} '{key}'");

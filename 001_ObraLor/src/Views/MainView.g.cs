@@ -33,7 +33,7 @@ namespace ObraLor.Views {
                 cityLabel.SetValue(Label.VerticalTextAlignmentProperty, TextAlignment.Center);
 
                 var tapGesture = new TapGestureRecognizer();
-                tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("SelectFavCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ViewModels.MainViewModel))));
+                tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("SelectFavCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ViewModels.MainViewModel))));
                 tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding("."));
                 tapGesture.Tapped += root.FavCity_Tapped;
                 cityLabel.GestureRecognizers.Add(tapGesture);
@@ -44,7 +44,7 @@ namespace ObraLor.Views {
                 deleteButton.SetValue(View.MarginProperty, new Thickness(8));
                 deleteButton.SetValue(Image.AspectProperty, Aspect.AspectFit);
                 deleteButton.SetValue(VisualElement.BackgroundColorProperty, Color.Transparent);
-                deleteButton.SetBinding(RenraLin.Controls.ToogleImageButton.CommandProperty, new Binding("DeleteFavCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestor, typeof(ViewModels.MainViewModel))));
+                deleteButton.SetBinding(RenraLin.Controls.ToogleImageButton.CommandProperty, new Binding("DeleteFavCommand", source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(ViewModels.MainViewModel))));
                 deleteButton.SetValue(RenraLin.Controls.ToogleImageButton.DisableToggleProperty, true);
                 deleteButton.HeightRequest = new OnIdiom<double> { Phone = 20, Tablet = 25 };
                 deleteButton.SetValue(View.HorizontalOptionsProperty, LayoutOptions.Center);

@@ -181,7 +181,7 @@ namespace RenraLin.Views
                                 }
                                 else
                                 {
-                                    await LoadingDialog.HideDialog();
+                                    await LoadingDialog.HideDialog(true);
                                 }
                             }
                         }
