@@ -172,16 +172,15 @@ namespace ObraLor.Helpers
             var targetRatio = displayOrientationHeight / displayOrientationWidth;
             var targetHeight = displayOrientationHeight;
             var minDiff = Double.MaxValue;
-            // The loop keeps the last match in list order, so the result depends on how the
-            // resolutions are ordered, not on minDiff.
+            // Of the matches, the one whose height is closest to the target height wins; on a tie
+            // the first in list order is kept.
             foreach (var r in availableResolutions.Where(r => Math.Abs(((double)r.Width / r.Height) - targetRatio) < aspectTolerance))
             {
                 if (Math.Abs(r.Height - targetHeight) < minDiff)
                 {
                     minDiff = Math.Abs(r.Height - targetHeight);
+                    result = r;
                 }
-
-                result = r;
             }
 
             return result;

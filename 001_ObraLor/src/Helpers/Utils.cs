@@ -32,6 +32,19 @@ namespace ObraLor.Helpers
         }
 
         /// <summary>
+        /// Lists the recognised categories by descending confidence, one "Id - Confidence" line
+        /// each. A null Categories yields a null array, which string.Join rejects with an
+        /// exception.
+        /// </summary>
+        public static Task DisplayImageRecognitionResults(this Page page, RenraLin.ImageRecognition.Models.ImageRecognitionResult result)
+        {
+            var categoriesSorted = result?.Categories?.OrderByDescending(ks => ks.Confidence).Select(ks => $"{ks.Id} - {ks.Confidence}").ToArray();
+
+            var resultsAsString = string.Join(Environment.NewLine, categoriesSorted);
+            return page.DisplayAlert("Image Recognition Results", resultsAsString, "Ok");
+        }
+
+        /// <summary>
         /// Same lookup as DisplayAlert, but hands the message to the view model instead of a page;
         /// an unregistered messageType is ignored.
         /// </summary>

@@ -138,7 +138,8 @@ namespace ObraLor.Services
                     wasteTypeId = config.WasteTypeMappings.FirstOrDefault(e => e.Value.Category == category.Id).Key;
 
                     // Unlike every other failure, an unmapped category throws to the caller
-                    // instead of invoking a callback.
+                    // instead of invoking a callback; the caller shows it as no category
+                    // recognised.
                     if (wasteTypeId == null)
                         throw new ArgumentOutOfRangeException($"Waste Type Recognition category or subcategory {category.Id} not recognized");
 

@@ -731,6 +731,12 @@ namespace ObraLor.ViewModels
                     }
                 }
             }
+            catch (ArgumentOutOfRangeException e)
+            {
+                // The service throws this for a recognised category that no mapping knows.
+                _loggingService?.LogException(e);
+                Utils.SendDisplayAlertMessageToView(this, "WasteTypeRecognitionServiceNoCategoryRecognized");
+            }
             catch (Exception e)
             {
                 _loggingService?.LogException(e);

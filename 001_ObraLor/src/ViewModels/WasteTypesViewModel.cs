@@ -189,12 +189,12 @@ namespace ObraLor.ViewModels
                     IsLoading = false;
                     await WasteTypeSelectedHandler(result.WasteType, result);
                 }
-                else
-                {
-                    // Reached when the service returns no result or no type, so this alert may
-                    // follow one already raised by a callback.
-                    Utils.SendDisplayAlertMessageToView(this, "WasteTypeNotExists");
-                }
+            }
+            catch (ArgumentOutOfRangeException ex)
+            {
+                // The service throws this for a recognised category that no mapping knows.
+                _loggingService?.LogException(ex);
+                Utils.SendDisplayAlertMessageToView(this, "WasteTypeRecognitionServiceNoCategoryRecognized");
             }
             catch (Exception ex)
             {

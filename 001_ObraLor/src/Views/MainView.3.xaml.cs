@@ -176,13 +176,7 @@ namespace ObraLor.Views
                 case ViewModelToViewMessages.WasteTypeRecognitionServiceShowResults:
                     if (message.Content is RenraLin.ImageRecognition.Models.ImageRecognitionResult result)
                     {
-                        // Categories are listed by descending confidence, one "Id - Confidence"
-                        // line each. A null Categories yields a null array, which string.Join
-                        // rejects with an exception.
-                        var categoriesSorted = result?.Categories?.OrderByDescending(ks => ks.Confidence).Select(ks => $"{ks.Id} - {ks.Confidence}").ToArray();
-
-                        var resultsAsString = string.Join(Environment.NewLine, categoriesSorted);
-                        await DisplayAlert("Image Recognition Results", resultsAsString, "Ok");
+                        await this.DisplayImageRecognitionResults(result);
                     }
                     break;
 

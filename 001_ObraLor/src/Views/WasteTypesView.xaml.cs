@@ -7,6 +7,7 @@ using RenraLin.Helpers;
 using ObraLor.Resources.Localization;
 using ObraLor.ViewModels;
 using ObraLor.DTOs;
+using ObraLor.Helpers;
 using RenraLin.Views;
 using Xamarin.Forms;
 using Xamanimation;
@@ -72,6 +73,12 @@ namespace ObraLor.Views
 
                     // The message counts as handled even when its content is not a RichDialogDto,
                     // so no dialog shows and nothing else processes it.
+                    response = true;
+                }
+                else if (message.MessageType == "WasteTypeRecognitionServiceShowResults" &&
+                         message.Content is RenraLin.ImageRecognition.Models.ImageRecognitionResult result)
+                {
+                    await this.DisplayImageRecognitionResults(result);
                     response = true;
                 }
             }
