@@ -61,6 +61,8 @@ public sealed class MainLoop : SynchronizationContext
         return true;
     }
     public void RunFor(TimeSpan time) => RunUntil(() => false, time);
+    /// <summary>Nothing queued and no timer due within 100 ms (an app's long timers don't count).</summary>
+    public bool IsIdle { get { lock (_timers) return _queue.Count == 0 && !_timers.Any(t => t.Due < DateTime.UtcNow.AddMilliseconds(100)); } }
 }
 
 /// <summary>Stand-in for a Xamarin.Forms platform: what Forms.Init, the activity and the renderers do on a phone.</summary>
@@ -314,12 +316,24 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
 
     public void Dispose()
     {
+        if (App?.MainPage != null) // closed, the app finishes what it started, sleeps and winds down (its static banner) on this loop
+        {
+            Settle();
+            App.SendSleep();
+            Settle();
+        }
         Loop.AfterEach -= Sync;
         MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Alert);
         MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Sheet);
         MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Prompt);
         Application.ClearCurrent();
         SynchronizationContext.SetSynchronizationContext(_previous);
+    }
+
+    void Settle() // until the loop has had nothing to do for 300 ms
+    {
+        var busy = DateTime.UtcNow;
+        Loop.RunUntil(() => (Loop.IsIdle ? DateTime.UtcNow - busy : (busy = DateTime.UtcNow) - busy) > TimeSpan.FromMilliseconds(300), TimeSpan.FromSeconds(3));
     }
 
     // ---- IPlatformServices (Xamarin.Forms.Internals) ----
