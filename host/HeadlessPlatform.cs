@@ -1,11 +1,12 @@
 // The stand-in phone platform: plays the part of Xamarin.Forms' Android platform (Forms.Init, the activity and
-// the renderers) for a console program and the tests, after the worked example in shared/notes/headless-host.md.
+// the renderers) for a console program and the tests.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -256,16 +257,20 @@ public sealed class HeadlessPlatform : IPlatformServices, IDisposable
         if (e is InputView or CheckBox) // the path of its Text (IsChecked) binding (a renderer doesn't see it; a person sees the label beside it)
             return (typeof(BindableObject).GetMethod("GetContext", BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(e, new object[] { e is CheckBox ? CheckBox.IsCheckedProperty : InputView.TextProperty }) is { } context
                 && context.GetType().GetField("Binding")?.GetValue(context) is Binding { Path: { Length: > 0 } path } ? path : null);
-        var command = (e as Button)?.Command ?? (e as ImageButton)?.Command ?? (e as RefreshView)?.Command ?? (e as RenraLin.Controls.ToogleImageButton)?.Command;
+        var command = (e as Button)?.Command ?? (e as ImageButton)?.Command ?? (e as RefreshView)?.Command ?? (e as RenraLin.Controls.ToogleImageButton)?.Command ?? (e as MenuItem)?.Command;
         return command == null || e.BindingContext == null ? null : e.BindingContext.GetType().GetProperties()
             .FirstOrDefault(p => p.GetIndexParameters().Length == 0 && typeof(System.Windows.Input.ICommand).IsAssignableFrom(p.PropertyType) && p.GetValue(e.BindingContext) == command)?.Name;
     }
 
+    /// <summary>The element of that name, command, placeholder or text; "X #2" is the second match in show order.</summary>
     public Element? Find(string key)
     {
+        var nth = 1;
+        if (Regex.Match(key, @"^(.+) #(\d+)$") is { Success: true } m) (key, nth) = (m.Groups[1].Value, int.Parse(m.Groups[2].Value));
         var all = Tree().Select(x => x.Element).ToList();
-        return all.FirstOrDefault(e => e.AutomationId == key || e.StyleId == key || CommandOf(e) == key || (e is InputView { Placeholder: { } ph } && ph == key))
-            ?? all.FirstOrDefault(e => e is not Page && string.Equals(TextOf(e), key, StringComparison.OrdinalIgnoreCase));
+        var byName = all.Where(e => e.AutomationId == key || e.StyleId == key || CommandOf(e) == key || (e is InputView { Placeholder: { } ph } && ph == key)).ToList();
+        var byText = all.Where(e => e is not Page && string.Equals(TextOf(e), key, StringComparison.OrdinalIgnoreCase)).ToList();
+        return (nth == 1 ? byName.Concat(byText) : all.Where(e => byName.Contains(e) || byText.Contains(e))).Skip(nth - 1).FirstOrDefault();
     }
 
     public T Find<T>(string key) where T : Element => Find(key) as T ?? throw new InvalidOperationException($"no {typeof(T).Name} '{key}'");

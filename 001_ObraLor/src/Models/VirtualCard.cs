@@ -1,4 +1,5 @@
 using RenraLin.Backend.Azure.Models;
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
@@ -49,10 +50,10 @@ namespace ObraLor.Models
         public int Count { get; set; }
 
         [JsonProperty(PropertyName = "type")]
-        public string Type { get; set; }
+        public int? Type { get; set; }
 
         [JsonProperty(PropertyName = "expiration")]
-        public string Expiration { get; set; }
+        public DateTime? Expiration { get; set; }
 
         [JsonProperty(PropertyName = "expirationcount")]
         public int ExpirationCount { get; set; }

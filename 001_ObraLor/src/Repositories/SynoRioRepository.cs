@@ -80,9 +80,9 @@ namespace ObraLor.Repositories
                 string cacheKey = $"SynoRioItems|{customDataConfig.Id}";
                 result = await _customSynoRioItemsRepository.GetAllItemsAsync(cacheKey, customDataConfig.SynoRioDataSource, customDataConfig.SynoRioMetadataSource);
                 // The area test is inclusive on all four edges and does no wrap across the
-                // antimeridian. A filter matches when it is one of the TagList tags; items with no
-                // Tags never match a filter.
-                result = result?.Where(i => i.Latitude <= coordinates.Top && i.Latitude >= coordinates.Bottom && i.Longitude >= coordinates.Left && i.Longitude <= coordinates.Right && i.Type == synoRioType.Id && (filter is null || i.TagList?.Contains(filter) == true) && i.IsDisable != true);
+                // antimeridian. A filter matches when it appears in Tags; items with no Tags never
+                // match a filter.
+                result = result?.Where(i => i.Latitude <= coordinates.Top && i.Latitude >= coordinates.Bottom && i.Longitude >= coordinates.Left && i.Longitude <= coordinates.Right && i.Type == synoRioType.Id && (filter is null || i.Tags?.Contains(filter) == true) && i.IsDisable != true);
             }
             else
             {

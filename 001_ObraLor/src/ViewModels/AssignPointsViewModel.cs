@@ -277,7 +277,7 @@ namespace ObraLor.ViewModels
 					{
 						Title = _verificationSystemNavigationContext != null
 						? AppResources.VerificationSystemDisplayAlertTitle
-						: AppResources.AssignPointsScreenTitle,
+						: AppResources.PointsAssignedSuccessfullyMessage,
 						Message = result.Message != null
 						? result.Message
 						: AppResources.PointsAssignedSuccessfullyMessage,

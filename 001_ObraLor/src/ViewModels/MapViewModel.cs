@@ -387,7 +387,7 @@ namespace ObraLor.ViewModels
                 // one of its service points is within that point's own DistanceThreshold of the
                 // map centre. The distance is measured with the haversine formula in
                 // GeoLocatorHelper. A manager with null ServicePoints is never shown.
-                var wpms = wastePickupManagers.Where(w => w.IsDisable != true && (w.AdmittedWasteTypeIds?.Contains(SynoRioNavigationContext.WasteType.Id) ?? false) && (FilterApplied == null || (w.TagList?.Contains(FilterApplied) ?? false)) && (w.ServicePoints?.Any(s => GeoLocatorHelper.GetHaversineDistance(s.Latitude, s.Longitude, boundingCoor.CenterLat, boundingCoor.CenterLong) <= s.DistanceThreshold) ?? false)).OrderBy(w => w.Order).ToList();
+                var wpms = wastePickupManagers.Where(w => w.IsDisable != true && (w.AdmittedWasteTypeIds?.Contains(SynoRioNavigationContext.WasteType.Id) ?? false) && (FilterApplied == null || (w.Tags?.Contains(FilterApplied) ?? false)) && (w.ServicePoints?.Any(s => GeoLocatorHelper.GetHaversineDistance(s.Latitude, s.Longitude, boundingCoor.CenterLat, boundingCoor.CenterLong) <= s.DistanceThreshold) ?? false)).OrderBy(w => w.Order).ToList();
 
                 WastePickupManagers = new ObservableCollection<WastePickupManagerViewModel>(wpms.Select(i => new WastePickupManagerViewModel(i)));
 

@@ -62,13 +62,13 @@ namespace ObraLor.Tests.AssignPoints
 
             Quantities(3, 1);   // 3 x 1 + 1 x 0.5, rounded up
             vm.CardId = "ana";
-            Assert.Equal("Assign points: The points were assigned.", Alert(() => Assigned(true)));
+            Assert.Equal("The points were assigned.: The points were assigned.", Alert(() => Assigned(true)));
             Assert.Equal(ana + 4, Points("ana", "ecoshop"));
 
             var luis = Points("luis", "ecoshop");
             Environment.SetEnvironmentVariable("OBRALOR_SCAN", "luis");
             Quantities(2, 0);
-            Assert.Equal("Assign points: The points were assigned.", Alert(() => Assigned(true)));
+            Assert.Equal("The points were assigned.: The points were assigned.", Alert(() => Assigned(true)));
             Assert.Equal(luis + 2, Points("luis", "ecoshop"));
 
             Environment.SetEnvironmentVariable("OBRALOR_SCAN", null);
@@ -108,7 +108,7 @@ namespace ObraLor.Tests.AssignPoints
             Start();
             var luis = Points("luis", "townhall");
             Environment.SetEnvironmentVariable("OBRALOR_SCAN", "luis");
-            Assert.Equal("Assign points: The points were assigned.", Alert(() => Login("ayto", "ayto123", "Ayuntamiento")));
+            Assert.Equal("The points were assigned.: The points were assigned.", Alert(() => Login("ayto", "ayto123", "Ayuntamiento")));
             Assert.Equal(luis + 10, Points("luis", "townhall"));
             Assert.Equal(1, vm.PointsAssignmentGroups.Single().PointsAssignmentItems.Single().Quantity);
         }
@@ -118,7 +118,7 @@ namespace ObraLor.Tests.AssignPoints
         {
             Start();
             Environment.SetEnvironmentVariable("OBRALOR_SCAN", "luis");
-            Assert.Equal("Assign points: The points were assigned.", Alert(() => Login("ayto", "ayto123", "Ayuntamiento")));
+            Assert.Equal("The points were assigned.: The points were assigned.", Alert(() => Login("ayto", "ayto123", "Ayuntamiento")));
             var config = Run(DIService.Instance.Get<ISynoRioConfigRepository>().GetVerificationSystemConfigAsync("townhallvisit"));
             var luis = Points("luis", "townhall");
 

@@ -131,6 +131,27 @@ namespace ObraLor.Tests.MainScreen
         }
 
         [Fact]
+        public void TheFirstTimeFavouritesDialogsOwnLocationButtonAddsTheNearestTownAndCloses()
+        {
+            ResetFavourites();
+            Environment.SetEnvironmentVariable("OBRALOR_POSITION", "41.60,-0.95");
+            try
+            {
+                using var app = Start(out var main);
+                var p = app.Platform;
+                Until(p, () => p.Find("Location.png #2") != null);   // the main screen's own is the first
+                p.Tap("Location.png #2");
+                Until(p, () => main.FavItems.Count == 1 && p.Find("Location.png #2") == null);
+                Assert.Equal("Zaragoza", main.FavItems[0].Item.City);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OBRALOR_POSITION", null);
+                ResetFavourites();
+            }
+        }
+
+        [Fact]
         public void FavouritesPastTheMaximumAreRefused()
         {
             ResetFavourites();

@@ -102,20 +102,22 @@ namespace ObraLor.Tests.Map
         }
 
         [Fact]
-        public void TheCustomJsonSourceGivesTheEnabledSpotsOfTheTypeInTheRegionWithTheWholeTag()
+        public void TheCustomJsonSourceGivesTheEnabledSpotsOfTheTypeInTheRegionWhoseTagsHoldTheFilter()
         {
             var p = Start();
             OneSignal.ClickInAppMessage(new OSInAppMessageAction { clickName = "OpenMap|10|40.4168|-3.7038||Aceite|ecopuntos" });
             var vm = WaitLoaded(p);
 
-            // Not "Aceite usado" (eco-2), the disabled eco-3, the glass eco-4 or eco-5 in Barcelona.
-            Assert.Equal(new[] { "EcoPunto - Calle de Alcalá 20" }, Pins(p));
-            Assert.Empty(vm.WastePickupManagers);   // "Aceite usado" is no "Aceite" either
+            // "Aceite usado" (eco-2) holds "Aceite"; not the disabled eco-3, the glass eco-4 or eco-5 in Barcelona.
+            Assert.Equal(new[] { "EcoPunto - Calle de Alcalá 20", "EcoPunto - Calle de la Paz 5" }, Pins(p));
+            Assert.Equal(new[] { "madrid-aceite" }, Managers(vm));
 
             p.Tap("FilterApplied.png");
             p.Tap("Aceite");   // the initial filter's chip unselects it
-            Assert.True(p.Loop.RunUntil(() => vm.FilterApplied == null && Pins(p).Length == 2 && !vm.IsLoadingMap, Wait));
+            Assert.True(p.Loop.RunUntil(() => vm.FilterApplied == null && vm.FilterOptions?.Count == 3 && !vm.IsLoadingMap, Wait));
             Assert.Equal(new[] { "Aceite", "Pilas", "Aceite usado" }, vm.FilterOptions.Select(f => f.Value));
+            p.Tap("Pilas");
+            Assert.True(p.Loop.RunUntil(() => vm.FilterApplied == "Pilas" && Pins(p).Length == 1 && !vm.IsLoadingMap, Wait));
         }
 
         [Fact]
@@ -148,7 +150,7 @@ namespace ObraLor.Tests.Map
         }
 
         [Fact]
-        public void FilterChipsShowOnlyTheItemsWithTheWholeTagAndTheMapTapClosesThePanel()
+        public void FilterChipsShowOnlyTheItemsWhoseTagsHoldTheChipAndTheMapTapClosesThePanel()
         {
             var p = OpenMap("Madrid", "Others");
             var vm = (MapViewModel)p.CurrentPage.BindingContext;
@@ -159,8 +161,7 @@ namespace ObraLor.Tests.Map
             p.Tap("Aceite");
             Assert.True(p.Loop.RunUntil(() => vm.FilterApplied == "Aceite" && !vm.IsLoadingMap, Wait));
             Assert.Equal(new[] { "Punto Limpio - Calle de Toledo 90" }, Pins(p));
-            Assert.Empty(vm.WastePickupManagers);   // madrid-aceite's tag is "Aceite usado"
-            Assert.False(vm.WastePickupManagersAvailable);
+            Assert.Equal(new[] { "madrid-aceite" }, Managers(vm));   // its tag is "Aceite usado"
 
             p.Tap("Electrodomésticos");
             Assert.True(p.Loop.RunUntil(() => vm.FilterApplied == "Electrodomésticos" && !vm.IsLoadingMap, Wait));

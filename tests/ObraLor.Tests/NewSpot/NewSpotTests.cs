@@ -110,7 +110,7 @@ namespace ObraLor.Tests.NewSpot
         }
 
         [Fact]
-        public void SaveAsksForTheAddressThenAddsTheSpotAndShowsItOnTheMapAtItsPlace()
+        public void SaveAsksForTheAddressThenAddsTheSpotAndShowsItOnTheMapAtItsPlaceOrAfterARefreshThere()
         {
             var stores = TestEnvironment.CopyOf(TestEnvironment.Stores, "stores-newspot");
             Environment.SetEnvironmentVariable("OBRALOR_STORES", stores);
@@ -133,6 +133,18 @@ namespace ObraLor.Tests.NewSpot
                 var map = p.Find<Xamarin.Forms.GoogleMaps.Map>("synoRioMap");
                 Assert.True(p.Loop.RunUntil(() => map.Pins.Any(pin => pin.Label == "Contenedor nuevo"), TimeSpan.FromSeconds(10)));
                 Assert.Equal(new Xamarin.Forms.GoogleMaps.Position(36.7196, -4.4214), map.VisibleRegion.Center);
+
+                Assert.True(p.Loop.RunUntil(() => p.Find("dialogCloseImage") != null, TimeSpan.FromSeconds(10)));
+                p.Tap("dialogCloseImage");   // the new spot's details
+                Assert.True(p.Loop.RunUntil(() => p.Find("dialogCloseImage") == null, TimeSpan.FromSeconds(10)));
+                p.Tap(AppResources.NewSynoRioScreenTitle);   // another at the same place: the map stays, its refresh shows it
+                Assert.True(p.Loop.RunUntil(() => (p.CurrentPage.BindingContext as NewSynoRioViewModel)?.TypeName == "Glass", TimeSpan.FromSeconds(10)));
+                p.Type("Label", "Contenedor segundo");
+                p.Type("Address", "Calle Larios");
+                p.Tap(AppResources.SaveToolbarItem);
+                Assert.True(p.Loop.RunUntil(() => p.CurrentPage is MapView, TimeSpan.FromSeconds(10)));
+                p.Tap("RefreshCommand");
+                Assert.True(p.Loop.RunUntil(() => map.Pins.Any(pin => pin.Label == "Contenedor segundo"), TimeSpan.FromSeconds(10)));
                 Close(p);
             }
             finally

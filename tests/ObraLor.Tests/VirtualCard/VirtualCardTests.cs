@@ -214,6 +214,7 @@ namespace ObraLor.Tests.VirtualCard
             var url = Opened(p, () => vm.RedeemPointsCommand.Execute(townhall));
             Assert.Equal($"https://townhall.example/redeem?card={cardId}&provider=townhall&token={Session(p).LoginResult.TokenId}", url);
             Assert.Equal("https://ecoshop.example/map?wasteTypeId=3", Opened(p, () => p.Tap(AppResources.VirtualCardMapLabel)));
+            Assert.StartsWith($"https://townhall.example/map?count=10&", Opened(p, () => vm.SeeMapCommand.Execute(townhall)));   // with the card's data, which has no type or expiration
             Assert.Equal($"https://ecoshop.example/ranking?card={cardId}&provider=ecoshop", Opened(p, () => p.Tap(AppResources.VirtualCardPointsRankingLabel)));
             Assert.Equal($"https://ecoshop.example/history?card={cardId}&provider=ecoshop", Opened(p, () => p.Tap(AppResources.VirtualCardPointsHistoryLabel)));
             LogOut(p);
