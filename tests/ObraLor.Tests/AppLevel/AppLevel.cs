@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading.Tasks;
 using Com.OneSignal.Abstractions;
 using Newtonsoft.Json.Linq;
 using ObraLor.Host;
@@ -53,14 +51,6 @@ namespace ObraLor.Tests.AppLevel
 
     static class AppLevel
     {
-        public static T Run<T>(this HeadlessPlatform p, Task<T> task)
-        {
-            Assert.True(p.Loop.RunUntil(() => task.IsCompleted, TimeSpan.FromSeconds(10)));
-            return task.Result;
-        }
-
-        public static void Run(this HeadlessPlatform p, Task task) => Assert.True(p.Loop.RunUntil(() => task.IsCompleted, TimeSpan.FromSeconds(10)));
-
         /// <summary>The map screen once its waste type is selected.</summary>
         public static MapViewModel Map(this HeadlessPlatform p)
         {
@@ -75,24 +65,7 @@ namespace ObraLor.Tests.AppLevel
             Assert.True(p.Loop.RunUntil(() => p.CurrentPage.BindingContext is MainViewModel, TimeSpan.FromSeconds(5)));
         }
 
-        public static Dialog Alert(this HeadlessPlatform p)
-        {
-            Assert.True(p.Loop.RunUntil(() => p.Pending != null, TimeSpan.FromSeconds(10)));
-            return p.Pending;
-        }
-
         public static OSNotificationPayload Payload(object additionalData, string title = "Title", string body = "Body") =>
             new OSNotificationPayload { title = title, body = body, additionalData = JObject.FromObject(additionalData).ToObject<Dictionary<string, object>>() };
-
-        /// <summary>Runs the action with the console captured, and gives what was written.</summary>
-        public static string Printed(Action action)
-        {
-            var console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try { action(); }
-            finally { Console.SetOut(console); }
-            return output.ToString();
-        }
     }
 }

@@ -10,7 +10,7 @@ using RenraLin.Helpers;
 using RenraLin.Services.Favourites.Abstractions;
 using RenraLin.Services.Favourites.Model;
 using Xunit;
-using static ObraLor.Tests.AppLevel.AppLevel;
+using static ObraLor.Tests.Support.AppDriver;
 
 namespace ObraLor.Tests.AppLevel
 {
@@ -43,7 +43,7 @@ namespace ObraLor.Tests.AppLevel
             Assert.True(p.Loop.RunUntil(() => banner.IsRunning, TimeSpan.FromSeconds(5)));
             var cache = DIService.Instance.Get<ICacheService>();
             p.Tap("Clear banner cache");
-            Assert.Null(p.Run(cache.GetAsync("WasteTypesConfig", () => Task.FromResult<List<WasteType>>(null))));
+            Assert.Null(Run(p, cache.GetAsync("WasteTypesConfig", () => Task.FromResult<List<WasteType>>(null))));
             banner.Source = null;
             p.Tap("Reload banner");
             Assert.True(p.Loop.RunUntil(() => banner.Source?.Any() == true && banner.IsRunning, TimeSpan.FromSeconds(10)));
@@ -54,13 +54,13 @@ namespace ObraLor.Tests.AppLevel
         {
             Start();
             var favs = DIService.Instance.Get<IFavsService<SynoRioLocation>>();
-            var towns = p.Run(DIService.Instance.Get<Abstractions.Repositories.IJsonArrayResourceRepository<SynoRioLocation>>().GetAllItemsAsync()).ToList();
+            var towns = Run(p, DIService.Instance.Get<Abstractions.Repositories.IJsonArrayResourceRepository<SynoRioLocation>>().GetAllItemsAsync()).ToList();
             string[] Items(string position, params string[] favourites)
             {
                 Environment.SetEnvironmentVariable("OBRALOR_POSITION", position);
-                p.Run(favs.RemoveAllFavs());
-                foreach (var town in towns.Where(t => favourites.Contains(t.City))) p.Run(favs.AddFav(new FavItem<SynoRioLocation>(town, town.Id)));
-                p.Run(BannerService.Instance.StartBanner(true));
+                Run(p, favs.RemoveAllFavs());
+                foreach (var town in towns.Where(t => favourites.Contains(t.City))) Run(p, favs.AddFav(new FavItem<SynoRioLocation>(town, town.Id)));
+                Run(p, BannerService.Instance.StartBanner(true));
                 return SynoRioResources.Banner.Source.Select(i => i.Id).ToArray();
             }
             try
@@ -72,7 +72,7 @@ namespace ObraLor.Tests.AppLevel
             finally
             {
                 Environment.SetEnvironmentVariable("OBRALOR_POSITION", null);
-                p.Run(favs.RemoveAllFavs());
+                Run(p, favs.RemoveAllFavs());
             }
         }
     }

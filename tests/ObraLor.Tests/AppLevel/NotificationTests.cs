@@ -5,6 +5,7 @@ using ObraLor.Resources.Localization;
 using ObraLor.ViewModels;
 using Xunit;
 using static ObraLor.Tests.AppLevel.AppLevel;
+using static ObraLor.Tests.Support.AppDriver;
 
 namespace ObraLor.Tests.AppLevel
 {
@@ -27,14 +28,14 @@ namespace ObraLor.Tests.AppLevel
             p.Home();
 
             OneSignal.Receive(new OSNotification { payload = Payload(new { Id = "n2", Latitude = "41.65", Longitude = "-0.885" }, "Zaragoza", "Near you") });
-            var alert = p.Alert();
+            var alert = NextAlert(p);
             Assert.Equal(("Zaragoza", "Near you", $"{AppResources.OpenSynoRioDisplayAlertSeeOption}|{AppResources.Ok}"), (alert.Title, alert.Message, string.Join("|", alert.Options)));
             p.Answer(AppResources.OpenSynoRioDisplayAlertSeeOption);
             Assert.Equal(("10", 41.65), (p.Map().SelectedWasteType.Item.Id, p.Map().SynoRioNavigationContext.Location.Latitude));
             p.Home();
 
             OneSignal.Receive(new OSNotification { payload = new OSNotificationPayload { title = "News", body = "Just news" } });
-            Assert.Equal(new[] { AppResources.Ok }, p.Alert().Options);
+            Assert.Equal(new[] { AppResources.Ok }, NextAlert(p).Options);
             p.Answer(AppResources.Ok);
             p.Loop.RunFor(TimeSpan.FromSeconds(1));
             Assert.IsType<MainViewModel>(p.CurrentPage.BindingContext);
@@ -56,10 +57,10 @@ namespace ObraLor.Tests.AppLevel
                 p.Loop.RunFor(TimeSpan.FromSeconds(1.5));
 
                 Open(new { Id = "d", SynoRioId = "nowhere" });
-                Assert.Equal(AppResources.SynoRioItemNotLoadedDisplayAlertMessage, p.Alert().Message);
+                Assert.Equal(AppResources.SynoRioItemNotLoadedDisplayAlertMessage, NextAlert(p).Message);
                 p.Answer(AppResources.Ok);
                 Open(new { Id = "e", Latitude = "37.39", Longitude = "-5.99", WasteTypeId = "99" });
-                Assert.Equal(AppResources.WasteTypeNotExistsDisplayAlertMessage, p.Alert().Message);
+                Assert.Equal(AppResources.WasteTypeNotExistsDisplayAlertMessage, NextAlert(p).Message);
                 p.Answer(AppResources.Ok);
             });
 

@@ -13,6 +13,7 @@ using RenraLin.Helpers;
 using RenraLin.Services.Favourites.Abstractions;
 using Xunit;
 using static ObraLor.Tests.AppLevel.AppLevel;
+using static ObraLor.Tests.Support.AppDriver;
 
 namespace ObraLor.Tests.AppLevel
 {
@@ -30,8 +31,8 @@ namespace ObraLor.Tests.AppLevel
         {
             Start(() =>
             {
-                p.Run(DIService.Instance.Get<IFavsService<SynoRioLocation>>().RemoveAllFavs());
-                p.Run(SecureStorageHelper.SetObject(new VirtualCardSession { VirtualCard = new Models.VirtualCard { Id = "ana", PointsByProvider = new Dictionary<string, Points> { ["ecoshop"] = new Points { Count = 40 } } } }, nameof(VirtualCardSession)));
+                Run(p, DIService.Instance.Get<IFavsService<SynoRioLocation>>().RemoveAllFavs());
+                Run(p, SecureStorageHelper.SetObject(new VirtualCardSession { VirtualCard = new Models.VirtualCard { Id = "ana", PointsByProvider = new Dictionary<string, Points> { ["ecoshop"] = new Points { Count = 40 } } } }, nameof(VirtualCardSession)));
             });
             var vm = (MainViewModel)p.CurrentPage.BindingContext;
             var notifications = DIService.Instance.Get<INotificationService>();
@@ -42,7 +43,7 @@ namespace ObraLor.Tests.AppLevel
                 notifications.Init();
                 Assert.True(p.Loop.RunUntil(() => Tags() == "VCProvider_ecoshop=40, VirtualCard=ana", TimeSpan.FromSeconds(5)), Tags());
 
-                Assert.True(p.Run(vm.AddFav(vm.LocationList.Single(l => l.City == "Sevilla"))));
+                Assert.True(Run(p, vm.AddFav(vm.LocationList.Single(l => l.City == "Sevilla"))));
                 Assert.True(p.Loop.RunUntil(() => Tags().StartsWith("Fav_Andalucía=TRUE, Fav_Andalucía|Sevilla=TRUE, Fav_Andalucía|Sevilla|Sevilla=TRUE, VCProvider"), TimeSpan.FromSeconds(5)), Tags());
                 vm.DeleteFavCommand.Execute(vm.FavItems.Single());
                 Assert.True(p.Loop.RunUntil(() => Tags() == "VCProvider_ecoshop=40, VirtualCard=ana", TimeSpan.FromSeconds(5)), Tags());

@@ -19,6 +19,7 @@ using ObraLor.Views;
 using RenraLin.Helpers;
 using RenraLin.Services.Navigation.Abstractions;
 using Xunit;
+using static ObraLor.Tests.Support.AppDriver;
 
 namespace ObraLor.Tests.AssignPoints
 {
@@ -45,10 +46,10 @@ namespace ObraLor.Tests.AssignPoints
             Assert.Equal("Error: Wrong user name or password for this provider.", Alert(() => vm.LoginCommand.Execute(null)));
             vm.Username = "";
             Assert.Equal("Required fields: Please fill in all the fields.", Alert(() => vm.LoginCommand.Execute(null)));
-            Assert.Null(Run(SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(Session)));
+            Assert.Null(Run(p, SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(Session)));
 
             Login("tienda1", "tienda123", "EcoShop");
-            Assert.Equal("tienda1", Run(SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(Session)).VirtualCardPointsAssigner.UserName);
+            Assert.Equal("tienda1", Run(p, SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(Session)).VirtualCardPointsAssigner.UserName);
             Assert.Equal("Tienda Uno - EcoShop", vm.AssignerTitle);
             Assert.Equal(new[] { "Plastic bottle", "Can" }, vm.PointsAssignmentGroups.Single().PointsAssignmentItems.Select(i => i.Name));
         }
@@ -119,7 +120,7 @@ namespace ObraLor.Tests.AssignPoints
             Start();
             Environment.SetEnvironmentVariable("OBRALOR_SCAN", "luis");
             Assert.Equal("Assign points: The points were assigned.", Alert(() => Login("ayto", "ayto123", "Ayuntamiento")));
-            var config = Run(DIService.Instance.Get<ISynoRioConfigRepository>().GetVerificationSystemConfigAsync("townhallvisit"));
+            var config = Run(p, DIService.Instance.Get<ISynoRioConfigRepository>().GetVerificationSystemConfigAsync("townhallvisit"));
             var luis = Points("luis", "townhall");
 
             // as MapViewModel.InvokeVerificationSystem hands a verification to the screen
@@ -149,12 +150,12 @@ namespace ObraLor.Tests.AssignPoints
             var repository = DIService.Instance.Get<ISynoRioConfigRepository>();
             try
             {
-                Assert.True(Run(repository.GetVirtualCardConfigAsync(true)).PointsAssignmentIsDisable);
+                Assert.True(Run(p, repository.GetVirtualCardConfigAsync(true)).PointsAssignmentIsDisable);
                 Assert.Equal("Not available: This service is not available at the moment.", Alert(() => Open()));
                 Assert.False(((AssignPointsViewModel)p.CurrentPage.BindingContext).AssignPointsViewVisible);
             }
             finally { File.WriteAllText(Config, seed); }
-            Assert.Null(Run(repository.GetVirtualCardConfigAsync(true)).PointsAssignmentIsDisable);
+            Assert.Null(Run(p, repository.GetVirtualCardConfigAsync(true)).PointsAssignmentIsDisable);
         }
 
         [Fact]
@@ -172,7 +173,7 @@ namespace ObraLor.Tests.AssignPoints
             vm.LogoutCommand.Execute(null);
             Assert.True(p.Loop.RunUntil(() => vm.AssignPointsLoginViewVisible && vm.PointsProviders?.Count == 2, TimeSpan.FromSeconds(10)));
             Assert.False(vm.AssignPointsViewVisible);
-            Assert.Null(Run(SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(Session)));
+            Assert.Null(Run(p, SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(Session)));
         }
 
         [Fact]
@@ -247,22 +248,14 @@ namespace ObraLor.Tests.AssignPoints
             for (var i = 0; i < quantities.Length; i++) items[i].Quantity = quantities[i];
         }
 
-        void Assigned(bool expected) => Assert.Equal(expected, Run(vm.ExecuteAssignPointsCommand()));
-
-        T Run<T>(Task<T> task)
-        {
-            Assert.True(p.Loop.RunUntil(() => task.IsCompleted, TimeSpan.FromSeconds(10)));
-            return task.Result;
-        }
+        void Assigned(bool expected) => Assert.Equal(expected, Run(p, vm.ExecuteAssignPointsCommand()));
 
         /// <summary>Runs the action and answers the alert it brings: "title: message".</summary>
         string Alert(Action action)
         {
             action();
-            Assert.True(p.Loop.RunUntil(() => p.Pending != null, TimeSpan.FromSeconds(10)));
-            var alert = $"{p.Pending.Title}: {p.Pending.Message}";
-            p.Answer(p.Pending.Options.Last());
-            return alert;
+            var (title, message) = AppDriver.Alert(p);
+            return $"{title}: {message}";
         }
 
         static int Points(string card, string provider) =>

@@ -17,48 +17,14 @@ using Xunit;
 namespace ObraLor.Tests.CO2
 {
     /// <summary>The CO2 calculator as the main screen's calculator button and a spot's details open it.</summary>
-    public class CO2CalculatorTests : IDisposable
+    public class CO2CalculatorTests : ScreenTest
     {
-        readonly string previousPosition = Environment.GetEnvironmentVariable("OBRALOR_POSITION");
-        readonly StringWriter console = new StringWriter();
-        readonly TextWriter previousOut = Console.Out;
-
-        public CO2CalculatorTests()
-        {
-            _ = BackendServer.Url;
-            Console.SetOut(console);
-        }
-
-        public void Dispose()
-        {
-            Console.SetOut(previousOut);
-            Environment.SetEnvironmentVariable("OBRALOR_POSITION", previousPosition);
-        }
-
-        static void StartOnMainView(HeadlessPlatform p)
-        {
-            p.Start(() => new ObraLor.App());
-            Assert.True(p.Loop.RunUntil(() => (p.CurrentPage.BindingContext as MainViewModel)?.LocationList?.Any() == true, TimeSpan.FromSeconds(20)));
-        }
-
         static CO2CalculatorViewModel OpenFromMainView(HeadlessPlatform p)
         {
             StartOnMainView(p);
             p.Tap("OpenCO2CalculatorCommand");
             Assert.True(p.Loop.RunUntil(() => (p.CurrentPage.BindingContext as CO2CalculatorViewModel)?.CO2CalculatorGroups != null, TimeSpan.FromSeconds(10)));
             return (CO2CalculatorViewModel)p.CurrentPage.BindingContext;
-        }
-
-        /// <summary>
-        /// Sends the app to sleep, as the phone does when it closes, once the banner's pending restarts
-        /// are done: the banner is shared by the apps of this process, and its loop must not stay
-        /// running on this loop, which nothing pumps after the test (a later app's banner would never show).
-        /// </summary>
-        static void Close(HeadlessPlatform p)
-        {
-            p.Loop.RunFor(TimeSpan.FromSeconds(1));
-            p.App.SendSleep();
-            p.Loop.RunUntil(() => !SynoRioResources.Banner.IsRunning, TimeSpan.FromSeconds(2));
         }
 
         [Fact]

@@ -1,10 +1,10 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using Android.Content;
 using Android.Views;
 using ObraLor.Host;
+using ObraLor.Tests.Support;
 using RenraLin.CustomRenders.Map;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -29,18 +29,12 @@ namespace ObraLor.Tests.CustomRenders
             Assert.IsType<RenraLin.CustomRenders.Map.Droid.CustomMap>(renderer);
             new ViewGroup().AddView(renderer.View);
 
-            var console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                map.SendPinSelectedEvent(pin);
-                map.SendPinSelectedEvent(new Pin { Label = "not on the map" });
-                renderer.View.DispatchTouchEvent(new MotionEvent());
-                renderer.Dispose();
-                map.SendPinSelectedEvent(pin);
-            }
-            finally { Console.SetOut(console); }
+            using var output = new ConsoleOutput();
+            map.SendPinSelectedEvent(pin);
+            map.SendPinSelectedEvent(new Pin { Label = "not on the map" });
+            renderer.View.DispatchTouchEvent(new MotionEvent());
+            renderer.Dispose();
+            map.SendPinSelectedEvent(pin);
             Assert.Equal("[map] info window: Glass bank" + Environment.NewLine, output.ToString());
         }
     }

@@ -1,11 +1,11 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using ObraLor.Models;
 using ObraLor.Resources;
 using ObraLor.Resources.Localization;
 using ObraLor.Services;
+using ObraLor.Tests.Support;
 using ObraLor.ViewModels;
 using ObraLor.Views;
 using RenraLin.Services.Diagnostics;
@@ -13,7 +13,7 @@ using RenraLin.Services.Diagnostics.Abstraction;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
-using static ObraLor.Tests.MainScreen.AppDriver;
+using static ObraLor.Tests.Support.AppDriver;
 
 namespace ObraLor.Tests.MainScreen
 {
@@ -156,10 +156,7 @@ namespace ObraLor.Tests.MainScreen
         {
             using var app = Start(out var main);
             var p = app.Platform;
-            var console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try
+            using (var output = new ConsoleOutput())
             {
                 main.InfoCommand.Execute(null);
                 Until(p, () => p.Find("Email.png") != null);
@@ -167,10 +164,6 @@ namespace ObraLor.Tests.MainScreen
                 p.Tap("Share.png");
                 Until(p, () => output.ToString().Contains("[share] I recycle with ObraLor"));
                 Assert.Contains("[email] to info@support.example", output.ToString());
-            }
-            finally
-            {
-                Console.SetOut(console);
             }
 
             p.Tap("Help.png");

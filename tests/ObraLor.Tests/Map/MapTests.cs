@@ -13,6 +13,7 @@ using RenraLin.DTOs;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 using Xunit;
+using static ObraLor.Tests.Support.AppDriver;
 using GoogleMap = Xamarin.Forms.GoogleMaps.Map;
 
 namespace ObraLor.Tests.Map
@@ -73,16 +74,6 @@ namespace ObraLor.Tests.Map
         {
             var map = p.Find<GoogleMap>("synoRioMap");
             map.SetVisibleRegion(new MapSpan(new Position(latitude, longitude), map.VisibleRegion.LatitudeDegrees, map.VisibleRegion.LongitudeDegrees));
-        }
-
-        static string Output(Action run)
-        {
-            var console = Console.Out;
-            var output = new StringWriter();
-            Console.SetOut(output);
-            try { run(); }
-            finally { Console.SetOut(console); }
-            return output.ToString();
         }
 
         [Fact]
@@ -185,7 +176,7 @@ namespace ObraLor.Tests.Map
 
             p.Tap("Recogida de muebles y enseres de Madrid");
             Assert.True(p.Loop.RunUntil(() => p.Find("bodyTitle") is Label { Text: "Book a pickup by phone or on the web; leave the items at the door the evening before." }, Wait));
-            Assert.Contains("[dialer] call 010", Output(() => p.Tap("Call.png")));
+            Assert.Contains("[dialer] call 010", Printed(() => p.Tap("Call.png")));
             Assert.False(p.Find<ImageButton>("QRCode.png").IsEnabled);   // no verification system
             p.Tap("dialogCloseImage");
             Assert.True(p.Loop.RunUntil(() => p.Find("bodyTitle") == null, Wait));
@@ -207,7 +198,7 @@ namespace ObraLor.Tests.Map
             Assert.Equal("Details", HeadlessPlatform.TextOf(p.Find("titleLabel")));
             Assert.True(p.Find<VisualElement>("dialogImage").IsVisible);
 
-            var output = Output(() =>
+            var output = Printed(() =>
             {
                 foreach (var button in new[] { "Call.png", "Email.png", "Browser.png", "Navigate.png", "Share.png" })
                     p.Tap(button);
@@ -240,7 +231,7 @@ namespace ObraLor.Tests.Map
 
                 var disabled = new[] { "Call.png", "Email.png", "Browser.png", "QRCode.png" };
                 Assert.All(disabled, b => Assert.False(p.Find<ImageButton>(b).IsEnabled));
-                var output = Output(() => { foreach (var b in disabled) p.Tap(b); p.Loop.RunFor(TimeSpan.FromMilliseconds(300)); });
+                var output = Printed(() => { foreach (var b in disabled) p.Tap(b); p.Loop.RunFor(TimeSpan.FromMilliseconds(300)); });
                 Assert.DoesNotContain("[dialer]", output);
                 Assert.DoesNotContain("[email]", output);
                 Assert.DoesNotContain("[launcher]", output);

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using ObraLor.Host;
-using ObraLor.Resources;
 using ObraLor.Resources.Localization;
 using ObraLor.Tests.Support;
 using ObraLor.ViewModels;
@@ -11,33 +10,18 @@ using ObraLor.Views;
 using RenraLin.CustomRenders.Map;
 using Xamarin.Forms.Maps;
 using Xunit;
+using static ObraLor.Tests.Support.AppDriver;
 
 namespace ObraLor.Tests.NewSpot
 {
     /// <summary>The new spot screen as the map's "new spot" toolbar item opens it, the device in Madrid.</summary>
-    public class NewSpotTests : IDisposable
+    public class NewSpotTests : ScreenTest
     {
-        readonly string previousPosition = Environment.GetEnvironmentVariable("OBRALOR_POSITION");
-        readonly StringWriter console = new StringWriter();
-        readonly TextWriter previousOut = Console.Out;
-
-        public NewSpotTests()
-        {
-            _ = BackendServer.Url;
-            Environment.SetEnvironmentVariable("OBRALOR_POSITION", "40.4168,-3.7038");
-            Console.SetOut(console);
-        }
-
-        public void Dispose()
-        {
-            Console.SetOut(previousOut);
-            Environment.SetEnvironmentVariable("OBRALOR_POSITION", previousPosition);
-        }
+        public NewSpotTests() => Environment.SetEnvironmentVariable("OBRALOR_POSITION", "40.4168,-3.7038");
 
         static NewSynoRioViewModel OpenNewSpot(HeadlessPlatform p)
         {
-            p.Start(() => new ObraLor.App());
-            Assert.True(p.Loop.RunUntil(() => (p.CurrentPage.BindingContext as MainViewModel)?.LocationList?.Any() == true, TimeSpan.FromSeconds(20)));
+            StartOnMainView(p);
             p.Tap("UseCurrentLocationCommand");
             Assert.True(p.Loop.RunUntil(() => p.Find("Glass") != null, TimeSpan.FromSeconds(10)));
             p.Tap("Glass");
@@ -45,26 +29,6 @@ namespace ObraLor.Tests.NewSpot
             p.Tap(AppResources.NewSynoRioScreenTitle);
             Assert.True(p.Loop.RunUntil(() => (p.CurrentPage.BindingContext as NewSynoRioViewModel)?.TypeName == "Glass", TimeSpan.FromSeconds(10)));
             return (NewSynoRioViewModel)p.CurrentPage.BindingContext;
-        }
-
-        /// <summary>
-        /// Sends the app to sleep, as the phone does when it closes, once the banner's pending restarts
-        /// are done: the banner is shared by the apps of this process, and its loop must not stay
-        /// running on this loop, which nothing pumps after the test (a later app's banner would never show).
-        /// </summary>
-        static void Close(HeadlessPlatform p)
-        {
-            p.Loop.RunFor(TimeSpan.FromSeconds(1));
-            p.App.SendSleep();
-            p.Loop.RunUntil(() => !SynoRioResources.Banner.IsRunning, TimeSpan.FromSeconds(2));
-        }
-
-        static string AnswerAlert(HeadlessPlatform p)
-        {
-            Assert.True(p.Loop.RunUntil(() => p.Pending != null, TimeSpan.FromSeconds(10)));
-            var message = p.Pending.Message;
-            p.Answer(AppResources.Ok);
-            return message;
         }
 
         [Fact]
@@ -84,7 +48,7 @@ namespace ObraLor.Tests.NewSpot
 
             Environment.SetEnvironmentVariable("OBRALOR_POSITION", null);
             p.Tap("TakeAddressCommand");
-            Assert.Equal(AppResources.GpsFailedDisplayAlertMessage, AnswerAlert(p));
+            Assert.Equal(AppResources.GpsFailedDisplayAlertMessage, Alert(p).Message);
             Close(p);
         }
 
@@ -96,7 +60,7 @@ namespace ObraLor.Tests.NewSpot
 
             p.Type("Address", "Nowhere street 5");
             p.Tap("CheckAddressCommand");
-            Assert.Equal(AppResources.WrongAddressMessage, AnswerAlert(p));
+            Assert.Equal(AppResources.WrongAddressMessage, Alert(p).Message);
             p.Loop.RunFor(TimeSpan.FromMilliseconds(200));
             Assert.Null(viewModel.MapItems);
             Assert.DoesNotContain("NullReferenceException", console.ToString());
@@ -120,7 +84,7 @@ namespace ObraLor.Tests.NewSpot
                 OpenNewSpot(p);
                 var page = (NewSynoRioView)p.CurrentPage;
                 p.Tap(AppResources.SaveToolbarItem);
-                Assert.Equal(AppResources.NewItemFieldsRequiredMessage, AnswerAlert(p));
+                Assert.Equal(AppResources.NewItemFieldsRequiredMessage, Alert(p).Message);
                 Assert.True(p.Loop.RunUntil(() => !page.LoadingDialog.IsVisible && page.ToolbarItems.All(t => t.IsEnabled), TimeSpan.FromSeconds(5)));
 
                 p.Type("Label", "Contenedor nuevo");

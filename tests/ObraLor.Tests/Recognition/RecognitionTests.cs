@@ -14,7 +14,7 @@ using RenraLin.Services.Diagnostics.Abstraction;
 using Xamarin.Essentials;
 using Xunit;
 using ZXing.Mobile;
-using static ObraLor.Tests.MainScreen.AppDriver;
+using static ObraLor.Tests.Support.AppDriver;
 
 namespace ObraLor.Tests.Recognition
 {

@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Threading.Tasks;
 using Com.OneSignal;
 using ObraLor.Abstractions.Services;
 using ObraLor.DTOs;
@@ -19,6 +17,7 @@ using RenraLin.Helpers;
 using Xamarin.Forms;
 using Xunit;
 using ZXing.Net.Mobile.Forms;
+using static ObraLor.Tests.Support.AppDriver;
 
 namespace ObraLor.Tests.VirtualCard
 {
@@ -51,7 +50,7 @@ namespace ObraLor.Tests.VirtualCard
                 Assert.True(p.Loop.RunUntil(() => PreferencesHelper.ContainsKey("VirtualCardFirstCreated"), Wait));
                 stale = Session(p);
                 stale.VirtualCard.User.Name = "stale";
-                Done(p, SecureStorageHelper.SetObject(stale, "VirtualCardSession"));
+                Run(p, SecureStorageHelper.SetObject(stale, "VirtualCardSession"));
             }
 
             using (var p = new HeadlessPlatform())
@@ -300,9 +299,9 @@ namespace ObraLor.Tests.VirtualCard
         {
             var email = "card" + Guid.NewGuid().ToString("N")[..8] + "@example.com";
             var service = DIService.Instance.Get<IVirtualCardService>();
-            var card = Done(p, service.CreateVirtualCard(new VirtualCardItem { Email = email, Name = "Test", Password = "secret12" }));
+            var card = Run(p, service.CreateVirtualCard(new VirtualCardItem { Email = email, Name = "Test", Password = "secret12" }));
             foreach (var provider in providers)
-                Assert.True(Done(p, service.AddPointsProvider(email, "secret12", new VirtualCardAddRemovePointsProviderItem { CardId = card.Id, ProviderId = provider })));
+                Assert.True(Run(p, service.AddPointsProvider(email, "secret12", new VirtualCardAddRemovePointsProviderItem { CardId = card.Id, ProviderId = provider })));
             return (email, card.Id);
         }
 
@@ -329,29 +328,12 @@ namespace ObraLor.Tests.VirtualCard
             Assert.True(p.Loop.RunUntil(() => !vm.IsRefreshing && !vm.IsLoading, Wait));
         }
 
-        static (string Title, string Message) Alert(HeadlessPlatform p, string answer = null)
-        {
-            Assert.True(p.Loop.RunUntil(() => p.Pending != null, Wait));
-            var dialog = p.Pending;
-            p.Answer(answer ?? dialog.Options[^1]);
-            return (dialog.Title, dialog.Message);
-        }
-
         /// <summary>The address the launcher opened while the action ran.</summary>
         static string Opened(HeadlessPlatform p, Action action)
         {
-            var console = Console.Out;
-            var log = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(log));
-            try
-            {
-                action();
-                p.Loop.RunUntil(() => log.ToString().Contains("[launcher] open"), Wait);
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            using var log = new ConsoleOutput();
+            action();
+            p.Loop.RunUntil(() => log.ToString().Contains("[launcher] open"), Wait);
             return Regex.Match(log.ToString(), @"\[launcher\] open (\S+)").Groups[1].Value;
         }
 
@@ -362,16 +344,7 @@ namespace ObraLor.Tests.VirtualCard
             finally { Environment.SetEnvironmentVariable("OBRALOR_GOOGLE_USER", null); }
         }
 
-        static VirtualCardSession Session(HeadlessPlatform p) => Done(p, SecureStorageHelper.GetObject<VirtualCardSession>("VirtualCardSession"));
-
-        /// <summary>The task's result, the UI loop running meanwhile (the app's awaits come back to it).</summary>
-        static T Done<T>(HeadlessPlatform p, Task<T> task)
-        {
-            Done(p, (Task)task);
-            return task.Result;
-        }
-
-        static void Done(HeadlessPlatform p, Task task) => Assert.True(p.Loop.RunUntil(() => task.IsCompleted, Wait));
+        static VirtualCardSession Session(HeadlessPlatform p) => Run(p, SecureStorageHelper.GetObject<VirtualCardSession>("VirtualCardSession"));
 
         static Dictionary<string, object> Tags()
         {
