@@ -1,13 +1,19 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using ObraLor.Abstractions.Repositories;
+using ObraLor.Host;
 using ObraLor.Models;
+using ObraLor.Repositories;
 using ObraLor.Resources;
 using ObraLor.Resources.Localization;
 using ObraLor.Services;
 using ObraLor.Tests.Support;
 using ObraLor.ViewModels;
 using ObraLor.Views;
+using RenraLin.Cache.Abstractions;
 using RenraLin.Services.Diagnostics;
 using RenraLin.Services.Diagnostics.Abstraction;
 using Xamarin.Essentials;
@@ -73,6 +79,44 @@ namespace ObraLor.Tests.MainScreen
             }
             finally
             {
+                Environment.SetEnvironmentVariable("OBRALOR_POSITION", null);
+            }
+        }
+
+        [Fact]
+        public void WithNoTownListUseMyLocationGeocodesThePositionToItsTown()
+        {
+            // An empty town list under new download tokens, so the app downloads it again.
+            var towns = Path.Combine(TestEnvironment.Stores, "resources", "citypositions.json");
+            var tokens = Path.ChangeExtension(towns, "metadata.json");
+            var (seed, seedTokens) = (File.ReadAllText(towns), File.ReadAllText(tokens));
+            File.WriteAllText(towns, "[]");
+            File.WriteAllText(tokens, "{\"downloadTokens\": \"empty\"}");
+            Environment.SetEnvironmentVariable("OBRALOR_POSITION", "40.4155,-3.7074");
+            // The app loads the town list once a process (one repository for all): this app's is loaded anew.
+            var repository = DIService.Instance.Get<IJsonArrayResourceRepository<SynoRioLocation>>();
+            var items = typeof(JsonResourceRepository<IEnumerable<SynoRioLocation>>).GetField("_items", BindingFlags.NonPublic | BindingFlags.Instance);
+            var loaded = items.GetValue(repository);
+            items.SetValue(repository, items.GetValue(new JsonArrayResourceRepository<SynoRioLocation>("CityPositions",
+                LocalSettings.CITYPOSITIONS_DATASOURCE, LocalSettings.CITYPOSITIONS_METADATASOURCE, DIService.Instance.Get<ICacheService>(), isSingleInstance: true)));
+            try
+            {
+                _ = BackendServer.Url;
+                using var app = new Session(new HeadlessPlatform());
+                var p = app.Platform;
+                p.Start(() => new ObraLor.App());
+                Until(p, () => p.CurrentPage.BindingContext is MainViewModel { LocationList.Count: 0 });
+
+                p.Tap("UseCurrentLocationCommand");
+                Until(p, () => p.CurrentPage is WasteTypesView);
+                p.Back();
+                Until(p, () => (p.Find("Type an address") as Entry)?.Text == "Madrid");
+            }
+            finally
+            {
+                File.WriteAllText(towns, seed);
+                File.WriteAllText(tokens, seedTokens);
+                items.SetValue(repository, loaded);
                 Environment.SetEnvironmentVariable("OBRALOR_POSITION", null);
             }
         }
