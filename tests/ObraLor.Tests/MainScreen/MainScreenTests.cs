@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using ObraLor.Abstractions.Repositories;
-using ObraLor.Host;
 using ObraLor.Models;
 using ObraLor.Repositories;
 using ObraLor.Resources;
@@ -101,11 +100,8 @@ namespace ObraLor.Tests.MainScreen
                 LocalSettings.CITYPOSITIONS_DATASOURCE, LocalSettings.CITYPOSITIONS_METADATASOURCE, DIService.Instance.Get<ICacheService>(), isSingleInstance: true)));
             try
             {
-                _ = BackendServer.Url;
-                using var app = new Session(new HeadlessPlatform());
+                using var app = Start(out _, towns: 0);
                 var p = app.Platform;
-                p.Start(() => new ObraLor.App());
-                Until(p, () => p.CurrentPage.BindingContext is MainViewModel { LocationList.Count: 0 });
 
                 p.Tap("UseCurrentLocationCommand");
                 Until(p, () => p.CurrentPage is WasteTypesView);

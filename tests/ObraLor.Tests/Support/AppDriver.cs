@@ -20,12 +20,12 @@ namespace ObraLor.Tests.Support
     {
         static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
 
-        public static Session Start(out MainViewModel main)
+        public static Session Start(out MainViewModel main, int towns = 5)
         {
             _ = BackendServer.Url;
             var p = new HeadlessPlatform();
             p.Start(() => new ObraLor.App());
-            Until(p, () => p.CurrentPage.BindingContext is MainViewModel { FavItems: { }, LocationList: { Count: 5 } });
+            Until(p, () => p.CurrentPage.BindingContext is MainViewModel { FavItems: { } } m && m.LocationList?.Count == towns);
             main = (MainViewModel)p.CurrentPage.BindingContext;
             return new Session(p);
         }

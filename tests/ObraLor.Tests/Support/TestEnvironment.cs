@@ -43,6 +43,9 @@ namespace ObraLor.Tests.Support
             Environment.SetEnvironmentVariable("OBRALOR_STORES", Stores);
             Environment.SetEnvironmentVariable("OBRALOR_BACKEND_DATA", Path.Combine(Root, "backend"));
             Environment.SetEnvironmentVariable("OBRALOR_RESOURCES", $"http://127.0.0.1:{Port}/resources/");
+            // Loaded first, as on the phone: Xamarin.Forms' DependencyService reads the [Dependency]
+            // registrations of the assemblies loaded at its first use, whichever test that is.
+            _ = typeof(ObraLor.App).Assembly;
         }
 
         /// <summary>A copy of a folder under this run's root.</summary>
