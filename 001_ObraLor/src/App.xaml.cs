@@ -32,6 +32,8 @@ namespace ObraLor
     {
         private ILoggingService _loggingService;
         private bool _isAppInFocus = false;
+        // Both paths that take the shared notification context check, copy and clear it under this lock.
+        private static readonly object _notificationContextLock = new object();
 
         public App()
         {
@@ -75,20 +77,23 @@ namespace ObraLor
                     // A notification tapped while the app was in the background is only acted on
                     // here, once the app regains focus. IsOpened marks a tap rather than a
                     // notification that simply arrived.
-                    if (NotificationService.LastNotificationContext?.IsOpened == true)
+                    lock (_notificationContextLock)
                     {
-                        // Take a copy and clear the shared context before opening it, so a later
-                        // "OpenSynoRio" message or another focus change cannot open the same
-                        // notification a second time.
-                        var notificationContext = NotificationService.LastNotificationContext.Clone();
-                        NotificationService.LastNotificationContext = null;
-
-                        // The setter can run off the UI thread, so navigation is posted to the
-                        // main thread. The 500 ms delay is passed on to OpenSynoRio.
-                        MainThread.BeginInvokeOnMainThread(() =>
+                        if (NotificationService.LastNotificationContext?.IsOpened == true)
                         {
-                            TaskHelper.SafeFireAndForget(OpenSynoRio(notificationContext, 500));
-                        });
+                            // Take a copy and clear the shared context before opening it, so a later
+                            // "OpenSynoRio" message or another focus change cannot open the same
+                            // notification a second time.
+                            var notificationContext = NotificationService.LastNotificationContext.Clone();
+                            NotificationService.LastNotificationContext = null;
+
+                            // The setter can run off the UI thread, so navigation is posted to the
+                            // main thread. The 500 ms delay is passed on to OpenSynoRio.
+                            MainThread.BeginInvokeOnMainThread(() =>
+                            {
+                                TaskHelper.SafeFireAndForget(OpenSynoRio(notificationContext, 500));
+                            });
+                        }
                     }
                 }
             }
@@ -138,25 +143,28 @@ namespace ObraLor
             // Waits before reading the shared context. A message sent while the app is resuming
             // can arrive before OnStart or OnResume has set IsAppInFocus.
             await Task.Delay(500);
-            if (IsAppInFocus && NotificationService.LastNotificationContext != null)
+            lock (_notificationContextLock)
             {
-                var notificationContext = NotificationService.LastNotificationContext.Clone();
-                NotificationService.LastNotificationContext = null;
-                // A tapped notification opens the spot directly. One received while the app is
-                // open is shown as an alert first and opens only if the user accepts.
-                if (notificationContext.IsOpened)
+                if (IsAppInFocus && NotificationService.LastNotificationContext != null)
                 {
-                    MainThread.BeginInvokeOnMainThread(() =>
+                    var notificationContext = NotificationService.LastNotificationContext.Clone();
+                    NotificationService.LastNotificationContext = null;
+                    // A tapped notification opens the spot directly. One received while the app is
+                    // open is shown as an alert first and opens only if the user accepts.
+                    if (notificationContext.IsOpened)
                     {
-                        TaskHelper.SafeFireAndForget(OpenSynoRio(notificationContext, 500));
-                    });
-                }
-                else
-                {
-                    MainThread.BeginInvokeOnMainThread(() =>
+                        MainThread.BeginInvokeOnMainThread(() =>
+                        {
+                            TaskHelper.SafeFireAndForget(OpenSynoRio(notificationContext, 500));
+                        });
+                    }
+                    else
                     {
-                        TaskHelper.SafeFireAndForget(OpenSynoRioDisplayAlert(notificationContext));
-                    });
+                        MainThread.BeginInvokeOnMainThread(() =>
+                        {
+                            TaskHelper.SafeFireAndForget(OpenSynoRioDisplayAlert(notificationContext));
+                        });
+                    }
                 }
             }
         }

@@ -172,9 +172,10 @@ namespace RenraLin.Backend.Firebase
         void ExceptionHandler<T>(object sender, ContinueExceptionEventArgs<FirebaseException> e)
         {
 			// Only errors that are not ignored are logged, and only when a logging service was
-			// given.
+			// given. Either way the stream stays open.
 			if (!e.IgnoreAndContinue)
 				_loggingService?.LogException(e.Exception);
+			e.IgnoreAndContinue = true;
         }
     }
 }

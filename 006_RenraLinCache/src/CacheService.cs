@@ -92,7 +92,7 @@ namespace RenraLin.Cache
 		}
 
 		public Task<T> GetAsync<T>(string key, Func<Task<T>> dataToCache = null, bool forceRefresh = false, TimeSpan? expireIn = null)
-		   => GetAsync(key, dataToCache, forceRefresh, _ => Task.FromResult(expireIn));
+		   => GetAsync(key, dataToCache, forceRefresh, expireIn == null ? null : (Func<T, Task<TimeSpan?>>)(_ => Task.FromResult(expireIn)));
 
 		public void ClearAll()
 		   => Barrel.Current.EmptyAll();

@@ -153,9 +153,9 @@ namespace ObraLor.Services
         /// <param name="reload">If set to <c>true</c> reload.</param>
         public async Task StartBanner(bool reload = false)
         {
-            // Restores the last shown item, saved by StopBanner, so the carousel can resume where
-            // it left off. It may be null after CleanUpBanner.
-            _bannerLastItem = PreferencesHelper.GetObject<BannerItem>("BannerLastItem");
+            // With no item shown yet, restores the last one saved by StopBanner, so the carousel
+            // can resume where it left off. It may be null after CleanUpBanner.
+            _bannerLastItem = _bannerLastItem ?? PreferencesHelper.GetObject<BannerItem>("BannerLastItem");
 
             if (
                 !_bannerLoaded || 
@@ -395,6 +395,7 @@ namespace ObraLor.Services
         public void CleanUpBanner()
         {
             PreferencesHelper.Remove("BannerLastItem");
+            _bannerLastItem = null;
             SynoRioResources.Banner.Stop();
             // After this, connectivity changes no longer restart the banner. Init runs only once,
             // in the singleton's constructor, so the handler stays detached for good.

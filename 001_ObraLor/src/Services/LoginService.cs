@@ -68,8 +68,9 @@ namespace ObraLor.Services
 
         public async Task<LoginResult> Login(string requestUrl, double expireIn, LoginItem item)
         {
+            // Each account gets its own cache entry, with a key built as in CachedLogin.
             return await _cacheService.GetAsync(
-                "LoginResult",
+                _cacheService.BuildKey("LoginResult", item?.Provider, item?.Username, item?.Email, item?.GoogleIdToken),
                 async () =>
                 {
                     var result = await _loginService.Login(requestUrl, item, LocalizationHelper.GetCurrentLanguageCode()).ConfigureAwait(false);

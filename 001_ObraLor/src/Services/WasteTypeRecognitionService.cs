@@ -57,7 +57,7 @@ namespace ObraLor.Services
 
             // Checked before the camera opens so the user is not asked for a photo that could
             // never be sent.
-            if (loginConfig.BackendEndpoint == null || loginConfig.ExpireIn == null)
+            if (loginConfig?.BackendEndpoint == null || loginConfig.ExpireIn == null)
             {
                 recognitionServiceNotAvailableAction?.Invoke();
                 return null;

@@ -188,6 +188,10 @@ namespace ObraLor.ViewModels
 								? _verificationSystemNavigationContext.VerificationSystemConfig.VirtualCardProviderId
 								: assignerSession.VirtualCardPointsAssigner.ProviderId;
 				var virtualCardPointsProvider = await GetVirtualCardPointsProviderAsync(providedId);
+				if (virtualCardPointsProvider == null)
+				{
+					return false;
+				}
 
 				if (virtualCardPointsProvider.VersionNumber != virtualCardPointsProviderVersionNumberLoaded)
 				{
@@ -516,14 +520,14 @@ namespace ObraLor.ViewModels
 
 			if (virtualCardPointsProvider.IsDisable == true)
 			{
-				Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.AssignPointsProviderNotLoaded));
+				Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.AssignPointsProviderIsDisabled));
 				return null;
 			}
 
 			if (virtualCardPointsProvider.PointsAssignmentGroups == null ||
 				!virtualCardPointsProvider.PointsAssignmentGroups.Any())
 			{
-				Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.AssignPointsProviderIsDisabled));
+				Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.AssignPointsProviderNotLoaded));
 				return null;
 			}
 
@@ -820,7 +824,7 @@ namespace ObraLor.ViewModels
 		async Task ExecuteInfoCommand()
 		{
 			var virtualCardConfig = await _synoRioConfigRepository.GetVirtualCardConfigAsync();
-			if (virtualCardConfig.InfoPointsAssignmentBody?.Any() == true)
+			if (virtualCardConfig?.InfoPointsAssignmentBody?.Any() == true)
 			{
 				SendMessageToView(new ViewModelToViewMessage
 				{

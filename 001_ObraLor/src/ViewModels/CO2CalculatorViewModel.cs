@@ -91,7 +91,7 @@ namespace ObraLor.ViewModels
         private void ExecuteCalculateCommand()
         {
             // No groups gives 0. Example: items 3 x 1.5 and 2 x 0.25 sum to 5, shown as "5.00".
-            var result = CO2CalculatorGroups?.Any() == true ? CO2CalculatorGroups.SelectMany(g => g.CO2CalculatorItems).Sum(i => i.Quantity * i.CO2UnitEquivalent) : 0;
+            var result = CO2CalculatorGroups?.Any() == true ? CO2CalculatorGroups.SelectMany(g => g.CO2CalculatorItems ?? Enumerable.Empty<CO2CalculatorItem>()).Sum(i => i.Quantity * i.CO2UnitEquivalent) : 0;
 
             Result = result.ToString(RESULT_FORMAT);
 

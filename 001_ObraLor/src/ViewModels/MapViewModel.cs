@@ -894,15 +894,15 @@ namespace ObraLor.ViewModels
             }
         }
 
-        private Task SaveWrongWasteTypeRecognitionResult(WasteType rightWasteType)
+        private async Task SaveWrongWasteTypeRecognitionResult(WasteType rightWasteType)
         {
-            // Throws KeyNotFoundException if the chosen waste type has no entry in
+            // The task faults with KeyNotFoundException if the chosen waste type has no entry in
             // WasteTypeMappings, and NullReferenceException if the recognition result or config is
             // null. The caller fires and forgets this task, so neither error reaches the user.
             var wrongCategory = SynoRioNavigationContext.WasteTypeRecognitionResult.WasteTypeRecognitionConfig.WasteTypeMappings[rightWasteType.Id].Category;
             SynoRioNavigationContext.WasteTypeRecognitionResult.ImageRecognitionResult.Correction = wrongCategory;
 
-            return _wasteTypeRecognitionService.SaveResult(SynoRioNavigationContext.WasteTypeRecognitionResult);
+            await _wasteTypeRecognitionService.SaveResult(SynoRioNavigationContext.WasteTypeRecognitionResult);
         }
 
         private async Task LoadWasteTypes()
@@ -910,7 +910,7 @@ namespace ObraLor.ViewModels
             var wasteTypes = await _synoRioConfigRepository.GetWasteTypesAsync(false, false, _customDataConfig);
 
             // If no waste types come back, the list is left as it was and an alert is shown. On a
-            // first load, InitializeAsync then fails when it reads WasteTypes.
+            // first load, InitializeAsync then selects none.
             if (wasteTypes == null || !wasteTypes.Any())
             {
                 Utils.SendDisplayAlertMessageToView(this, "WasteTypesNotLoaded");
@@ -934,8 +934,11 @@ namespace ObraLor.ViewModels
             _customDataConfig = SynoRioNavigationContext.CustomDataConfig ?? await Utils.GetCustomDataConfig(_synoRioConfigRepository);
 
             // Any filter carried over from the previous screen is applied before the first load,
-            // so the first query is already filtered.
-            FilterApplied = SynoRioNavigationContext.InitialFilter;
+            // so the first query is already filtered. Coming back keeps the filter the user chose.
+            if (IsFirstInitializing)
+            {
+                FilterApplied = SynoRioNavigationContext.InitialFilter;
+            }
 
             // If _wasteTypes is null, then this is the first time this page is loaded.
             if (_wasteTypes == null || !_wasteTypes.Any())
@@ -950,9 +953,8 @@ namespace ObraLor.ViewModels
                 _currentSynoRioContext = SynoRioNavigationContext;
                 // SelectedWasteType is assigned while IsInitializing is set, so its setter skips
                 // WasteTypeSelectedHandler. The view's LoadSynoRios message below does the
-                // loading instead. If WasteTypes never loaded, this line throws
-                // NullReferenceException.
-                SelectedWasteType = WasteTypes.FirstOrDefault(w => w.Item.Id == SynoRioNavigationContext.WasteType.Id);
+                // loading instead. If WasteTypes never loaded, none is selected.
+                SelectedWasteType = WasteTypes?.FirstOrDefault(w => w.Item.Id == SynoRioNavigationContext.WasteType.Id);
 
                 // The recognition label and its timer are set up only on the first initialization,
                 // so returning to this page does not start the correction window again.

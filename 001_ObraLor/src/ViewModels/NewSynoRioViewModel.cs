@@ -252,7 +252,7 @@ namespace ObraLor.ViewModels
                         // Navigate to previous context location
                         await NavigationService.NavigateBackAsync(synoRioNavigationContext);
 
-                        _loggingService.LogNewSynoRioEvent(synoRioItem);
+                        _loggingService?.LogNewSynoRioEvent(synoRioItem);
                     }
                 }
                 finally

@@ -34,16 +34,16 @@ namespace ObraLor.ViewModels
         public Aspect ImageAspect => Enum.TryParse(_virtualCardPointsProvider?.ImageAspect, out Aspect aspect) ? aspect : Aspect.AspectFit;
 
         /// <summary>
-        /// The comparison with true means a missing value counts as disabled, but the provider
-        /// itself must not be null here, unlike in the members above.
+        /// The comparison with true means a missing value, or missing provider settings, counts
+        /// as disabled.
         /// </summary>
-        public bool IsPointsRedeemEnable => _virtualCardPointsProvider.IsPointsRedeemEnable == true;
+        public bool IsPointsRedeemEnable => _virtualCardPointsProvider?.IsPointsRedeemEnable == true;
 
-        public bool IsPointsRankingEnable => _virtualCardPointsProvider.IsPointsRankingEnable == true;
+        public bool IsPointsRankingEnable => _virtualCardPointsProvider?.IsPointsRankingEnable == true;
 
-        public bool IsPointsHistoryEnable => _virtualCardPointsProvider.IsPointsHistoryEnable == true;
+        public bool IsPointsHistoryEnable => _virtualCardPointsProvider?.IsPointsHistoryEnable == true;
 
-        public bool IsMapEnable => _virtualCardPointsProvider.IsMapEnable == true;
+        public bool IsMapEnable => _virtualCardPointsProvider?.IsMapEnable == true;
 
         public VirtualCardPointsProvider Model => _virtualCardPointsProvider;
     }

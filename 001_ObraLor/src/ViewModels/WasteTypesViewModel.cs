@@ -238,6 +238,7 @@ namespace ObraLor.ViewModels
             catch (Exception ex)
             {
                 _loggingService?.LogException(ex);
+                Utils.SendDisplayAlertMessageToView(this, "WasteTypesNotLoaded");
             }
         }
 

@@ -140,7 +140,9 @@ namespace ObraLor.Views
 			// The tapped element's parent is the row that gets highlighted.
 			var row = (VisualElement) ((VisualElement) sender).Parent;
 			// The original colour is saved so the 100 ms flash can restore whatever background the
-			// row had.
+			// row had; a tap during the flash leaves it to the first one.
+			if (row.BackgroundColor == SynoRioResources.AccentBackgroundColor)
+				return;
 			var previousColor = row.BackgroundColor;
 
 			row.BackgroundColor = SynoRioResources.AccentBackgroundColor;

@@ -68,11 +68,16 @@ namespace ObraLor.Views
 				// example, with a Size of 2.0 a new load starts only when Distance exceeds 1.0.
 				if (_currentCoordinates.Distance(region) > (_currentCoordinates.Size / 2))
 				{
-					// The flag is cleared after the await, so an exception thrown by
-					// LoadSynoRios leaves it set and region-driven reloads stop from then on.
+					// The flag is cleared even when LoadSynoRios throws, so later map moves load again.
 					_isReloadingSynoRios = true;
-					await LoadSynoRios(region);
-					_isReloadingSynoRios = false;
+					try
+					{
+						await LoadSynoRios(region);
+					}
+					finally
+					{
+						_isReloadingSynoRios = false;
+					}
 				}
 
 				// Moving the map closes the filter panel. _isClosingFilterOptionsPanel keeps the
@@ -291,8 +296,8 @@ namespace ObraLor.Views
 			else if (incidentAlertConfig.IsWebsite == true)
 			{
 				// The website target is a format string that takes the same arguments as the
-				// e-mail body.
-				await Launcher.OpenAsync(string.Format(incidentAlertConfig.InvokationValue, item.Id, item.Label, item.Address, item.Latitude.ToString(CultureInfo.InvariantCulture), item.Longitude.ToString(CultureInfo.InvariantCulture), reason));
+				// e-mail body, the texts escaped for a link.
+				await Launcher.OpenAsync(string.Format(incidentAlertConfig.InvokationValue, Uri.EscapeDataString(item.Id ?? ""), Uri.EscapeDataString(item.Label ?? ""), Uri.EscapeDataString(item.Address ?? ""), item.Latitude.ToString(CultureInfo.InvariantCulture), item.Longitude.ToString(CultureInfo.InvariantCulture), Uri.EscapeDataString(reason ?? "")));
 				_loggingService.LogWarningAlertSentEvent(incidentAlertConfig.Id);
 			}
 			else if (incidentAlertConfig.IsBusinessRule == true)

@@ -31,8 +31,9 @@ namespace RenraLin.Behaviors
 
         protected virtual void TextChanged_Handler(object sender, TextChangedEventArgs e)
         {
-            if (!_regex.IsMatch(e.NewTextValue))
-                ((Entry)sender).Text = e.OldTextValue;
+            // A cleared text is let through; an old text that fails too is cleared, not restored.
+            if (e.NewTextValue != null && !_regex.IsMatch(e.NewTextValue))
+                ((Entry)sender).Text = e.OldTextValue != null && _regex.IsMatch(e.OldTextValue) ? e.OldTextValue : null;
         }
     }
 }

@@ -37,7 +37,7 @@ namespace RenraLin.Controls
         public static readonly BindableProperty BodyTitleProperty = BindableProperty.Create(nameof(BodyTitle), typeof(string), typeof(RichDialog), null, BindingMode.TwoWay);
         public static readonly BindableProperty BodyTitleFontSizeProperty = BindableProperty.Create(nameof(BodyTitleFontSize), typeof(double), typeof(RichDialog), Device.GetNamedSize(NamedSize.Default, typeof(Label)), BindingMode.TwoWay);
         public static readonly BindableProperty BodyProperty = BindableProperty.Create(nameof(Body), typeof(FormattedString), typeof(RichDialog), null, BindingMode.TwoWay);
-        public static readonly BindableProperty BodyHtmlProperty = BindableProperty.Create(nameof(Body), typeof(string), typeof(RichDialog), null, BindingMode.TwoWay);
+        public static readonly BindableProperty BodyHtmlProperty = BindableProperty.Create(nameof(BodyHtml), typeof(string), typeof(RichDialog), null, BindingMode.TwoWay);
         public static readonly BindableProperty BodyFontSizeProperty = BindableProperty.Create(nameof(BodyFontSize), typeof(double?), typeof(RichDialog), null, BindingMode.TwoWay);
         public static readonly BindableProperty BodyAlignmentProperty = BindableProperty.Create(nameof(BodyAlignment), typeof(TextAlignment), typeof(RichDialog), TextAlignment.Start, BindingMode.TwoWay);
         public static readonly BindableProperty ImageUrlProperty = BindableProperty.Create(nameof(ImageUrl), typeof(string), typeof(RichDialog), null, BindingMode.TwoWay);
@@ -146,7 +146,7 @@ namespace RenraLin.Controls
         public FormattedString BodyHtml
         {
             get { return (FormattedString)(string)GetValue(BodyHtmlProperty); }
-            set { SetValue(BodyHtmlProperty, value); }
+            set { SetValue(BodyHtmlProperty, (string)value); }
         }
 
         public double? BodyFontSize

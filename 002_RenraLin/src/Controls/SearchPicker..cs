@@ -198,13 +198,12 @@ namespace RenraLin.Controls
             propertyChanged: default);
 
         /// <summary>
-        /// The new value is cast to IEnumerable&lt;object&gt;. A source that doesn't implement it,
-        /// such as a list of value types, throws InvalidCastException here.
+        /// The new value is taken as a sequence of objects, so a list of value types works too.
         /// </summary>
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(IEnumerable), typeof(SearchPicker), null, BindingMode.OneWay, propertyChanged: (b, o, n) =>
         {
             var self = (SearchPicker)b;
-            self._source = (IEnumerable<object>)n;
+            self._source = ((IEnumerable)n)?.Cast<object>();
 
             ResetSource(self, self._source);
         });
@@ -247,8 +246,9 @@ namespace RenraLin.Controls
             else if (searchBar.Text.Length >= Threshold)
             {
                 // Culture-invariant substring match that ignores case and diacritics, so "cafe"
-                // matches "Café". A null _sourceItemList gives a null result and no suggestions.
-                var resultList = _sourceItemList?.Where(i => CultureInfo.InvariantCulture.CompareInfo.IndexOf(i.DisplayMember, searchBar.Text, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0).ToList();
+                // matches "Café". A null _sourceItemList gives a null result and no suggestions;
+                // an item with no display text never matches.
+                var resultList = _sourceItemList?.Where(i => i.DisplayMember != null && CultureInfo.InvariantCulture.CompareInfo.IndexOf(i.DisplayMember, searchBar.Text, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0).ToList();
 
                 // An empty result is stored as null, so the visibility check below can test
                 // ItemsSource alone.
@@ -277,7 +277,7 @@ namespace RenraLin.Controls
             }
             else
             {
-                var resultList = _sourceItemList?.Where(i => CultureInfo.InvariantCulture.CompareInfo.IndexOf(i.DisplayMember, searchBar.Text, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0).ToList();
+                var resultList = _sourceItemList?.Where(i => i.DisplayMember != null && CultureInfo.InvariantCulture.CompareInfo.IndexOf(i.DisplayMember, searchBar.Text, CompareOptions.IgnoreCase | CompareOptions.IgnoreNonSpace) >= 0).ToList();
 
                 autocompleteList.ItemsSource = (resultList != null && resultList.Any()) ? resultList : null;
                 count = resultList?.Count() ?? 0;

@@ -292,9 +292,10 @@ namespace RenraLin.Views
 
         public virtual void InvokePopped()
         {
-            // Ends message delivery once popped; InvokePushed does not resubscribe, so a popped
-            // page stays deaf.
+            // Ends message delivery and connectivity reloads once popped; InvokePushed does not
+            // resubscribe, so a popped page stays deaf.
             MessagingCenter.Unsubscribe<BaseViewModel, ViewModelToViewMessage>(this, Constants.VIEWMODELTOVIEW_MESSAGE_TOPIC);
+            ConnectivityHelper.ConnectivityChanged -= ConnectivityHelper_ConnectivityChanged;
         }
 
         public virtual void InvokePushed()

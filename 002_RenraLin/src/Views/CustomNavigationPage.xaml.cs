@@ -45,7 +45,7 @@ namespace RenraLin.Views
 
             // Back on the root leaves the stack, so the root is treated as popped.
             if (!intercepted && CurrentPage == RootPage)
-                (RootPage as IBaseView).InvokePopped();
+                (RootPage as IBaseView)?.InvokePopped();
 
             return intercepted;
         }

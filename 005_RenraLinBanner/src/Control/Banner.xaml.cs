@@ -112,9 +112,9 @@ namespace RenraLin.Banner.Control
 
         /// <summary>
         /// Tapping acts on the item on screen, always at index 0, and is blocked while IsChanging
-        /// is true.
+        /// is true. Before any item is shown a tap does nothing.
         /// </summary>
-        public ICommand ItemCommand => _itemCommand = _itemCommand ?? new AsyncCommand(() => ExecuteItemCommand(Items?[0]), _ => !IsChanging);
+        public ICommand ItemCommand => _itemCommand = _itemCommand ?? new AsyncCommand(() => Items?.Any() == true ? ExecuteItemCommand(Items[0]) : Task.CompletedTask, _ => !IsChanging);
 
         public bool IsChanging
         {
@@ -153,23 +153,25 @@ namespace RenraLin.Banner.Control
 
         /// <summary>
         /// Loops over the source by descending priority until Stop is called; a second call while
-        /// running returns at once.
+        /// running returns at once. After Stop a call starts a new loop even while the old one
+        /// is still ending; each loop runs on its own token.
         /// </summary>
         public async Task Start(BannerItem startItem = null)
         {
-            if (_isRunning)
+            if (_isRunning && _cancellationTokenSource?.IsCancellationRequested != true)
             {
                 return;
             }
 
             _isRunning = true;
+            var cancellationTokenSource = _cancellationTokenSource;
             try
             {
                 if (Source?.Any() == true)
                 {
                     // Ends any earlier loop's delay before starting a new token.
                     _cancellationTokenSource?.Cancel();
-                    _cancellationTokenSource = new CancellationTokenSource();
+                    cancellationTokenSource = _cancellationTokenSource = new CancellationTokenSource();
 
                     var items = Source.OrderByDescending(i => i.Priority ?? 0).ToList();
                     // The start item is found by Id equality; when it is absent the rotation
@@ -187,7 +189,7 @@ namespace RenraLin.Banner.Control
                     }
      
                     Items = new ObservableCollection<BannerItem>();
-                    while (!_cancellationTokenSource.Token.IsCancellationRequested)
+                    while (!cancellationTokenSource.Token.IsCancellationRequested)
                     {
                         var item = items[index];
                         // An RSS item with no entries gives null and is skipped without a delay.
@@ -218,7 +220,7 @@ namespace RenraLin.Banner.Control
                             // Interval is in seconds; with zero the next item follows right after
                             // the animations. Cancelling here ends the loop through the catch
                             // below.
-                            await Task.Delay(TimeSpan.FromSeconds(item.Interval), _cancellationTokenSource.Token);
+                            await Task.Delay(TimeSpan.FromSeconds(item.Interval), cancellationTokenSource.Token);
                             itemToDisplay = null;
                         }
                         // Wraps around, so 3 items show in the order 0, 1, 2, 0 and so on.
@@ -233,8 +235,12 @@ namespace RenraLin.Banner.Control
             catch (OperationCanceledException) { }
             finally
             {
-                // Cleared even on cancellation or error so Start can be called again.
-                _isRunning = false;
+                // Cleared even on cancellation or error so Start can be called again, unless a
+                // newer loop has started meanwhile.
+                if (cancellationTokenSource == _cancellationTokenSource)
+                {
+                    _isRunning = false;
+                }
             }
         }
 

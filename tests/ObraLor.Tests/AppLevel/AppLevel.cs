@@ -16,9 +16,10 @@ namespace ObraLor.Tests.AppLevel
 {
     /// <summary>
     /// What the app-level tests share: the app started on its main screen. Each test's app is a
-    /// process of its own: what the app keeps in statics for its process (the banner and whether it
-    /// is loaded, the debug mode, the last notification) starts anew, and is left anew for the tests
-    /// that follow, as their banner would otherwise wait for this test's loop, which nobody runs.
+    /// process of its own: what the app keeps in statics for its process (the banner, whether it
+    /// is loaded and its last item, the debug mode, the last notification) starts anew, and is
+    /// left anew for the tests that follow, as their banner would otherwise wait for this test's
+    /// loop, which nobody runs.
     /// </summary>
     public abstract class AppTest : IDisposable
     {
@@ -44,6 +45,7 @@ namespace ObraLor.Tests.AppLevel
         {
             typeof(SynoRioResources).GetField("_banner", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(BannerService).GetField("_bannerLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(BannerService).GetField("_bannerLastItem", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(DebugService).GetField("_count", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
             NotificationService.LastNotificationContext = null;
         }

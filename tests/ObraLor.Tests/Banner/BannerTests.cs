@@ -64,6 +64,8 @@ namespace ObraLor.Tests.Banner
             p.Start(() => new Application { MainPage = new ContentPage { Content = banner } });
 
             _ = banner.Start();
+            banner.ItemCommand.Execute(null);   // nothing shown yet: nothing to open
+            Assert.Null(clicked);
             Assert.True(p.Loop.RunUntil(() => displayed.Count == 1, TimeSpan.FromSeconds(5)));
             Assert.IsType<FFImageLoading.Forms.CachedImage>(p.Tree().Select(x => x.Element).OfType<StackLayout>().Single(s => s.StyleId == "banner").Children.Single());
             Assert.True(p.Loop.RunUntil(() => p.Find("Second news") != null, TimeSpan.FromSeconds(5)));
@@ -72,6 +74,11 @@ namespace ObraLor.Tests.Banner
             p.Tap("Second news");
             p.Loop.RunUntil(() => clicked != null, TimeSpan.FromSeconds(2));
             Assert.Equal("http://blog.example/2", clicked?.LinkUrl);
+
+            // Stopped and started again at once, as a page that disappears and reappears does.
+            banner.Stop();
+            _ = banner.Start();
+            Assert.True(p.Loop.RunUntil(() => displayed.Count == 3, TimeSpan.FromSeconds(5)));
             banner.Stop();
         }
     }

@@ -50,6 +50,21 @@ namespace ObraLor.Tests.CO2
         }
 
         [Fact]
+        public void AGroupWithNoItemsAddsNothingToTheSum()
+        {
+            using var config = AppDriver.Config(c => c["co2calculator"]["Default"]["co2calculatorgroups"][3].AsObject().Remove("co2calculatoritems"), "CO2CalculatorConfig");
+            using var p = new HeadlessPlatform();
+            var viewModel = OpenFromMainView(p);
+            Assert.Null(viewModel.CO2CalculatorGroups.Single(g => g.Name == "Organic").CO2CalculatorItems);
+
+            p.Tap("Glass");
+            p.Tap("+");
+            p.Tap("CalculateCommand");
+            Assert.Equal(0.3.ToString("N2"), viewModel.Result);
+            Close(p);
+        }
+
+        [Fact]
         public void AZeroResultIsShownAndSharingItShowsTheZeroResultAlertInstead()
         {
             using var p = new HeadlessPlatform();

@@ -6,6 +6,7 @@ using Com.OneSignal.Abstractions;
 using ObraLor.Helpers;
 using ObraLor.Host;
 using ObraLor.Resources;
+using ObraLor.Resources.Localization;
 using ObraLor.Tests.Support;
 using ObraLor.ViewModels;
 using ObraLor.Views;
@@ -138,6 +139,22 @@ namespace ObraLor.Tests.Map
                 Assert.Equal(before + 1, Sent());
             }
             finally { Environment.SetEnvironmentVariable("OBRALOR_PHOTO", null); }
+        }
+
+        [Fact]
+        public void WasteTypesGoneBeforeTheMapOpensShowTheAlertAndTheTypesSpotsStillLoad()
+        {
+            var p = Start();
+            p.Type("autocomplete", "Madrid");
+            p.Tap("NextCommand");
+            Assert.True(p.Loop.RunUntil(() => p.CurrentPage is WasteTypesView && p.Find("Others") != null, Wait));
+            using (Config(c => c["wastetypes"]["Default"] = new System.Text.Json.Nodes.JsonArray(), "WasteTypesConfig"))
+            {
+                p.Tap("Others");
+                AnswerOnly(p, AppResources.WasteTypesNotLoadedDisplayAlertMessage);
+                WaitLoaded(p);
+                Assert.Equal(new[] { "Punto Limpio - Calle de Toledo 90" }, Pins(p));
+            }
         }
 
         [Fact]

@@ -3,13 +3,17 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using ObraLor.Abstractions.Services;
 using ObraLor.Helpers;
 using ObraLor.Resources.Localization;
 using ObraLor.Services;
 using ObraLor.Tests.Support;
+using ObraLor.ViewModels;
 using ObraLor.Views;
 using RenraLin.Services.Diagnostics;
+using RenraLin.Login.Models;
 using RenraLin.Services.Diagnostics.Abstraction;
 using Xamarin.Essentials;
 using Xunit;
@@ -103,6 +107,32 @@ namespace ObraLor.Tests.Recognition
             var corrections = Path.Combine(TestEnvironment.Root, "backend", "corrections.json");
             Until(p, () => File.Exists(corrections) && JsonNode.Parse(File.ReadAllText(corrections)).AsArray()
                 .Any(c => (string)c["imagename"] == "glass-bottle.jpg" && (string)c["correction"] == "plastic"));
+        }
+
+        [Fact]
+        public void ATypeWithNoRecognitionMappingChosenWithinTheCorrectionWindowStillReloadsTheMap()
+        {
+            Preferences.Set("WasteTypeRecognitionServiceFirstTime", "\"TRUE\"");
+            using var device = Device("glass-bottle.jpg");
+            using var app = Start(out _);
+            var p = app.Platform;
+            p.Tap("FastModeCommand");
+            Until(p, () => p.CurrentPage.BindingContext is MapViewModel { MapItems: not null, IsInitializing: false, IsLoadingMap: false });
+            var map = (MapViewModel)p.CurrentPage.BindingContext;
+
+            map.SelectedWasteType = map.WasteTypes.Single(w => w.Item.Id == "10");   // "Others"
+            Until(p, () => map.MapItems?.FirstOrDefault()?.Label == "Punto Limpio - Calle de Toledo 90" && !map.IsLoadingMap);
+        }
+
+        [Fact]
+        public async Task TheRecognitionLoginIsCachedForEachAccountApart()
+        {
+            using var server = new TestHttpServer((request, body) => (200, $"{{\"Success\":true,\"TokenId\":\"{JObject.Parse(body).Value<string>("Provider")}\"}}"));
+            var login = DIService.Instance.Get<ILoginService>();
+            Assert.Equal("one", (await login.Login(server.Url, 60, new LoginItem { Provider = "one" })).TokenId);
+            Assert.Equal("two", (await login.Login(server.Url, 60, new LoginItem { Provider = "two" })).TokenId);
+            Assert.Equal("one", (await login.Login(server.Url, 60, new LoginItem { Provider = "one" })).TokenId);
+            Assert.Equal(2, server.Requests.Count);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using ObraLor.Host;
 using RenraLin.Behaviors;
+using RenraLin.Controls;
 using RenraLin.Converters;
 using RenraLin.Resources;
 using Xamarin.Forms;
@@ -25,6 +27,30 @@ namespace ObraLor.Tests.RenraLinCore
             entry.Behaviors.Clear();
             entry.Text = "123a";
             Assert.Equal("123a", entry.Text);
+
+            // A first wrong character, and an old text that fails too, clear the entry.
+            var empty = new Entry();
+            empty.Behaviors.Add(new RegexOnlyEntryBehavior { Pattern = "^[0-9]*$" });
+            empty.Text = "a";
+            Assert.Null(empty.Text);
+            entry.Behaviors.Add(new RegexOnlyEntryBehavior { Pattern = "^[0-9]*$" });
+            entry.Text = "123ab";
+            Assert.Null(entry.Text);
+        }
+
+        [Fact]
+        public void SearchPicker_TakesValueTypesAndSkipsItemsWithNoText()
+        {
+            using var platform = new HeadlessPlatform();
+            var picker = new SearchPicker { Source = new List<int> { 1234, 5678 } };
+            var search = (SearchBar)picker.FindByName("searchBar");
+            var list = (CollectionView)picker.FindByName("autocompleteList");
+            search.Text = "123";
+            Assert.Single((IEnumerable<object>)list.ItemsSource);
+
+            picker.Source = new[] { "Café", null };
+            search.Text = "cafe";
+            Assert.Single((IEnumerable<object>)list.ItemsSource);
         }
 
         [Fact]

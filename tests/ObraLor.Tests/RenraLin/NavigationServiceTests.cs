@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using ObraLor.Host;
+using RenraLin.Helpers;
 using RenraLin.Services.Navigation;
 using RenraLin.ViewModels;
 using RenraLin.Views;
@@ -21,10 +24,11 @@ namespace ObraLor.Tests.RenraLinCore
             // CustomNavigationPage's XAML takes its bar colours from the app's resources.
             platform.Start(() => new Application { Resources = { ["AccentColor"] = Color.Green, ["WhiteColor"] = Color.White } });
             var detailViewModel = new DetailViewModel();
+            BaseView<DetailViewModel> detail = null;
             var navigation = new NavigationService(new Dictionary<Type, Func<Page>>
             {
                 [typeof(HomeViewModel)] = () => new ContentPage { Title = "Home" },
-                [typeof(DetailViewModel)] = () => new ContentPage { Title = "Detail", BindingContext = detailViewModel },
+                [typeof(DetailViewModel)] = () => detail = new BaseView<DetailViewModel> { Title = "Detail", BindingContext = detailViewModel },
             });
 
             _ = navigation.NavigateToAsync<HomeViewModel>("start");
@@ -41,6 +45,11 @@ namespace ObraLor.Tests.RenraLinCore
             _ = navigation.NavigateBackAsync("back");
             Assert.True(platform.Loop.RunUntil(() => platform.CurrentPage.Title == "Home", TimeSpan.FromSeconds(5)));
             Assert.Equal("back", home.NavigationContext);
+            // The popped page no longer hears connectivity changes.
+            var connectivityChanged = (Delegate)typeof(ConnectivityHelper).GetField(nameof(ConnectivityHelper.ConnectivityChanged), BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.DoesNotContain(detail, connectivityChanged?.GetInvocationList().Select(d => d.Target) ?? new object[0]);
+            // Back on the root, a page that is no base view, leaves it.
+            Assert.False(Application.Current.MainPage.SendBackButtonPressed());
             Assert.Throws<KeyNotFoundException>(() => navigation.NavigateToAsync<BaseViewModel>().GetAwaiter().GetResult());
         }
     }

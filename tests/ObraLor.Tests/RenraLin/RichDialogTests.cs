@@ -42,6 +42,12 @@ namespace ObraLor.Tests.RenraLinCore
             platform.Tap("dialogCloseImage");
             Assert.True(platform.Loop.RunUntil(() => !dialog.IsVisible, TimeSpan.FromSeconds(5)));
             Assert.Equal(0, dialog.Opacity);
+
+            // BodyHtml is a property of its own, apart from Body.
+            var body = dialog.Body;
+            dialog.BodyHtml = "<b>Hi</b>";
+            Assert.Equal(("<b>Hi</b>", "BodyHtml"), (dialog.BodyHtml.ToString(), RichDialog.BodyHtmlProperty.PropertyName));
+            Assert.Same(body, dialog.Body);
         }
     }
 }
