@@ -118,14 +118,17 @@ namespace ObraLor.Models
 
         public SynoRioLocation Clone()
         {
-            // Country, CountryCode, DistanceFromCenter and IsAddress are not copied.
             return new SynoRioLocation()
             {
+                Country = this.Country,
+                CountryCode = this.CountryCode,
                 Region = this.Region,
                 Province = this.Province,
                 City = this.City,
                 Latitude = this.Latitude,
-                Longitude = this.Longitude
+                Longitude = this.Longitude,
+                DistanceFromCenter = this.DistanceFromCenter,
+                IsAddress = this.IsAddress
             };
         }
     }

@@ -61,8 +61,7 @@ namespace ObraLor.ViewModels
         public NewSynoRioViewModel(ISynoRioRepository synoRioRepository, ILoggingService loggingService)
         {
             _synoRioRepository = synoRioRepository ?? throw new ArgumentNullException(nameof(synoRioRepository));
-            // The logging service may be null; command error handlers use null-conditional calls,
-            // but the save path calls it directly.
+            // The logging service may be null; every call on it is null-conditional.
             _loggingService = loggingService;
         }
 

@@ -5,7 +5,7 @@ namespace RenraLin.Behaviors
 {
     /// <summary>
     /// Rejects any edit whose resulting text does not match Pattern by reverting to the previous
-    /// text.
+    /// text, or clearing it when that does not match either.
     /// </summary>
     public class RegexOnlyEntryBehavior : Behavior<Entry>
     {
@@ -31,7 +31,7 @@ namespace RenraLin.Behaviors
 
         protected virtual void TextChanged_Handler(object sender, TextChangedEventArgs e)
         {
-            // A cleared text is let through; an old text that fails too is cleared, not restored.
+            // A cleared text is let through, so the revert ends there.
             if (e.NewTextValue != null && !_regex.IsMatch(e.NewTextValue))
                 ((Entry)sender).Text = e.OldTextValue != null && _regex.IsMatch(e.OldTextValue) ? e.OldTextValue : null;
         }
