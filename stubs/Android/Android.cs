@@ -1,4 +1,4 @@
-// Stand-in for the Android SDK and Google Play services maps members that 007's Droid renderer
+// Stand-in for the Android SDK and Google Play services maps members that RenraLin.CustomRenders' Droid renderer
 // calls: there is no screen, so views only keep their parent and a marker's info window is written
 // to the console.
 using System;
