@@ -23,7 +23,7 @@ using Location = Xamarin.Essentials.Location;
 namespace ObraLor.Services
 {
     /// <summary>
-    /// CalriLin banner service.
+    /// SynoRio banner service.
     /// </summary>
     public class BannerService
     {
