@@ -24,8 +24,8 @@ namespace ObraLor.Helpers
             Action cameraFailedAction = null,
             Action cameraPermissionsRequiredAction = null,
             ILoggingService loggingService = null,
-            int customPhotoSize = 20,
-            int compressionQuality = 92)
+            int customPhotoSize = GlobalSettings.CUSTOM_PHOTO_SIZE,
+            int compressionQuality = GlobalSettings.COMPRESSION_QUALITY)
         {
             string path = null;
             try

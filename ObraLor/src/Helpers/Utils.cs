@@ -177,7 +177,7 @@ namespace ObraLor.Helpers
             if (await CheclLocationPermissions())
             {
                 // Uses best accuracy with a 10 second limit.
-                var position = await GeoLocatorHelper.GetPositionAsync(null, null, null, GeolocationAccuracy.Best, 10d);
+                var position = await GeoLocatorHelper.GetPositionAsync(null, null, null, GlobalSettings.GPS_ACCURACY, GlobalSettings.GPS_TIMEOUT.TotalSeconds);
 
                 if (position != null && GeoLocatorHelper.CheckIsValidGeoPosition(position.Latitude, position.Longitude))
                 {

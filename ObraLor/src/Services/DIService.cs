@@ -169,7 +169,7 @@ namespace ObraLor.Services
             _container.RegisterType<IDebugService, RenraLin.Services.Diagnostics.DebugService>(
                     new ContainerControlledLifetimeManager(),
                 new InjectionConstructor(
-                    6));
+                    GlobalSettings.DEBUG_COUNT_THRESHOLD));
 
             // Registering NotificationService
             _container.RegisterType<INotificationService, NotificationService>(

@@ -117,7 +117,7 @@ namespace ObraLor.Services
 
             // Default used when nothing confident is recognized: the waste type with Id "10",
             // otherwise the first in the list.
-            wasteTypeResult.WasteType = wasteTypes.FirstOrDefault(w => w.Id == "10") ?? wasteTypes.First();
+            wasteTypeResult.WasteType = wasteTypes.FirstOrDefault(w => w.Id == GlobalSettings.WASTETYPE_OTHERS_ID) ?? wasteTypes.First();
 
             // Below the threshold the default chosen above is kept. For example, a confidence of
             // 0.4 against a threshold of 0.6 keeps the default.
