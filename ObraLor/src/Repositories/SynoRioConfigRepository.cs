@@ -80,7 +80,7 @@ namespace ObraLor.Repositories
                 return await _customWasteTypeRecognitionRepository.GetAsync(cacheKey, customDataConfig.WasteTypeRecognitionConfigDataSource, customDataConfig.WasteTypeRecognitionConfigMetadataSource);
             }
             
-            return (await GetConfigInternalAsync<WasteTypeRecognitionConfig>("wastetyperecognition")) as WasteTypeRecognitionConfig;
+            return await GetConfigInternalAsync<WasteTypeRecognitionConfig>("wastetyperecognition");
         }
 
         public async Task<IncidentAlertConfig> GetIncidentAlertConfigAsync(string id)
