@@ -141,7 +141,7 @@ namespace ObraLor.Helpers
         public static Task<VirtualCardPointsAssignerSession> GetVirtualCardPointsAssignerSession()
         {
             // The session is stored in secure storage under its type name.
-            return SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>($"{nameof(VirtualCardPointsAssignerSession)}");
+            return SecureStorageHelper.GetObject<VirtualCardPointsAssignerSession>(nameof(VirtualCardPointsAssignerSession));
         }
 
         public static async Task<CustomDataConfig> GetCustomDataConfig(this ISynoRioConfigRepository synoRioConfigRepository, bool checkIsDisable = true, bool refreshProvider = true)

@@ -20,14 +20,13 @@ namespace ObraLor.Services
 
         public async Task<TranslationResult> Translate(string requestUrl, string cacheKey, double? expireIn, string inputText, string to, int? timeout)
         {
-            var result = await _cacheService.GetAsync(cacheKey, async () =>
+            return await _cacheService.GetAsync(cacheKey, async () =>
             {
                 var translationTemp = await _translationsService.Translate(requestUrl, inputText, to, timeout).ConfigureAwait(false);
                 // Failed or null translations are returned as null, so an unsuccessful result is
                 // handed back instead of being served as a translation.
                 return translationTemp?.Success == true ? translationTemp : null;
             }, false, expireIn == null ? GlobalSettings.TRANSLATIONS_CACHE_TIMEOUT : TimeSpan.FromDays(expireIn.Value));
-            return result;
         }
 
         #region Private Readonly ITranslationsService

@@ -85,8 +85,7 @@ namespace ObraLor.Services
 
         public async Task<VirtualCardServiceResult> RedeemPoints(string requestUrl, string username, string password, VirtualCardRedeemPointsItem item, Action serviceNotAvailableAction = null, Action<string> serviceFailedCustomErrorAction = null, Action serviceFailed = null)
         {
-            var result = await ServiceInvoke<VirtualCardRedeemPointsItem, VirtualCardServiceResult>(requestUrl, null, username, password, item.GoogleIdToken, "GoogleIdToken", item, serviceNotAvailableAction, serviceFailedCustomErrorAction, serviceFailed);
-            return result;
+            return await ServiceInvoke<VirtualCardRedeemPointsItem, VirtualCardServiceResult>(requestUrl, null, username, password, item.GoogleIdToken, "GoogleIdToken", item, serviceNotAvailableAction, serviceFailedCustomErrorAction, serviceFailed);
         }
 
         #region Private methods
