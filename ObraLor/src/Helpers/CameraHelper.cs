@@ -40,17 +40,17 @@ namespace ObraLor.Helpers
                 }
 
                 PermissionStatus status = await Permissions.CheckStatusAsync<Permissions.Camera>();
-                PermissionStatus status2 = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
+                PermissionStatus storageStatus = await Permissions.CheckStatusAsync<Permissions.StorageRead>();
 
                 // Both permissions are requested again if either one is missing, even when the
                 // other is already granted.
-                if (status != PermissionStatus.Granted || status2 != PermissionStatus.Granted)
+                if (status != PermissionStatus.Granted || storageStatus != PermissionStatus.Granted)
                 {
                     status = await Permissions.RequestAsync<Permissions.Camera>();
-                    status2 = await Permissions.RequestAsync<Permissions.StorageRead>();
+                    storageStatus = await Permissions.RequestAsync<Permissions.StorageRead>();
                 }
 
-                if (status == PermissionStatus.Granted && status2 == PermissionStatus.Granted)
+                if (status == PermissionStatus.Granted && storageStatus == PermissionStatus.Granted)
                 {
                     //Store just resized image
                     var file = await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions
