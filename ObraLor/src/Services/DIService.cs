@@ -163,7 +163,7 @@ namespace ObraLor.Services
                 new ContainerControlledLifetimeManager(),
                 new InjectionConstructor(
                     /* loggingService      */ new ResolvedParameter<ILoggingService>(),
-                    /* suggestionsFileName */ "Favs"));
+                    /* favsPreference      */ "Favs"));
 
             // Registering DebugService
             _container.RegisterType<IDebugService, RenraLin.Services.Diagnostics.DebugService>(
@@ -214,9 +214,9 @@ namespace ObraLor.Services
                 /* name             */ "CityPositions",
                 /* dataSource       */ LocalSettings.CITYPOSITIONS_DATASOURCE,
                 /* metadataSource   */ LocalSettings.CITYPOSITIONS_METADATASOURCE,
-                /* addCacheService  */ _container.Resolve<ICacheService>(),
+                /* cacheService     */ _container.Resolve<ICacheService>(),
                 /* orderByFunction  */ locations => locations?.OrderBy(l => l.City)?.ToList(),
-                /* isReadonly       */ true);
+                /* isSingleInstance */ true);
 
             // RegisterInstance makes the container hand out this same object on every resolve. It
             // is also passed to any constructor that asks for
@@ -224,13 +224,13 @@ namespace ObraLor.Services
             _container.RegisterInstance(cityPositionsArrayResourceRepository, new ContainerControlledLifetimeManager());
 
             // Name, data source and metadata source are null here, unlike the city positions
-            // repository. No ordering function or read-only flag is passed, so the constructor's
-            // defaults apply.
+            // repository. No ordering function or single-instance flag is passed, so the
+            // constructor's defaults apply.
             IJsonArrayResourceRepository<WastePickupManager> wasteManagerArrayResourceRepository = new JsonArrayResourceRepository<WastePickupManager>(
                 /* name             */ null,
                 /* dataSource       */ null,
                 /* metadataSource   */ null,
-                /* addCacheService  */ _container.Resolve<ICacheService>());
+                /* cacheService     */ _container.Resolve<ICacheService>());
 
             _container.RegisterInstance(wasteManagerArrayResourceRepository, new ContainerControlledLifetimeManager());
 
@@ -238,7 +238,7 @@ namespace ObraLor.Services
                 /* name             */ null,
                 /* dataSource       */ null,
                 /* metadataSource   */ null,
-                /* addCacheService  */ _container.Resolve<ICacheService>());
+                /* cacheService     */ _container.Resolve<ICacheService>());
 
             _container.RegisterInstance(wasteTypeArrayResourceRepository, new ContainerControlledLifetimeManager());
             
@@ -246,7 +246,7 @@ namespace ObraLor.Services
                 /* name             */ null,
                 /* dataSource       */ null,
                 /* metadataSource   */ null,
-                /* addCacheService  */ _container.Resolve<ICacheService>());
+                /* cacheService     */ _container.Resolve<ICacheService>());
 
             _container.RegisterInstance(synoRioItemArrayResourceRepository, new ContainerControlledLifetimeManager());
 
@@ -254,7 +254,7 @@ namespace ObraLor.Services
                 /* name             */ null,
                 /* dataSource       */ null,
                 /* metadataSource   */ null,
-                /* addCacheService  */ _container.Resolve<ICacheService>());
+                /* cacheService     */ _container.Resolve<ICacheService>());
 
             _container.RegisterInstance(co2CalculatorConfigResourceRepository, new ContainerControlledLifetimeManager());
 
@@ -262,7 +262,7 @@ namespace ObraLor.Services
                 /* name             */ null,
                 /* dataSource       */ null,
                 /* metadataSource   */ null,
-                /* addCacheService  */ _container.Resolve<ICacheService>());
+                /* cacheService     */ _container.Resolve<ICacheService>());
 
             _container.RegisterInstance(wasteTypeRecognitionConfigResourceRepository, new ContainerControlledLifetimeManager());
 
@@ -297,7 +297,7 @@ namespace ObraLor.Services
                 "VirtualCard",
                 new InjectionConstructor(
                     /* URI          */ "https://spots-realtime-db.example/virtualcards",
-                    /* authSecret   */ null,
+                    /* accessKey    */ null,
                     /* loggingService */ new ResolvedParameter<RenraLin.Logging.Abstractions.ILoggingService>()));
 
             // Registering Firebase RealTimeDatabase for Banner
@@ -306,7 +306,7 @@ namespace ObraLor.Services
                 new ContainerControlledLifetimeManager(),
                 new InjectionConstructor(
                     /* URI          */ "https://spots-realtime-db.example/banner",
-                    /* authSecret   */ null,
+                    /* accessKey    */ null,
                     /* loggingService */ new ResolvedParameter<RenraLin.Logging.Abstractions.ILoggingService>()));
 
             // Registering Firebase RealTimeDatabase for Config
@@ -315,7 +315,7 @@ namespace ObraLor.Services
                 new ContainerControlledLifetimeManager(),
                 new InjectionConstructor(
                     /* URI          */ "https://spots-realtime-db.example/config",
-                    /* authSecret   */ null,
+                    /* accessKey    */ null,
                     /* loggingService */ new ResolvedParameter<RenraLin.Logging.Abstractions.ILoggingService>()));
 
             // Registering SynoRioBannerRepository
