@@ -23,7 +23,7 @@ using Location = Xamarin.Essentials.Location;
 namespace ObraLor.Services
 {
     /// <summary>
-    /// SynoRio banner service.
+    /// CalriLin banner service.
     /// </summary>
     public class BannerService
     {
