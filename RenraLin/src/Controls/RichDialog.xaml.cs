@@ -145,7 +145,7 @@ namespace RenraLin.Controls
 
         public FormattedString BodyHtml
         {
-            get { return (FormattedString)(string)GetValue(BodyHtmlProperty); }
+            get { return (string)GetValue(BodyHtmlProperty); }
             set { SetValue(BodyHtmlProperty, (string)value); }
         }
 
