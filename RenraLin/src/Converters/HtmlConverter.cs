@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using Xamarin.Forms;
-using HtmlUtility = System.Web.HttpUtility;
+using System.Web;
 
 namespace RenraLin.Converters
 {
@@ -19,7 +19,7 @@ namespace RenraLin.Converters
                 return null;
             }
 
-            return HtmlUtility.HtmlEncode(stringValue);
+            return HttpUtility.HtmlEncode(stringValue);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
