@@ -169,10 +169,10 @@ namespace ObraLor.ViewModels
                     return;
                 }
 
-                var produclog = await _synoRioConfigRepository.GetWasteTypesAsync();
+                var wasteTypeList = await _synoRioConfigRepository.GetWasteTypesAsync();
                 // ToDictionary throws on duplicate waste type ids; that exception is caught and
                 // logged, and no groups get loaded.
-                var wasteTypes = produclog?.ToDictionary(w => w.Id);
+                var wasteTypes = wasteTypeList?.ToDictionary(w => w.Id);
 
                 var groups = config.CO2CalculatorGroups.OrderBy(g => g.Order)
                                                     .Select(g =>
@@ -183,10 +183,10 @@ namespace ObraLor.ViewModels
                                                             wasteTypes?.TryGetValue(g.WasteTypeId, out wasteType);
                                                         }
 
-                                                        var CO2CalculatorItems = g.CO2CalculatorItems?.OrderBy(p => p.Order)
+                                                        var orderedItems = g.CO2CalculatorItems?.OrderBy(p => p.Order)
                                                                                                 .ToList();
 
-                                                        return new CO2CalculatorGroupViewModel(g, wasteType, CO2CalculatorItems);
+                                                        return new CO2CalculatorGroupViewModel(g, wasteType, orderedItems);
                                                     })
                                                     .ToList();
 
