@@ -196,7 +196,7 @@ namespace ObraLor.ViewModels
         /// <summary>
         /// Checking needs at least three characters, e.g. "Rom" enables it, "Ro" does not.
         /// </summary>
-        public bool CheckAddressEnabled => !SearchingCurrentLocation && !IsSaving && Address != null && Address.Length >= 3;
+        public bool CheckAddressEnabled => !SearchingCurrentLocation && !IsSaving && Address != null && Address.Length >= GlobalSettings.MINIMUM_TEXT_LENGTH;
 
         public bool TakeAddressEnabled => !SearchingCurrentLocation && !IsSaving;
 
@@ -410,16 +410,16 @@ namespace ObraLor.ViewModels
 
             if (_cachedSynoRioItem == null)
             {
-                var check = true;
+                var geoCodesTaken = true;
 
                 if (getGeoCodes)
                 {
                     // When geocoding fails no item is built and null is returned, which stops both
                     // save and preview.
-                    check = await ExecuteTakeGeoCodesCommand();
+                    geoCodesTaken = await ExecuteTakeGeoCodesCommand();
                 }
                 
-                if (check)
+                if (geoCodesTaken)
                 {
                     _cachedSynoRioItem = new SynoRioItem
                     {
