@@ -154,7 +154,7 @@ namespace ObraLor.ViewModels
 		}
 
 		public ICommand AssignPointsCommand =>
-			_assignPointsCommand ?? (_assignPointsCommand = new AsyncCommand(ExecuteAssignPointsCommand, (obj) => AssignPointsViewVisible && !IsAssigningPoints, (ex) => _loggingService.LogException(ex)));
+			_assignPointsCommand ?? (_assignPointsCommand = new AsyncCommand(ExecuteAssignPointsCommand, _ => AssignPointsViewVisible && !IsAssigningPoints, (ex) => _loggingService.LogException(ex)));
 
 		public async Task<bool> ExecuteAssignPointsCommand()
 		{
@@ -184,10 +184,10 @@ namespace ObraLor.ViewModels
 					}
 				}
 
-				var providedId = verificationSystemLogin
+				var providerId = verificationSystemLogin
 								? _verificationSystemNavigationContext.VerificationSystemConfig.VirtualCardProviderId
 								: assignerSession.VirtualCardPointsAssigner.ProviderId;
-				var virtualCardPointsProvider = await GetVirtualCardPointsProviderAsync(providedId);
+				var virtualCardPointsProvider = await GetVirtualCardPointsProviderAsync(providerId);
 				if (virtualCardPointsProvider == null)
 				{
 					return false;
@@ -225,8 +225,7 @@ namespace ObraLor.ViewModels
 				IsLoading = true;
 
 				var assignerId = verificationSystemLogin ? _verificationSystemNavigationContext.CardId : assignerSession.VirtualCardPointsAssigner.UserName;
-				var id = Guid.NewGuid();
-				var pointsAssignmentEventId = id.ToString();
+				var pointsAssignmentEventId = Guid.NewGuid().ToString();
 				var pointsAssignmentEventItem = new PointsAssignmentEventItem
 				{
 					Id = pointsAssignmentEventId,
@@ -330,7 +329,7 @@ namespace ObraLor.ViewModels
 			var url = virtualCardConfig?.PointsAssignmentEndpoint;
 			var userName = $"{pointsAssignerSession.VirtualCardPointsAssigner.ProviderId}:{pointsAssignerSession.VirtualCardPointsAssigner.UserName}";
 
-			var result = await ServiceInvokationHelper.ServiceInvoke<VirtualCardPointsAssignmentItem, VirtualCardPointsAssignmentResult>
+			return await ServiceInvokationHelper.ServiceInvoke<VirtualCardPointsAssignmentItem, VirtualCardPointsAssignmentResult>
 			(
 				endpoint: url,
 				endpointResource: "pointsassignment",
@@ -358,8 +357,6 @@ namespace ObraLor.ViewModels
 					Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.ServiceFailed));
 				}
 			);
-
-			return result;
 		}
 
 		async Task<VirtualCardPointsAssignmentResult> InvokeVerification(string cardId, VirtualCardPointsAssignmentItem virtualCardPointsAssignmentItem, VirtualCardPointsAssignerSession pointsAssignerSession)
@@ -384,7 +381,7 @@ namespace ObraLor.ViewModels
 				password = pointsAssignerSession.Password;
 			}
 
-			var result = await ServiceInvokationHelper.ServiceInvoke<VerificationSystemItem, VirtualCardPointsAssignmentResult>
+			return await ServiceInvokationHelper.ServiceInvoke<VerificationSystemItem, VirtualCardPointsAssignmentResult>
 			(
 				endpoint: verificationSystemConfig.Endpoint,
 				endpointResource: null,
@@ -414,8 +411,6 @@ namespace ObraLor.ViewModels
 					Utils.SendDisplayAlertMessageToView(this, nameof(AppResources.ServiceFailed));
 				}
 			);
-
-			return result;
 		}
 
 		int CalculatePoints()
@@ -537,7 +532,7 @@ namespace ObraLor.ViewModels
 
 		#region Login
 		public ICommand LogoutCommand =>
-			_logoutCommand ?? (_logoutCommand = new AsyncCommand(ExecuteLogoutCommand, (obj) => !IsLoading));
+			_logoutCommand ?? (_logoutCommand = new AsyncCommand(ExecuteLogoutCommand, _ => !IsLoading));
 
 		async Task ExecuteLogoutCommand()
 		{
@@ -639,7 +634,7 @@ namespace ObraLor.ViewModels
 		public bool LoginEnabled => AssignPointsLoginViewVisible && !string.IsNullOrEmpty(Username) && !string.IsNullOrEmpty(Password) && SelectedPointsProvider != null;
 
 		public ICommand LoginCommand =>
-			_loginCommand ?? (_loginCommand = new AsyncCommand(ExecuteLoginCommand, (obj) => LoginEnabled, (ex) => _loggingService.LogException(ex)));
+			_loginCommand ?? (_loginCommand = new AsyncCommand(ExecuteLoginCommand, _ => LoginEnabled, (ex) => _loggingService.LogException(ex)));
 
 		async Task ExecuteLoginCommand()
 		{
@@ -819,7 +814,7 @@ namespace ObraLor.ViewModels
 
 		#region Info
 		public ICommand InfoCommand =>
-			_infoCommand ?? (_infoCommand = new AsyncCommand(ExecuteInfoCommand, (obj) => !IsLoading, (ex) => _loggingService?.LogException(ex)));
+			_infoCommand ?? (_infoCommand = new AsyncCommand(ExecuteInfoCommand, _ => !IsLoading, (ex) => _loggingService?.LogException(ex)));
 
 		async Task ExecuteInfoCommand()
 		{
