@@ -477,7 +477,7 @@ namespace ObraLor.ViewModels
 
         async Task ExecuteInfoCommand()
         {
-            var options = new ViewModelToViewMessage()
+            var message = new ViewModelToViewMessage()
             {
                 MessageType = "RichDialog"
             };
@@ -489,9 +489,9 @@ namespace ObraLor.ViewModels
             // null.
             var preferences = await _synoRioConfigRepository.GetGeneralPreferencesAsync();
             infoMessage.ShareMessage = preferences?.ShareMessage?.GetLocalizedText();
-            options.Content = infoMessage;
+            message.Content = infoMessage;
 
-            SendMessageToView(options);
+            SendMessageToView(message);
         }
 
         /// <summary>
