@@ -335,14 +335,14 @@ namespace ObraLor.ViewModels
                 var customMapConfigs = await _synoRioConfigRepository.GetCustomMapConfigsAsync();
                 var mapItems = items?.Select(i =>
                 {
-                    CustomMapConfig map = null;
+                    CustomMapConfig customMapConfig = null;
                     // Items with an empty CustomMapId, or an id missing from the config
                     // dictionary, get the default look (a null map config).
                     if (!string.IsNullOrEmpty(i.CustomMapId))
                     {
-                        if ((customMapConfigs?.TryGetValue(i.CustomMapId, out map) ?? false))
+                        if ((customMapConfigs?.TryGetValue(i.CustomMapId, out customMapConfig) ?? false))
                         {
-                            return new SynoRioViewModel(i, map);
+                            return new SynoRioViewModel(i, customMapConfig);
                         }
                     }
 
@@ -387,9 +387,9 @@ namespace ObraLor.ViewModels
                 // one of its service points is within that point's own DistanceThreshold of the
                 // map centre. The distance is measured with the haversine formula in
                 // GeoLocatorHelper. A manager with null ServicePoints is never shown.
-                var wpms = wastePickupManagers.Where(w => w.IsDisable != true && (w.AdmittedWasteTypeIds?.Contains(SynoRioNavigationContext.WasteType.Id) ?? false) && (FilterApplied == null || (w.Tags?.Contains(FilterApplied) ?? false)) && (w.ServicePoints?.Any(s => GeoLocatorHelper.GetHaversineDistance(s.Latitude, s.Longitude, boundingCoor.CenterLat, boundingCoor.CenterLong) <= s.DistanceThreshold) ?? false)).OrderBy(w => w.Order).ToList();
+                var shownManagers = wastePickupManagers.Where(w => w.IsDisable != true && (w.AdmittedWasteTypeIds?.Contains(SynoRioNavigationContext.WasteType.Id) ?? false) && (FilterApplied == null || (w.Tags?.Contains(FilterApplied) ?? false)) && (w.ServicePoints?.Any(s => GeoLocatorHelper.GetHaversineDistance(s.Latitude, s.Longitude, boundingCoor.CenterLat, boundingCoor.CenterLong) <= s.DistanceThreshold) ?? false)).OrderBy(w => w.Order).ToList();
 
-                WastePickupManagers = new ObservableCollection<WastePickupManagerViewModel>(wpms.Select(i => new WastePickupManagerViewModel(i)));
+                WastePickupManagers = new ObservableCollection<WastePickupManagerViewModel>(shownManagers.Select(i => new WastePickupManagerViewModel(i)));
 
                 var wastePickupManagersAvailableOldValue = WastePickupManagersAvailable;
                 WastePickupManagersAvailable = WastePickupManagers?.Any() == true;
