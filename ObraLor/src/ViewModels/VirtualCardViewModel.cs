@@ -764,9 +764,7 @@ namespace ObraLor.ViewModels
                 // only awaited for errors such as a cancellation.
                 await _googleClientManager.LoginAsync();
 
-                var googleUser = await tcs.Task;
-
-                return googleUser;
+                return await tcs.Task;
             }
             catch (Exception ex)
             {
@@ -1496,13 +1494,13 @@ namespace ObraLor.ViewModels
                             () => { Utils.SendDisplayAlertMessageToView(this, "ServiceNotAvailable"); },
                             error =>
                             {
-                                var displayAlert1 = new DisplayAlertMessage
+                                var failureAlert = new DisplayAlertMessage
                                 {
                                     Title = AppResources.ServiceFailedDisplayAlertTitle,
                                     Message = error,
                                     Cancel = AppResources.Ok
                                 };
-                                SendDisplayAlertMessage(displayAlert1);
+                                SendDisplayAlertMessage(failureAlert);
                             }, () => { Utils.SendDisplayAlertMessageToView(this, "ServiceFailed"); }))
                         {
                             // Removing an item does not fire the property setter, so the
@@ -1930,7 +1928,7 @@ namespace ObraLor.ViewModels
                     {
                         // Providers missing from the config are still listed, with a model holding
                         // only their id. Only providers marked disabled in the config are hidden.
-                        var virtualCardPointsProvider = virtualCardPointsProviders.TryGetValue(pointsProvider.Key, out var value) ? value : new VirtualCardPointsProvider {Id = pointsProvider.Key};
+                        var virtualCardPointsProvider = virtualCardPointsProviders.TryGetValue(pointsProvider.Key, out var configuredProvider) ? configuredProvider : new VirtualCardPointsProvider {Id = pointsProvider.Key};
                         if (virtualCardPointsProvider == null || virtualCardPointsProvider.IsDisable != true)
                         {
                             accumulatedPoints.Add(new VirtualCardPointsProviderViewModel(pointsProvider.Value,
