@@ -63,7 +63,7 @@ namespace ObraLor.Tests.Backend
         [Fact]
         public async Task FirestoreRepository_FiltersSelectTheirDocuments()
         {
-            var repository = new Firestoresepository("credentials.json", "project");
+            var repository = new FirestoreRepository("credentials.json", "project");
             var when = new DateTime(2024, 5, 1, 0, 0, 0, DateTimeKind.Utc);
             await repository.UpsertItemAsync("spots", "a", new Item { Title = "a", Score = 1, Tags = new List<string> { "glass" }, When = when });
             await repository.UpsertItemAsync("spots", "b", new Item { Title = "b", Score = 2, Tags = new List<string> { "paper", "glass" } });

@@ -13,14 +13,14 @@ namespace RenraLin.Backend.Firebase.Firestore
     /// <summary>
     /// Reads, queries, writes and deletes documents in the document database.
     /// </summary>
-    public class Firestoresepository : IFirestoreRepository
+    public class FirestoreRepository : IFirestoreRepository
     {
         const string GOOGLE_APPLICATION_ENV = "GOOGLE_APPLICATION_CREDENTIALS";
 
         readonly FirestoreDb _fireStoreDb;
         private readonly ILoggingService _loggingService;
 
-        public Firestoresepository(string serviceAccountFilePath, string projectId, ILoggingService loggingService = null)
+        public FirestoreRepository(string serviceAccountFilePath, string projectId, ILoggingService loggingService = null)
         {
             if (string.IsNullOrEmpty(serviceAccountFilePath))
                 throw new ArgumentNullException(nameof(serviceAccountFilePath));
