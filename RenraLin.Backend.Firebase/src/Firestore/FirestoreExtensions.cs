@@ -35,15 +35,12 @@ namespace RenraLin.Backend.Firebase.Firestore
             switch (requestObject)
             {
                 case JObject o:
-                    var d = o
+                    return o
                         .Properties().ToDictionary(j => j.Name, j => ToObject(j.Value));
-                    return d;
                 case JArray a:
-                    var l = a.Select(ToObject).ToList();
-                    return l;
+                    return a.Select(ToObject).ToList();
                 case JValue v:
-                    var t = v.Value;
-                    return t;
+                    return v.Value;
                 default:
                     // Any other token type throws, so no model shape can silently reach Firestore
                     // unconverted.

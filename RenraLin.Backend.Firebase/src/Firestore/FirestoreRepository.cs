@@ -65,31 +65,30 @@ namespace RenraLin.Backend.Firebase.Firestore
                 return new List<T>();
 
             var query = _fireStoreDb.Collection(path);
-            var unifilteredQuery = ApplyFilters(query, filters);
+            var filteredQuery = ApplyFilters(query, filters);
 
-            var filteredQuery = unifilteredQuery;
+            var orderedQuery = filteredQuery;
 
             if (!string.IsNullOrWhiteSpace(orderBy))
             {
                 // Ordering by a field combined with range filters may need a matching index on the
                 // server.
-                filteredQuery = isOrderDescending
-                    ? unifilteredQuery.OrderByDescending(orderBy)
-                    : unifilteredQuery.OrderBy(orderBy);
+                orderedQuery = isOrderDescending
+                    ? filteredQuery.OrderByDescending(orderBy)
+                    : filteredQuery.OrderBy(orderBy);
             }
 
-            var snapshots = await filteredQuery.GetSnapshotAsync(token).ConfigureAwait(false);
+            var snapshots = await orderedQuery.GetSnapshotAsync(token).ConfigureAwait(false);
 
-            var documentActions = new List<T>();
+            var items = new List<T>();
             foreach (var snapshot in snapshots)
             {
                 if (snapshot.Exists)
                 {
-                    var action = snapshot.ToModel<T>();
-                    documentActions.Add(action);
+                    items.Add(snapshot.ToModel<T>());
                 }
             }
-            return documentActions;
+            return items;
         }
 
         /// <summary>
