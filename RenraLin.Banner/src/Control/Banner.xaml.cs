@@ -28,7 +28,7 @@ namespace RenraLin.Banner.Control
         private CancellationTokenSource _cancellationTokenSource;
         private ICacheService _cache;
         private bool _isRunning = false;
-        private ILoggingService _logginService;
+        private ILoggingService _loggingService;
         private bool _isChanging;
         private ObservableCollection<BannerItem> _items;
 
@@ -148,7 +148,7 @@ namespace RenraLin.Banner.Control
         {
             Source = source;
             _cache = cache ?? throw new ArgumentNullException(nameof(cache));
-            _logginService = loggingService;
+            _loggingService = loggingService;
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace RenraLin.Banner.Control
                 {
                     // A failed download or parse is logged and cached as an empty list for the
                     // whole cache period, so the item stays hidden until that entry expires.
-                    _logginService?.LogException(ex, new Dictionary<string, string> { [RSSSOURCEURL_LOGGINGPARAM] = item.SourceUrl });
+                    _loggingService?.LogException(ex, new Dictionary<string, string> { [RSSSOURCEURL_LOGGINGPARAM] = item.SourceUrl });
                     return new List<RSSDataBannerItem> { };
                 }
             }, false, item.DaysCached.HasValue ? TimeSpan.FromDays(item.DaysCached.Value) : RSS_DAYSCACHED_DEFAULT);
