@@ -5,7 +5,7 @@ using Xamarin.Forms;
 namespace ObraLor.Views {
     public partial class MainView : Views.Base.SynoRioBaseView<ViewModels.MainViewModel> {
 
-        private sealed partial class bg {
+        private sealed partial class FavItemTemplate {
 
             internal MainView root;
 

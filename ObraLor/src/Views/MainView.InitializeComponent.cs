@@ -249,7 +249,7 @@ namespace ObraLor.Views
 			Content = rootLayout;
 		}
 
-		private object CreateFavItemView() => new bg { root = this }.LoadDataTemplate();
+		private object CreateFavItemView() => new FavItemTemplate { root = this }.LoadDataTemplate();
 
 		private object FindResource(string key)
 		{

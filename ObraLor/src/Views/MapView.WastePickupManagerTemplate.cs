@@ -8,7 +8,7 @@ namespace ObraLor.Views
 {
     public partial class MapView : SynoRioBaseView<MapViewModel>
     {
-        private sealed partial class cv
+        private sealed partial class WastePickupManagerTemplate
         {
             internal object[] parentValues;
 

@@ -38,7 +38,7 @@ namespace ObraLor.Views
 		public MapView(ObraLor.Abstractions.Services.ILoggingService loggingService = null) : base(loggingService)
 		{
 			InitializeComponent();
-			wastePickupManagersList.ItemTemplate = new DataTemplate(new cv { parentValues = new object[] { this } }.LoadDataTemplate);
+			wastePickupManagersList.ItemTemplate = new DataTemplate(new WastePickupManagerTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
 			synoRioMap.UiSettings.ZoomControlsEnabled = false;
 			synoRioMap.PropertyChanged += SynoRioMap_PropertyChanged;
 			TaskHelper.SafeFireAndForget(Init(), null);

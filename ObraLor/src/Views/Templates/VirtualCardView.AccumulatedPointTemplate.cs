@@ -13,7 +13,7 @@ namespace ObraLor.Views.Templates
         /// The item template of the accumulated points list; each item is built by
         /// CreateAccumulatedPointView.
         /// </summary>
-        private sealed class dr
+        private sealed class AccumulatedPointTemplate
         {
             internal object[] parentValues;
             internal VirtualCardView root;

@@ -136,7 +136,7 @@ namespace ObraLor.Views.Templates
 			accumulatedPointsLayout.SetBinding(VisualElement.IsVisibleProperty, new Binding("EmptyAccumulatedPointsVisible", converter: (IValueConverter)Application.Current.Resources["Negate"]));
 
 			var accumulatedPointTemplate = new DataTemplate();
-			((IDataTemplate)accumulatedPointTemplate).LoadTemplate = new dr
+			((IDataTemplate)accumulatedPointTemplate).LoadTemplate = new AccumulatedPointTemplate
 			{
 				parentValues = new object[] { accumulatedPointTemplate, accumulatedPointsLayout, pointsGrid, pointsContainer, cardLayout, scrollView, refreshView, this },
 				root = this
