@@ -25,7 +25,7 @@ namespace ObraLor.Views
 {
     public partial class MainView: SynoRioBaseView<MainViewModel>
     {
-        async Task OnQRCode()
+        async Task OnAddCurrentLocationToFav()
         {
             // Passing true to AddCurrentLoctaionToFav; the dialog is hidden only when a location
             // comes back, so a null result leaves it open for another try.
@@ -155,7 +155,7 @@ namespace ObraLor.Views
                                     {
                                         new ImageActionButton {
                                             Image = SynoRioResources.LocationIcon,
-                                            ActionAsync = OnQRCode,
+                                            ActionAsync = OnAddCurrentLocationToFav,
                                         },
                                     }
                                 }),
