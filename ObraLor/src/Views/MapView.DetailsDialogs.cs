@@ -107,7 +107,7 @@ namespace ObraLor.Views
         /// button and no formatted body. The CO2 button depends only on the waste type, because no
         /// per-item CO2 flag is read here.
         /// </summary>
-        private async Task<RichDialogParameter> GetWastePikcupManagerDialogParameter(WastePickupManagerViewModel wastePickupManager, TranslationsConfig translationsConfig, bool hasCO2Calculator, GeneralPreferences generalPreferences)
+        private async Task<RichDialogParameter> GetWastePickupManagerDialogParameter(WastePickupManagerViewModel wastePickupManager, TranslationsConfig translationsConfig, bool hasCO2Calculator, GeneralPreferences generalPreferences)
         {
             var parameter = new RichDialogParameter
             {

@@ -326,7 +326,7 @@ namespace ObraLor.Views
 			TranslationsConfig translationsConfig = await base.ViewModel.GetTranslationsConfig();
 			GeneralPreferences generalPreferences = await ViewModel.GeneralPreferences();
 
-			TaskHelper.SafeFireAndForget(synoRioDialog.ShowDialog(this, () => GetWastePikcupManagerDialogParameter(wastePickupManager, translationsConfig, hasCO2Calculator, generalPreferences), true, _loggingService));
+			TaskHelper.SafeFireAndForget(synoRioDialog.ShowDialog(this, () => GetWastePickupManagerDialogParameter(wastePickupManager, translationsConfig, hasCO2Calculator, generalPreferences), true, _loggingService));
 		}
 
 		private async Task CheckLocationPermissionsForMap()
