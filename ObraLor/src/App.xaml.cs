@@ -290,7 +290,7 @@ namespace ObraLor
                 // the first. First() cannot throw because the list was checked as non-empty just
                 // above.
                 WasteType wasteType = string.IsNullOrEmpty(notificationContext.WasteTypeId)
-                    ? wasteTypes.FirstOrDefault(w => w.Id == "10") ?? wasteTypes.First()
+                    ? wasteTypes.FirstOrDefault(w => w.Id == GlobalSettings.WASTETYPE_OTHERS_ID) ?? wasteTypes.First()
                     : wasteTypes.FirstOrDefault(w => w.Id == notificationContext.WasteTypeId);
 
                 if (wasteType == null)
@@ -346,7 +346,7 @@ namespace ObraLor
             }
 
             WasteType wasteType = string.IsNullOrEmpty(openMapDto?.InitialWasteTypeId)
-                ? wasteTypes.FirstOrDefault(w => w.Id == "10") ?? wasteTypes.First()
+                ? wasteTypes.FirstOrDefault(w => w.Id == GlobalSettings.WASTETYPE_OTHERS_ID) ?? wasteTypes.First()
                 : wasteTypes.FirstOrDefault(w => w.Id == openMapDto.InitialWasteTypeId);
 
             if (wasteType == null)

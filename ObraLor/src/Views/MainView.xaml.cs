@@ -42,7 +42,7 @@ namespace ObraLor.Views
 		public bool MyFilter(string search, object item)
 		{
 			// Searches shorter than three characters match nothing, so no suggestions appear.
-			if (string.IsNullOrWhiteSpace(search) || search.Length < 3) return false;
+			if (string.IsNullOrWhiteSpace(search) || search.Length < GlobalSettings.MINIMUM_TEXT_LENGTH) return false;
 
 			var location = (SynoRioLocation) item;
 
@@ -112,7 +112,7 @@ namespace ObraLor.Views
 						Latitude = selectedPosition.Value.Latitude,
 						Longitude = selectedPosition.Value.Longitude,
 						IsAddress = true,
-						DistanceFromCenter = 0.5
+						DistanceFromCenter = GlobalSettings.ADDRESS_DISTANCE_FROM_CENTER
 					};
 
 					ViewModel.SelectedLocation = selectedLocation;

@@ -39,7 +39,7 @@ namespace ObraLor.Views
                 ImageLink = !string.IsNullOrEmpty(synoRio.ImageLink) ? new Uri(synoRio.ImageLink) : null,
                 ImageViewerEnabled = synoRio.ImageViewerEnabled,
                 LinkText = ObraLor.Resources.Localization.AppResources.ShowSynoRioDetailsLinkText,
-                LinkActionAsync = () => IncidentAlertHandler(synoRio.ToIncidentAlertItem(), "synoriowrongdata"),
+                LinkActionAsync = () => IncidentAlertHandler(synoRio.ToIncidentAlertItem(), GlobalSettings.SYNORIO_WRONDATA_INCIDENTALERTID),
                 ImageActionButtons = new List<ImageActionButton>
                 {
                     new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.CallIcon, IsDisable = string.IsNullOrWhiteSpace(synoRio.PhoneNumber), Action = () => {

@@ -16,7 +16,7 @@ namespace ObraLor.Views
 		{
             InitializeComponent ();
             // Start on the configured initial position before any spot is loaded.
-            checkSynoRioMap.MoveMapToRegion(LocalSettings.MAP_INITIAL_POSITION, 2, 0, 0);
+            checkSynoRioMap.MoveMapToRegion(LocalSettings.MAP_INITIAL_POSITION, GlobalSettings.DISTANCE_FROM_CENTER, 0, 0);
         }
 
         #region OVERRIDED METHODS
@@ -31,7 +31,7 @@ namespace ObraLor.Views
             {
                 if (message.Content is SynoRioViewModel synoRio)
                 {
-                    checkSynoRioMap.MoveMapToRegion(synoRio.Latitude, synoRio.Longitude, 0.5, 0, 0);
+                    checkSynoRioMap.MoveMapToRegion(synoRio.Latitude, synoRio.Longitude, GlobalSettings.ADDRESS_DISTANCE_FROM_CENTER, 0, 0);
                 }
                 // Marked handled even when Content is not a SynoRioViewModel, so the message
                 // stops here without moving the map.
