@@ -28,8 +28,7 @@ namespace ObraLor.Views
             {
                 if (message.MessageType == "RichDialog")
                 {
-                    object o = message.Content;
-                    var richDialogDto = o as RichDialogDto;
+                    var richDialogDto = message.Content as RichDialogDto;
                     if (richDialogDto != null)
                     {
                         // The dialog title always comes from the info toolbar text; the DTO

@@ -41,8 +41,7 @@ namespace ObraLor.Views
                 /// RichDialog control
                 if (message.MessageType == "RichDialog")
                 {
-                    var content = message.Content;
-                    var imageDialog = content as RichDialogDto;
+                    var imageDialog = message.Content as RichDialogDto;
 
                     if (imageDialog != null)
                     {
