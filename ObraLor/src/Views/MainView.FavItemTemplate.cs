@@ -16,8 +16,8 @@ namespace ObraLor.Views {
                     RowSpacing = 0,
                     ColumnDefinitions =
                     {
-                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
-                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") }
+                        new ColumnDefinition { Width = GridLength.Star },
+                        new ColumnDefinition { Width = GridLength.Auto }
                     }
                 };
 

@@ -104,9 +104,9 @@ namespace ObraLor.Views.Templates
                 {
                     ColumnDefinitions =
                     {
-                        new ColumnDefinition{Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")},
-                        new ColumnDefinition{Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*")},
-                        new ColumnDefinition{Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")}
+                        new ColumnDefinition{Width = GridLength.Auto},
+                        new ColumnDefinition{Width = GridLength.Star},
+                        new ColumnDefinition{Width = GridLength.Auto}
                     },
                     Children =
                     {
