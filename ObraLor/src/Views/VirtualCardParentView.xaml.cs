@@ -5,9 +5,9 @@ using RenraLin.DTOs;
 
 namespace ObraLor.Views
 {
-	public partial class VirtualCardParentView : global::ObraLor.Views.Base.SynoRioBaseView<global::ObraLor.ViewModels.VirtualCardViewModel>
+	public partial class VirtualCardParentView : Base.SynoRioBaseView<ViewModels.VirtualCardViewModel>
 	{
-		public VirtualCardParentView (global::ObraLor.Abstractions.Services.ILoggingService loggingService = null) : base(loggingService)
+		public VirtualCardParentView (Abstractions.Services.ILoggingService loggingService = null) : base(loggingService)
 		{
 			InitializeComponent ();
 		}
