@@ -38,7 +38,7 @@ namespace ObraLor.Views
 		public MapView(ObraLor.Abstractions.Services.ILoggingService loggingService = null) : base(loggingService)
 		{
 			InitializeComponent();
-			wastePickupManagersList.ItemTemplate = new DataTemplate(new cv { parentValues = new object[] { this } }.LoadDataTemplate);
+			wastePickupManagersList.ItemTemplate = new DataTemplate(new WastePickupManagerTemplate { parentValues = new object[] { this } }.LoadDataTemplate);
 			synoRioMap.UiSettings.ZoomControlsEnabled = false;
 			synoRioMap.PropertyChanged += SynoRioMap_PropertyChanged;
 			TaskHelper.SafeFireAndForget(Init(), null);
@@ -326,7 +326,7 @@ namespace ObraLor.Views
 			TranslationsConfig translationsConfig = await base.ViewModel.GetTranslationsConfig();
 			GeneralPreferences generalPreferences = await ViewModel.GeneralPreferences();
 
-			TaskHelper.SafeFireAndForget(synoRioDialog.ShowDialog(this, () => GetWastePikcupManagerDialogParameter(wastePickupManager, translationsConfig, hasCO2Calculator, generalPreferences), true, _loggingService));
+			TaskHelper.SafeFireAndForget(synoRioDialog.ShowDialog(this, () => GetWastePickupManagerDialogParameter(wastePickupManager, translationsConfig, hasCO2Calculator, generalPreferences), true, _loggingService));
 		}
 
 		private async Task CheckLocationPermissionsForMap()

@@ -13,7 +13,7 @@ namespace ObraLor.Views.Templates
         /// The item template of the accumulated points list; each item is built by
         /// CreateAccumulatedPointView.
         /// </summary>
-        private sealed class dr
+        private sealed class AccumulatedPointTemplate
         {
             internal object[] parentValues;
             internal VirtualCardView root;
@@ -104,9 +104,9 @@ namespace ObraLor.Views.Templates
                 {
                     ColumnDefinitions =
                     {
-                        new ColumnDefinition{Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")},
-                        new ColumnDefinition{Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*")},
-                        new ColumnDefinition{Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto")}
+                        new ColumnDefinition{Width = GridLength.Auto},
+                        new ColumnDefinition{Width = GridLength.Star},
+                        new ColumnDefinition{Width = GridLength.Auto}
                     },
                     Children =
                     {

@@ -5,7 +5,7 @@ using Xamarin.Forms;
 namespace ObraLor.Views {
     public partial class MainView : Views.Base.SynoRioBaseView<ViewModels.MainViewModel> {
 
-        private sealed partial class bg {
+        private sealed partial class FavItemTemplate {
 
             internal MainView root;
 
@@ -16,8 +16,8 @@ namespace ObraLor.Views {
                     RowSpacing = 0,
                     ColumnDefinitions =
                     {
-                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("*") },
-                        new ColumnDefinition { Width = (GridLength)new GridLengthTypeConverter().ConvertFromInvariantString("Auto") }
+                        new ColumnDefinition { Width = GridLength.Star },
+                        new ColumnDefinition { Width = GridLength.Auto }
                     }
                 };
 

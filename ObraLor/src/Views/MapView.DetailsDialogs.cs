@@ -39,7 +39,7 @@ namespace ObraLor.Views
                 ImageLink = !string.IsNullOrEmpty(synoRio.ImageLink) ? new Uri(synoRio.ImageLink) : null,
                 ImageViewerEnabled = synoRio.ImageViewerEnabled,
                 LinkText = ObraLor.Resources.Localization.AppResources.ShowSynoRioDetailsLinkText,
-                LinkActionAsync = () => IncidentAlertHandler(synoRio.ToIncidentAlertItem(), "synoriowrongdata"),
+                LinkActionAsync = () => IncidentAlertHandler(synoRio.ToIncidentAlertItem(), GlobalSettings.SYNORIO_WRONDATA_INCIDENTALERTID),
                 ImageActionButtons = new List<ImageActionButton>
                 {
                     new ImageActionButton{ Image = ObraLor.Resources.SynoRioResources.CallIcon, IsDisable = string.IsNullOrWhiteSpace(synoRio.PhoneNumber), Action = () => {
@@ -107,7 +107,7 @@ namespace ObraLor.Views
         /// button and no formatted body. The CO2 button depends only on the waste type, because no
         /// per-item CO2 flag is read here.
         /// </summary>
-        private async Task<RichDialogParameter> GetWastePikcupManagerDialogParameter(WastePickupManagerViewModel wastePickupManager, TranslationsConfig translationsConfig, bool hasCO2Calculator, GeneralPreferences generalPreferences)
+        private async Task<RichDialogParameter> GetWastePickupManagerDialogParameter(WastePickupManagerViewModel wastePickupManager, TranslationsConfig translationsConfig, bool hasCO2Calculator, GeneralPreferences generalPreferences)
         {
             var parameter = new RichDialogParameter
             {
